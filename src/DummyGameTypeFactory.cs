@@ -1,0 +1,11 @@
+namespace MELDENEX
+{
+
+/// <summary>
+/// Creates a base GameType rather than a specific mode.
+/// </summary>
+public class DummyGameTypeFactory : GameTypeFactory<GameType>
+{
+}
+
+}

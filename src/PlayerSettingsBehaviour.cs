@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace MELDENEX
+{
+/// <summary>
+/// Declares no members; only inherited MonoBehaviour behaviour applies.
+/// </summary>
+public class PlayerSettingsBehaviour : MonoBehaviour
+{
+}
+
+}

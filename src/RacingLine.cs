@@ -1,0 +1,9 @@
+using UnityEngine;
+using MELDENEX;
+
+/// <summary>
+/// Uses the base racing line behaviour with nothing added.
+/// </summary>
+public class RacingLine : BaseRacingLine
+{
+}

@@ -1,0 +1,800 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Threading;
+using System.Xml.Serialization;
+
+/// <summary>
+/// Bends a racing line with a spring-and-mass simulation and rebuilds its node spacing and sectors;
+/// the heavy work runs on background threads that report through progress and stop through
+/// stopThread.
+/// </summary>
+public class RacingLineOptimization {
+    //
+    // Nested Types
+    //
+    public class Mass {
+        //
+        // Fields
+        //
+        public Vector3 position;
+
+        public Vector3 velocity;
+
+        public Vector3 force;
+
+        public float weight;
+
+        //
+        // Constructors
+        //
+        public Mass(float weight, Vector3 position) {
+            this.weight = weight;
+            this.position = position;
+            velocity = Vector3.zero;
+            force = Vector3.zero;
+        }
+    }
+
+    /// <summary>
+    /// Links two neighbouring masses and pulls their distance towards restLength with a force
+    /// scaled by stiffness.
+    /// </summary>
+    public class Spring {
+        //
+        // Static Fields
+        //
+        public static float DEFAULT_REST_LENGTH_MODIFIER = 0.875f;
+
+        //
+        // Fields
+        //
+        public float restLength;
+
+        public float stiffness;
+
+        //
+        // Properties
+        //
+        public RacingLineOptimization.Mass mass1 {
+            get;
+            set;
+        }
+
+        public RacingLineOptimization.Mass mass2 {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Points from mass1 to mass2, and is identity while either mass is null; the force steps
+        /// read right and up off this rotation.
+        /// </summary>
+        public Quaternion rotation {
+            get {
+                Quaternion result = Quaternion.identity;
+                if ((mass1 != null) && (mass2 != null)) {
+                    result = Quaternion.LookRotation(mass2.position - mass1.position);
+                }
+                return result;
+            }
+        }
+
+        public float length {
+            get {
+                float result = 0f;
+                if ((mass1 != null) && (mass2 != null)) {
+                    result = Vector3.Distance(mass1.position, mass2.position);
+                }
+                return result;
+            }
+        }
+
+        //
+        // Constructors
+        //
+        public Spring(RacingLineOptimization.Mass mass1, RacingLineOptimization.Mass mass2, float stiffness) : this(mass1, mass2, (mass1 == null || mass2 == null) ? float.NaN : RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(mass1.position, mass2.position), stiffness) {
+        }
+
+        /// <summary>
+        /// A null mass reaches here with a NaN rest length from the short constructor, and the
+        /// force step then makes NaN forces.
+        /// </summary>
+        public Spring(RacingLineOptimization.Mass mass1, RacingLineOptimization.Mass mass2, float restLength, float stiffness) {
+            this.mass1 = mass1;
+            this.mass2 = mass2;
+            this.restLength = restLength;
+            this.stiffness = stiffness;
+        }
+    }
+
+    public enum Technique {
+        AsymmetricalAccelerationDeceleration,
+        AsymmetricalMinimumCurvatureAroundTightCorners,
+        MinimumCurvature,
+        MinimumCurvatureAroundTightCorners,
+        ShortestPath,
+        SymmetricalAccelerationDeceleration,
+        SymmetricalMinimumCurvatureAroundTightCorners
+    }
+
+    //
+    // Fields
+    //
+    protected bool _stopThread;
+    /// <summary>
+    /// Written by worker threads and read by the caller without locking; runs from 0 to 1 and is
+    /// set to 0 as each job starts.
+    /// </summary>
+    protected float _progress;
+    protected int _maxIterations = 100000;
+    protected float _step = 1f;
+
+    //
+    // Properties
+    //
+    public int maxIterations {
+        get {
+            return _maxIterations;
+        }
+    }
+
+    /// <summary>
+    /// Checked once per iteration by DoOptimization; setting it keeps the original node positions,
+    /// which are then written back unchanged.
+    /// </summary>
+    public bool stopThread {
+        get {
+            return _stopThread;
+        }
+        set {
+            _stopThread = value;
+        }
+    }
+
+    public float progress {
+        get {
+            return _progress;
+        }
+    }
+
+    //
+    // Constructors
+    //
+    public RacingLineOptimization() {
+    }
+
+    //
+    // Methods
+    //
+    public void GenerateSectors(BaseRacingLine r) {
+        _GenerateSectors(r);
+    }
+
+    public void Optimize(BaseRacingLine racingLine, RacingLineOptimization.Technique technique) {
+        _Optimize(racingLine, technique);
+    }
+
+    public void RedistributeNodes(BaseRacingLine r) {
+        _RedistributeNodes(r);
+    }
+
+    public void RedistributeNodes(BaseRacingLine r, int numberOfNodes) {
+        _RedistributeNodes(r, numberOfNodes);
+    }
+
+    //
+    // Protected/Internals
+    //
+    protected void _GenerateSectors(BaseRacingLine r) {
+        try {
+            List<TrackSector> list = new List<TrackSector>();
+            float magnitude = Physics.gravity.magnitude;
+            bool? flag = null;
+            bool? flag2 = null;
+            float? num = null;
+            bool flag3 = true;
+            bool flag4 = true;
+            RacingLineNode node = r.GetNode(0f);
+            float num2 = r.averageTrackWidth / 2f;
+            // Step as a fraction of the lap: a half width of 5 on a track of 1000 gives 0.005.
+            float num3 = num2 / r.trackLength;
+            for (float num4 = num3; num4 <= 1f; num4 += num3) {
+                flag = flag2;
+                RacingLineNode node2 = node;
+                node = r.GetNode(num4);
+                num = new float?(MathHelper.GetAngle(node2.rotation * Vector3.forward, node.position - node2.position, node2.rotation * Vector3.up));
+                flag2 = new bool?((Mathf.Abs(num.Value) < num2 / 4f));
+                // Same straight-or-turn class as the last step, so the current sector goes on.
+                if (((flag.HasValue)) && (flag2.GetValueOrDefault() == flag.GetValueOrDefault()) && (flag2.HasValue == flag.HasValue)) {
+                    continue;
+                }
+                if (flag4) {
+                    flag4 = false;
+                    list.Add(new TrackSector());
+                } else {
+                    // The sector boundary sits half a step back, between the two sampled nodes.
+                    list[list.Count - 1].percentageEndOfSector = num4 - num3 / 2f;
+                    TrackSector item = new TrackSector();
+                    if (!flag3) {
+                        item.color = Color.blue;
+                    }
+                    list.Add(item);
+                }
+                // Alternates the colours of neighbouring sectors.
+                flag3 = !flag3;
+            }
+            // Adds half-way sectors at both ends with mixed colours; an empty list throws here,
+            // and that is not the caught exception type, so it leaves the method.
+            TrackSector firstSector = new TrackSector();
+            firstSector.percentageEndOfSector = list[0].percentageEndOfSector / 2f;
+            firstSector.color = (list[list.Count - 1].color + list[0].color) / 2f;
+            list.Insert(0, firstSector);
+            TrackSector lastSector = new TrackSector();
+            lastSector.percentageEndOfSector = (list[list.Count - 2].percentageEndOfSector + 1f) / 2f;
+            lastSector.color = (list[list.Count - 1].color + list[list.Count - 2].color) / 2f;
+            list.Insert(list.Count - 1, lastSector);
+            for (int i = 0; i < list.Count; i++) {
+                float num5 = 0f;
+                float percentageEndOfSector = list[i].percentageEndOfSector;
+                if (i > 0) {
+                    num5 = list[i - 1].percentageEndOfSector;
+                }
+                // Percentage covered per unit of distance, times 20; a sector of 0.1 over 200
+                // units gets 0.01.
+                list[i].lookAheadDistance = 20f * (percentageEndOfSector - num5) / r.GetDistance(num5, percentageEndOfSector);
+            }
+            for (int j = 0; j < list.Count; j++) {
+                float num6 = 0f;
+                float percentageEndOfSector2 = list[j].percentageEndOfSector;
+                if (j > 0) {
+                    num6 = list[j - 1].percentageEndOfSector;
+                }
+                float num7 = num6;
+                float num8 = float.PositiveInfinity;
+                float num9 = 0f;
+                float num10 = 0f;
+                int num11 = 0;
+                node = r.GetNode(num7);
+                // Always samples at least once, so num11 is never zero in the averages below.
+                do {
+                    num7 += num3;
+                    num11++;
+                    RacingLineNode node3 = node;
+                    node = r.GetNode(num7);
+                    num9 += node.trackWidth;
+                    float circleRadius = MathHelper.GetCircleRadius(node3.position, node3.rotation, node.position);
+                    num10 += circleRadius;
+                    if (circleRadius < num8) {
+                        num8 = circleRadius;
+                    }
+                } while (num7 < percentageEndOfSector2);
+                float distance = r.GetDistance(num6, percentageEndOfSector2);
+                num9 /= num11;
+                num10 /= num11;
+                float num12 = num9 * magnitude;
+                // Grip grows with mean width times gravity and with the tightest radius, and
+                // shrinks with sector length; an infinite or NaN radius or a zero-length sector
+                // falls back to fixed factors.
+                if (distance > float.Epsilon && ((!float.IsInfinity(num8)) && (!float.IsNaN(num8)))) {
+                    list[j].gripModifier = 0.005f * num12 * num8 / distance;
+                    if (float.IsNaN(num10) || float.IsInfinity(num10)) {
+                        list[j].decelerationModifier = 0.001f * num12;
+                    } else {
+                        list[j].decelerationModifier = 0.05f * num12 * (num10 - num8) / (num10 * distance);
+                    }
+                } else {
+                    list[j].gripModifier = 0.05f * num12;
+                    list[j].decelerationModifier = 0.001f * num12;
+                }
+            }
+            r.SetSectors(list);
+        } catch (NullReferenceException) {
+        }
+    }
+
+    /// <summary>
+    /// Runs on a new thread and returns at once; the line is only replaced when progress reaches 1.
+    /// </summary>
+    protected void _Optimize(BaseRacingLine racingLine, RacingLineOptimization.Technique technique) {
+        _progress = 0f;
+        new Thread(delegate() {
+            this.DoOptimization(racingLine, technique);
+        }).Start();
+    }
+
+    protected void _RedistributeNodes(BaseRacingLine r) {
+        try {
+            // Aims for a node about every half track width, with at least 10 nodes: a 1000 track
+            // at width 20 gives 100.
+            _RedistributeNodes(r, Mathf.Max(10, Mathf.FloorToInt(2f * r.trackLength / r.averageTrackWidth)));
+        } catch (NullReferenceException) {
+        }
+    }
+
+    protected void _RedistributeNodes(BaseRacingLine r, int numberOfNodes) {
+        _progress = 0f;
+        new Thread(delegate() {
+            this.DoRedistributeNodes(r, numberOfNodes);
+        }).Start();
+    }
+
+    /// <summary>
+    /// Builds one mass per node and a spring between each neighbouring pair, plus one closing
+    /// spring on a closed path, runs the simulation, then writes the positions back with border and
+    /// wall distances shifted to match.
+    /// </summary>
+    protected void DoOptimization(BaseRacingLine racingLine, RacingLineOptimization.Technique technique) {
+        // The second argument is a 25th of the track width, handed to RacingLineInformation.
+        RacingLineInformation info = new RacingLineInformation(racingLine, racingLine.averageTrackWidth / 25f);
+        List<RacingLineNode> list = new List<RacingLineNode>(info.racingLine.GetNodes());
+        List<RacingLineOptimization.Mass> list2 = new List<RacingLineOptimization.Mass>();
+        RacingLineNode current;
+        using (List<RacingLineNode>.Enumerator enumerator = list.GetEnumerator()) {
+            while (enumerator.MoveNext()) {
+                current = enumerator.Current;
+                list2.Add(new RacingLineOptimization.Mass(1f, current.position));
+            }
+        }
+        List<RacingLineOptimization.Spring> list3 = new List<RacingLineOptimization.Spring>();
+        for (int i = 0; i < list2.Count - 1; i++) {
+            list3.Insert(i, new RacingLineOptimization.Spring(list2[i], list2[i + 1], 1f));
+        }
+        if (info.racingLine.closedPath) {
+            list3.Add(new RacingLineOptimization.Spring(list2[list2.Count - 1], list2[0], 1f));
+        }
+        for (int j = 0; !stopThread && j < _maxIterations; j++) {
+            _progress = ((float)j + 1f) / ((float)_maxIterations + 1f);
+            ProcessForces(info, list3, list2, technique);
+            ProcessVelocities(list2);
+            ProcessPositions(info, list2);
+            // Every 100 iterations, merges masses that have come too close and yields the thread.
+            if (j % 100 == 0) {
+                WeldNodes(info, list3, list2);
+                Thread.Sleep(0);
+            }
+        }
+        if (!stopThread) {
+            for (int k = 0; k < list2.Count; k++) {
+                int index = info.nodeTree.FindNearest(list2[k].position);
+                RacingLineNode racingLineNode = info.nodes[index];
+                // Keeps how far the wall lies beyond the border on each side, so the walls move
+                // with the borders.
+                float num = list[k].leftWallDistance - list[k].leftBorderDistance;
+                float num2 = list[k].rightWallDistance - list[k].rightBorderDistance;
+                // Sideways shift of the node, taken against the nearest node of the original line;
+                // left and right borders move by the same amount in opposite directions.
+                float num3 = racingLineNode.leftBorderDistance - (racingLineNode.leftBorderPosition - list2[k].position).magnitude;
+                list[k].position = list2[k].position;
+                list[k].leftBorderDistance -= num3;
+                list[k].rightBorderDistance += num3;
+                list[k].leftWallDistance = list[k].leftBorderDistance + num;
+                list[k].rightWallDistance = list[k].rightBorderDistance + num2;
+            }
+            // Welding removed masses, so the extra trailing nodes are dropped to keep the counts
+            // equal.
+            for (int l = list.Count - 1; l >= list2.Count; l--) {
+                list.RemoveAt(l);
+            }
+        }
+        racingLine.SetNodes(list.ToArray());
+        _progress = 1f;
+    }
+
+    /// <summary>
+    /// First keeps splitting the longest gap until there are four times the target count, then
+    /// removes the middle node of the shortest two-node span until the target count is left.
+    /// Progress covers 0 to 0.8 and then 0.8 to 1.
+    /// </summary>
+    protected void DoRedistributeNodes(BaseRacingLine r, int numberOfNodes) {
+        try {
+            SortedList<float, RacingLineNode> sortedList = new SortedList<float, RacingLineNode>();
+            RacingLineNode[] nodes = r.GetNodes();
+            for (int i = 0; i < nodes.Length; i++) {
+                // Throws ArgumentException if two nodes share a percentage, and that is not the
+                // caught exception type.
+                sortedList.Add(r.GetNodeTrackPercentage(i), nodes[i]);
+            }
+            int num = 4 * numberOfNodes - sortedList.Count;
+            for (int j = 0; j < num; j++) {
+                _progress = 0.8f * (float)j / ((float)num + 1f);
+                int num2 = -1;
+                float num3 = 0f;
+                float value = 0f;
+                float num4 = 0f;
+                for (int k = 0; k < sortedList.Count; k++) {
+                    float num5 = sortedList.Keys[k];
+                    float num6 = 1f;
+                    if (k < sortedList.Count - 1) {
+                        num6 = sortedList.Keys[k + 1];
+                    }
+                    float distance = r.GetDistance(num5, num6);
+                    if (distance > num4) {
+                        num2 = k;
+                        num3 = num5;
+                        value = num6;
+                        num4 = distance;
+                    }
+                }
+                if (num2 >= 0) {
+                    // The midpoint is taken in percentage, not distance; the new node comes from
+                    // the line at that point.
+                    float num7 = (num3 + value) / 2f;
+                    sortedList.Add(num7, r.GetNode(num7));
+                }
+                if (j % 10 == 0) {
+                    Thread.Sleep(0);
+                }
+            }
+            _progress = 0.8f;
+            num = sortedList.Count - numberOfNodes;
+            for (int l = 0; l < num; l++) {
+                _progress = 0.8f + 0.2f * (float)l / ((float)num + 1f);
+                int num8 = -1;
+                float num9 = float.PositiveInfinity;
+                // Each span is measured from node m to node m+2; for the last span the end is 1,
+                // the end of the lap.
+                for (int m = 0; m < sortedList.Count - 2; m++) {
+                    float num10 = sortedList.Keys[m];
+                    float num11 = 1f;
+                    if (m < sortedList.Count - 3) {
+                        num11 = sortedList.Keys[m + 2];
+                    }
+                    float distance2 = r.GetDistance(num10, num11);
+                    if (distance2 < num9) {
+                        num8 = m;
+                        num9 = distance2;
+                    }
+                }
+                if (r.closedPath) {
+                    int num12 = sortedList.Count - 2;
+                    float num13 = sortedList.Keys[num12];
+                    float num14 = 1f;
+                    float distance3 = r.GetDistance(num13, num14);
+                    if (distance3 < num9) {
+                        num8 = num12;
+                        num9 = distance3;
+                    }
+                }
+                if (num8 >= 0) {
+                    // Removes the middle node of the shortest span, so node m and node m+2 stay.
+                    sortedList.RemoveAt(num8 + 1);
+                }
+                if (l % 10 == 0) {
+                    Thread.Sleep(0);
+                }
+            }
+            nodes = new RacingLineNode[sortedList.Values.Count];
+            sortedList.Values.CopyTo(nodes, 0);
+            r.SetNodes(nodes);
+        } catch (NullReferenceException) {
+        }
+        _progress = 1f;
+    }
+
+    protected float ApplyAsymmetricalAccelerationDeceleration(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+        float num = 0f;
+        float num2 = 0.1f;
+        float num3 = 0f;
+        float result = 0f;
+        // Goes backwards, so the smoothed corner strength is carried from the corners ahead; the
+        // exit side gets the lag.
+        for (int i = springs.Count - 1; i >= 0; i--) {
+            int num4 = (i + 1) % springs.Count;
+            // On an open path, skips the wrap from the last spring to the first.
+            if (info.racingLine.closedPath || i < num4) {
+                float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+                // Smooths faster after a sharp corner (0.2) than a gentle one (0.1), so the
+                // smoothed value rises fast and falls slowly.
+                if (num > num2) {
+                    num2 = num2 * 0.8f + 0.2f * num;
+                } else {
+                    num2 = num2 * 0.9f + 0.1f * num;
+                }
+                // The force against the bend is weaker after sharp corners; 0.001 keeps the
+                // divisor above zero.
+                result = -2f * angle / (0.001f + num2);
+                // Pushes the shared middle mass sideways against the bend and the outer masses the
+                // other way.
+                Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
+                Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
+                springs[i].mass1.force -= result * vector;
+                springs[i].mass2.force += result * vector;
+                springs[num4].mass1.force += result * vector2;
+                springs[num4].mass2.force -= result * vector2;
+                num = Mathf.Abs(angle);
+                num3 += num;
+            }
+        }
+        return num3;
+    }
+
+    protected float ApplyAsymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+        float num = 0f;
+        float num2 = 0.1f;
+        float num3 = 0f;
+        float result = 0f;
+        for (int i = 0; i < springs.Count; i++) {
+            int num4 = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= num4) {
+                break;
+            }
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            if (num > num2) {
+                num2 = num2 * 0.8f + 0.2f * num;
+            } else {
+                num2 = num2 * 0.9f + 0.1f * num;
+            }
+            // Cubing the angle leaves gentle bends almost free and acts mostly on tight corners.
+            result = -2f * Mathf.Pow(angle, 3f) / (0.001f + num2);
+            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
+            springs[i].mass1.force -= result * vector;
+            springs[i].mass2.force += result * vector;
+            springs[num4].mass1.force += result * vector2;
+            springs[num4].mass2.force -= result * vector2;
+            num = Mathf.Abs(angle);
+            num3 += num;
+        }
+        return num3;
+    }
+
+    protected float ApplyMinimumCurvature(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+        float num = 0f;
+        float num2 = 0f;
+        float result = 0f;
+        for (int i = 0; i < springs.Count; i++) {
+            int num3 = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= num3) {
+                break;
+            }
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num3].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            result = -100f * angle;
+            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 vector2 = springs[num3].rotation * Vector3.right * springs[num3].length;
+            springs[i].mass1.force -= result * vector;
+            springs[i].mass2.force += result * vector;
+            springs[num3].mass1.force += result * vector2;
+            springs[num3].mass2.force -= result * vector2;
+            num = Mathf.Abs(angle);
+            num2 += num;
+        }
+        return num2;
+    }
+
+    protected float ApplyMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+        float num = 0f;
+        float num2 = 0f;
+        float result = 0f;
+        for (int i = 0; i < springs.Count; i++) {
+            int num3 = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= num3) {
+                break;
+            }
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num3].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            result = -100f * Mathf.Pow(angle, 3f);
+            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 vector2 = springs[num3].rotation * Vector3.right * springs[num3].length;
+            springs[i].mass1.force -= result * vector;
+            springs[i].mass2.force += result * vector;
+            springs[num3].mass1.force += result * vector2;
+            springs[num3].mass2.force -= result * vector2;
+            num = Mathf.Abs(angle);
+            num2 += num;
+        }
+        return num2;
+    }
+
+    protected float ApplyShortestPath(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+        float num = 0f;
+        float num2 = 0f;
+        float result = 0f;
+        for (int i = 0; i < springs.Count; i++) {
+            int num3 = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= num3) {
+                break;
+            }
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num3].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            // Pushes with the same strength on every bend, whatever its size.
+            result = -Mathf.Sign(angle);
+            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 vector2 = springs[num3].rotation * Vector3.right * springs[num3].length;
+            springs[i].mass1.force -= result * vector;
+            springs[i].mass2.force += result * vector;
+            springs[num3].mass1.force += result * vector2;
+            springs[num3].mass2.force -= result * vector2;
+            num = Mathf.Abs(angle);
+            num2 += num;
+        }
+        return num2;
+    }
+
+    protected float ApplySymmetricalAccelerationDeceleration(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+        float num = 0f;
+        float num2 = 0.1f;
+        float num3 = 0f;
+        float result = 0f;
+        for (int i = 0; i < springs.Count; i++) {
+            int num4 = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= num4) {
+                break;
+            }
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            // Always the slower 0.1 smoothing, with a divisor of at least 0.05.
+            num2 = num2 * 0.9f + 0.1f * num;
+            result = -2f * angle / (0.05f + num2);
+            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
+            springs[i].mass1.force -= result * vector;
+            springs[i].mass2.force += result * vector;
+            springs[num4].mass1.force += result * vector2;
+            springs[num4].mass2.force -= result * vector2;
+            num = Mathf.Abs(angle);
+            num3 += num;
+        }
+        return num3;
+    }
+
+    protected float ApplySymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+        float num = 0f;
+        float num2 = 0.1f;
+        float num3 = 0f;
+        float result = 0f;
+        for (int i = 0; i < springs.Count; i++) {
+            int num4 = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= num4) {
+                break;
+            }
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            num2 = num2 * 0.9f + 0.1f * num;
+            result = -2f * Mathf.Pow(angle, 3f) / (0.05f + num2);
+            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
+            springs[i].mass1.force -= result * vector;
+            springs[i].mass2.force += result * vector;
+            springs[num4].mass1.force += result * vector2;
+            springs[num4].mass2.force -= result * vector2;
+            num = Mathf.Abs(angle);
+            num3 += num;
+        }
+        return num3;
+    }
+
+    protected void ProcessForces(RacingLineInformation info, List<RacingLineOptimization.Spring> springs, List<RacingLineOptimization.Mass> masses, RacingLineOptimization.Technique technique) {
+        using (List<RacingLineOptimization.Mass>.Enumerator enumerator = masses.GetEnumerator()) {
+            while (enumerator.MoveNext()) {
+                RacingLineOptimization.Mass current = enumerator.Current;
+                // Forces are rebuilt from zero each step, and velocity loses 10% each step as
+                // damping.
+                current.force = Vector3.zero;
+                current.velocity *= 0.9f;
+            }
+        }
+        using (List<RacingLineOptimization.Spring>.Enumerator enumerator2 = springs.GetEnumerator()) {
+            while (enumerator2.MoveNext()) {
+                RacingLineOptimization.Spring current2 = enumerator2.Current;
+                Vector3 vector = current2.mass1.position - current2.mass2.position;
+                // Hooke force along the link; the vector is not normalised, so force grows with
+                // length squared.
+                current2.mass1.force += vector * current2.stiffness * (vector.magnitude - current2.restLength);
+                current2.mass2.force -= vector * current2.stiffness * (vector.magnitude - current2.restLength);
+            }
+        }
+        switch (technique) {
+            case RacingLineOptimization.Technique.AsymmetricalAccelerationDeceleration:
+                ApplyAsymmetricalAccelerationDeceleration(info, springs);
+                return;
+            case RacingLineOptimization.Technique.AsymmetricalMinimumCurvatureAroundTightCorners:
+                ApplyAsymmetricalMinimumCurvatureAroundTightCorners(info, springs);
+                return;
+            case RacingLineOptimization.Technique.MinimumCurvature:
+                ApplyMinimumCurvature(info, springs);
+                return;
+            case RacingLineOptimization.Technique.MinimumCurvatureAroundTightCorners:
+                ApplyMinimumCurvatureAroundTightCorners(info, springs);
+                return;
+            case RacingLineOptimization.Technique.ShortestPath:
+                ApplyShortestPath(info, springs);
+                return;
+            case RacingLineOptimization.Technique.SymmetricalAccelerationDeceleration:
+                ApplySymmetricalAccelerationDeceleration(info, springs);
+                return;
+            case RacingLineOptimization.Technique.SymmetricalMinimumCurvatureAroundTightCorners:
+                ApplySymmetricalMinimumCurvatureAroundTightCorners(info, springs);
+                return;
+            default:
+                return;
+        }
+    }
+
+    protected void ProcessPositions(RacingLineInformation info, List<RacingLineOptimization.Mass> masses) {
+        // On an open path the two end masses never move.
+        int num = 1;
+        int num2 = masses.Count - 2;
+        if (info.racingLine.closedPath) {
+            num = 0;
+            num2 = masses.Count - 1;
+        }
+        for (int i = num; i <= num2; i++) {
+            RacingLineOptimization.Mass mass = masses[i];
+            int index = info.nodeTree.FindNearest(mass.position);
+            RacingLineNode racingLineNode = info.nodes[index];
+            Vector3 vector = mass.position - racingLineNode.position;
+            float magnitude = vector.magnitude;
+            float angle = MathHelper.GetAngle(racingLineNode.rotation * Vector3.forward, vector, racingLineNode.rotation * Vector3.up);
+            float num3 = 0.6f * racingLineNode.leftBorderDistance;
+            float num4 = 0.6f * racingLineNode.rightBorderDistance;
+            Vector3 position = mass.position;
+            // Applies the move only while the mass is inside 60% of the border distance on its own
+            // side of the nearest node; a move that ends outside is undone and stops the mass.
+            if (Mathf.Approximately(angle, 0f) || (angle > float.Epsilon && magnitude <= num4) || (angle < -1E-45f && magnitude <= num3)) {
+                mass.position += mass.velocity;
+                vector = mass.position - racingLineNode.position;
+                magnitude = vector.magnitude;
+                angle = MathHelper.GetAngle(racingLineNode.rotation * Vector3.forward, vector, racingLineNode.rotation * Vector3.up);
+            }
+            if (angle > float.Epsilon && magnitude > num4) {
+                mass.position = position;
+                mass.velocity = Vector3.zero;
+            } else if (angle < -1E-45f && magnitude > num3) {
+                mass.position = position;
+                mass.velocity = Vector3.zero;
+            }
+        }
+    }
+
+    protected void ProcessVelocities(List<RacingLineOptimization.Mass> masses) {
+        float num = 0f;
+        using (List<RacingLineOptimization.Mass>.Enumerator enumerator = masses.GetEnumerator()) {
+            while (enumerator.MoveNext()) {
+                RacingLineOptimization.Mass current = enumerator.Current;
+                float magnitude = current.force.magnitude;
+                if (magnitude > num) {
+                    num = magnitude;
+                }
+            }
+        }
+        using (List<RacingLineOptimization.Mass>.Enumerator enumerator2 = masses.GetEnumerator()) {
+            while (enumerator2.MoveNext()) {
+                RacingLineOptimization.Mass current2 = enumerator2.Current;
+                // Scales forces so the strongest mass moves at most 0.1 per step; with every force
+                // zero this divides by zero and gives NaN velocities.
+                float d = -0.1f / (current2.weight * num);
+                current2.velocity += current2.force * d;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Merges the two masses of any spring shorter than a tenth of the track width into mass1, and
+    /// hands the next spring over to it; goes backwards so removals keep lower indices valid.
+    /// </summary>
+    protected void WeldNodes(RacingLineInformation info, List<RacingLineOptimization.Spring> springs, List<RacingLineOptimization.Mass> masses) {
+        int count = springs.Count;
+        for (int i = count - 1; i >= 0; i--) {
+            RacingLineOptimization.Spring spring = springs[i];
+            if (spring.length < info.racingLine.averageTrackWidth / 10f) {
+                spring.mass1.position = 0.5f * (spring.mass1.position + spring.mass2.position);
+                spring.mass1.weight = 0.5f * (spring.mass1.weight + spring.mass2.weight);
+                spring.mass1.force = 0.5f * (spring.mass1.force + spring.mass2.force);
+                spring.mass1.velocity = 0.5f * (spring.mass1.velocity + spring.mass2.velocity);
+                int lastIndex = springs.Count - 1;
+                if (i > 0) {
+                    springs[i - 1].restLength = RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(springs[i - 1].mass1.position, spring.mass1.position);
+                } else if (info.racingLine.closedPath) {
+                    springs[lastIndex].restLength = RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(springs[lastIndex].mass1.position, spring.mass1.position);
+                }
+                if (i < lastIndex) {
+                    springs[i + 1].mass1 = spring.mass1;
+                    springs[i + 1].restLength = RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(spring.mass1.position, springs[i + 1].mass2.position);
+                } else if (info.racingLine.closedPath) {
+                    springs[0].mass1 = spring.mass1;
+                    springs[0].restLength = RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(spring.mass1.position, springs[0].mass2.position);
+                }
+                masses.Remove(spring.mass2);
+                springs.RemoveAt(i);
+            }
+        }
+    }
+}

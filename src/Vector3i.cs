@@ -1,0 +1,15 @@
+using MELDENEX;
+using System;
+
+namespace MELDENEX {
+
+    /// <summary>
+    /// Serializable integer triple; as a class it is passed by reference, not copied like a struct.
+    /// </summary>
+    [Serializable]
+    public class Vector3i {
+        public int x;
+        public int y;
+        public int z;
+    }
+}

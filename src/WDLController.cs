@@ -1,0 +1,536 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.UI;
+using System.Threading;
+using System.Threading.Tasks;
+using Parse;
+using Soomla.Profile;
+using MELDENEX.UI;
+
+namespace MELDENEX
+{
+    /// <summary>
+    /// Holds one contiguous window of players ordered from highest score at index 0 to lowest, with
+    /// the current user at m_playerIndex. Loads may finish on worker threads, so every access to
+    /// m_players goes through m_mutex.
+    /// </summary>
+    public class WDLController : MultithreadedBehaviour, IEnumerable, IDatasource // This controller handles the display, loading of worldwide, friends worldwide, and the user's own ranking.
+    {
+        /// <summary>
+        /// Bundles the three loaders of one leaderboard, so switching between world and friends
+        /// only swaps which set the scroll handler calls.
+        /// </summary>
+        private class LoadingMethods
+        {
+            public readonly Func<CancellationToken, Task> m_initial;
+            public readonly Func<CancellationToken, Task> m_previous;
+            public readonly Func<CancellationToken, Task> m_next;
+
+            public LoadingMethods(Func<CancellationToken, Task> initial, Func<CancellationToken, Task> previous, Func<CancellationToken, Task> next)
+            {
+                m_initial = initial;
+                m_previous = previous;
+                m_next = next;
+            }
+        }
+
+        public GameObject m_spinner;
+        public ScrollRect m_scroll; // The ScrollRect that will contain our views.
+        public float m_distanceToLoad;
+
+        public int playerRanking { get; set; }
+
+        bool m_invite = false;
+        bool m_loadFriends = false;
+
+        /// <summary>
+        /// Set after a page load starts and cleared only once the content edge lines up with the
+        /// view edge again, so one scroll gesture starts at most one load.
+        /// </summary>
+        bool m_hasLoaded = false;
+
+        private readonly object m_mutex = new object();
+
+        private readonly List<User> m_players = new List<User>();
+        /// <summary>
+        /// Position of the current user in m_players. Previous-page queries skip this many
+        /// better-scored players, and next-page queries skip Count - m_playerIndex - 1 worse-scored
+        /// ones.
+        /// </summary>
+        private int m_playerIndex;
+
+        private readonly List<string> m_fbFriendsId = new List<string>();
+        private int m_playerScore;
+        private CancellationTokenSource m_taskCancel;
+        private Task m_task;
+
+        /// <summary>
+        /// A load counts as running until its task completes, faulted and cancelled tasks included,
+        /// so a failed load does not block the next one.
+        /// </summary>
+        private bool loading { get { return (m_task != null) && !m_task.IsCompleted; } }
+
+        private LoadingMethods m_world;
+        private LoadingMethods m_friends;
+        private LoadingMethods m_methods;
+
+        private void Awake()
+        {
+            ProfileEvents.OnLoginFinished += FBLoginFinished;
+            ProfileEvents.OnGetContactsFinished += FBGotFriends;
+
+            m_world = new LoadingMethods(LoadWorld, LoadWorldPrevious, LoadWorldNext);
+            m_friends = new LoadingMethods(LoadFriends, LoadFriendsPrevious, LoadFriendsNext);
+            m_methods = m_world;
+        }
+
+        private void OnDestroy()
+        {
+            ProfileEvents.OnLoginFinished -= FBLoginFinished;
+            ProfileEvents.OnGetContactsFinished -= FBGotFriends;
+        }
+
+        private void Start()
+        {
+            m_spinner.SetActive(true);
+            // Snapshot of the score at start. Every query splits players around this value, so a
+            // score change during the session does not move the split.
+            m_playerScore = User.CurrentUser.WDLScore.Value;
+
+            m_taskCancel = new CancellationTokenSource();
+            SwitchTo(m_world);
+
+            // This initiates Facebook friends loading.
+            if (SoomlaProfile.IsLoggedIn(Provider.FACEBOOK))
+                SoomlaProfile.GetContacts(Provider.FACEBOOK, reset: true, payload: string.Empty);
+        }
+
+        public void SwitchToWorld()
+        {
+            Clear();
+            SwitchTo(m_world);
+        }
+
+        public void SwitchToFriends()
+        {
+            Clear();
+            if (SoomlaProfile.IsLoggedIn(Provider.FACEBOOK))
+                SwitchTo(m_friends);
+            else
+            {
+                // Friends load later, once login and then the full contact list have finished.
+                m_loadFriends = true;
+                SoomlaProfile.Login(Provider.FACEBOOK);
+            }
+        }
+
+        private void SwitchTo(LoadingMethods methods)
+        {
+            m_scroll.gameObject.SetActive(false);
+            m_spinner.SetActive(true);
+
+            m_methods = methods;
+
+            // The current user is seeded as the only entry. The initial loaders insert better
+            // players before it and append worse players after it.
+            lock (m_mutex)
+            {
+                m_players.Add(User.CurrentUser);
+                m_playerIndex = 0;
+            }
+
+            // This initiates loading for either world or the friends scene.
+            m_task = m_methods.m_initial(m_taskCancel.Token);
+        }
+
+        private void Clear()
+        {
+            // Cancelling first means a late world or friends result is dropped by its token check
+            // instead of landing in the freshly cleared list.
+            m_taskCancel.Cancel();
+            m_taskCancel = new CancellationTokenSource();
+
+            m_spinner.SetActive(false);
+
+            lock (m_mutex)
+                m_players.Clear();
+        }
+
+        public void Scroll(Vector2 v)
+        {
+            Vector3[] corners = new Vector3[4];
+            ((RectTransform) m_scroll.transform).GetWorldCorners(corners);
+
+            float top, bottom, viewHeight, topCurrent, bottomCurrent, currentHeight;
+
+            // Min and max over the four world corners give the vertical extent, whatever the
+            // corner order.
+            top = MathfX.Min(corners).y;
+            bottom = MathfX.Max(corners).y;
+            viewHeight = bottom - top;
+
+            m_scroll.content.GetWorldCorners(corners);
+            bottomCurrent = MathfX.Min(corners).y;
+            topCurrent = MathfX.Max(corners).y;
+
+            currentHeight = topCurrent - bottomCurrent;
+
+            if (m_hasLoaded) // Prevents loading multiple pages of players in one scroll.
+            {
+                // Re-arms loading only when the content edge comes back within one world unit of
+                // the view edge.
+                if ((bottomCurrent < top && Mathf.Abs(bottom - topCurrent) < 1f) ||
+                    (topCurrent > bottom && Mathf.Abs(top - bottomCurrent) < 1f)) // 1 is the leeway preventing more than one page load per scroll.
+                    m_hasLoaded = false;
+
+                return;
+            }
+
+            // Both directions can be true for short content. The second assignment then replaces
+            // m_task, so only the next-page load is tracked as running.
+            bool loadAbove = !loading && ((bottom - topCurrent) > m_distanceToLoad);
+            bool loadBelow = !loading && ((bottomCurrent - top) > m_distanceToLoad);
+
+            if (loadAbove) // We've scrolled up and are too low, let's get those lower players.
+            {
+                m_spinner.SetActive(true);
+                m_task = m_methods.m_previous(m_taskCancel.Token);
+            }
+
+            if (loadBelow) // We've scrolled down and are too high, let's get those higher players.
+            {
+                m_spinner.SetActive(true);
+                m_task = m_methods.m_next(m_taskCancel.Token);
+            }
+
+            m_hasLoaded = loadAbove || loadBelow; // This will become true when we're loading but will be reset when we're at the bottom or when we're at the top and it wants to load more pages.
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            // The enumerator is taken under the lock, but iterating it later is not locked.
+            // Changing the list meanwhile makes List<T>'s enumerator throw.
+            IEnumerator e;
+            lock (m_mutex)
+                e = m_players.GetEnumerator();
+
+            return e;
+        }
+
+        public int Count
+        {
+            get
+            {
+                int c;
+                lock (m_mutex)
+                    c = m_players.Count;
+                
+                return c;
+            }
+        }
+
+        private static int IECount(IEnumerable ie)
+        {
+            int c = 0;
+            foreach (object o in ie)
+                ++c;
+
+            return c;
+        }
+
+        /// <summary>
+        /// The first query excludes the current user because it is already seeded in the list and
+        /// ties use &gt;=. Each side fetches up to 5 players.
+        /// </summary>
+        private Task LoadWorld(CancellationToken cancellationToken)
+        {
+            Debug.Log("WDLController::LoadWorld() enter");
+
+            return Task.WhenAll(
+                ParseUser.Query
+                .WhereExists("score")
+                .WhereNotEqualTo("objectId", User.CurrentUser.ObjectId)
+                .WhereGreaterThanOrEqualTo("score", m_playerScore)
+                .OrderBy("score")
+                .Limit(5)
+                .FindAsync(cancellationToken)
+                .ContinueWith(task =>
+                    {
+                        Debug.Log("WDLController::LoadWorld() prev");
+
+                        lock (m_mutex)
+                            m_players.InsertRange(0, task.Result.Cast<User>());
+
+                        RunInMainThread(() => Debug.Log("WDLController::LoadWorld() prev end"));
+                    }),
+                ParseUser.Query
+                .WhereExists("score")
+                .WhereLessThan("score", m_playerScore)
+                .OrderByDescending("score")
+                .Limit(5)
+                .FindAsync(cancellationToken)
+                .ContinueWith(task =>
+                    {
+                        Debug.Log("WDLController::LoadWorld() next");
+
+                        lock (m_mutex)
+                            m_players.AddRange(task.Result.Cast<User>());
+
+                        RunInMainThread(() => Debug.Log("WDLController::LoadWorld() next end"));
+                    })
+            ).ContinueWith(task =>
+                {
+                    RunInMainThread(() =>
+                        {
+                            Debug.Log("WDLController::LoadWorld() final");
+
+                            m_scroll.gameObject.SetActive(true);
+                            m_spinner.SetActive(false);
+                        });
+
+                    // A partial result could leave the list without its split point, so the list
+                    // is emptied on any fault or cancel.
+                    if (task.IsFaulted || task.IsCanceled)
+                    {
+                        lock (m_mutex)
+                            m_players.Clear();
+                    }
+
+                    // A cancelled load stops here, before it can overwrite m_playerIndex or
+                    // rankings for a list a newer load now owns.
+                    cancellationToken.ThrowIfCancellationRequested();
+
+                    if (task.IsFaulted)
+                    {
+                        RunInMainThread(() => Debug.LogException(task.Exception.InnerExceptions[0]));
+                    }
+                    else
+                    {
+                        lock (m_mutex)
+                        {
+                            // Rankings count out from the player's own rank. For example, with
+                            // playerRanking 41 and the user at index 3, index 0 gets 38 and index
+                            // 5 gets 43.
+                            m_playerIndex = m_players.FindIndex(u => u.HasSameId(User.CurrentUser));
+
+                            for (int i = 0; i < m_players.Count; i++)
+                                m_players[i].ranking = playerRanking - (m_playerIndex - i);
+                        }
+                    }
+
+                    RunInMainThread(() => Debug.Log("WDLController::LoadWorld() final end"));
+                });
+        }
+
+        private Task LoadWorldPrevious(CancellationToken cancellationToken)
+        {
+            Debug.Log("WDLController::LoadWorldPrevious() enter");
+
+            // This query has no objectId exclusion, so the current user and the tied or nearest
+            // players already shown are among the rows skipped by m_playerIndex.
+            return ParseUser.Query
+                .WhereExists("score")
+                .WhereGreaterThanOrEqualTo("score", m_playerScore)
+                .OrderBy("score")
+                .Skip(m_playerIndex)
+                .Limit(10)
+                .FindAsync(cancellationToken)
+                .ContinueWith(task => RunInMainThread(() =>
+                    {
+                        m_spinner.SetActive(false);
+
+                        if (task.IsFaulted)
+                            Debug.LogException(task.Exception.InnerExceptions[0]);
+                        else
+                        {
+                            Debug.Log("WDLController::LoadWorldPrevious() " + IECount(task.Result));
+
+                            lock (m_mutex)
+                                m_players.InsertRange(0, task.Result.Cast<User>());
+
+                            Debug.Log("WDLController::LoadWorldPrevious() end");
+                        }
+                    })
+                );
+        }
+
+        private Task LoadWorldNext(CancellationToken cancellationToken)
+        {
+            Debug.Log("WDLController::LoadWorldNext() enter");
+
+            return ParseUser.Query
+                .WhereExists("score")
+                .WhereLessThan("score", m_playerScore)
+                .OrderByDescending("score")
+                .Skip(m_players.Count - m_playerIndex - 1)
+                .Limit(10)
+                .FindAsync(cancellationToken)
+                .ContinueWith(task => RunInMainThread(() =>
+                    {
+                        m_spinner.SetActive(false);
+
+                        if (task.IsFaulted)
+                            Debug.LogException(task.Exception.InnerExceptions[0]);
+                        else
+                        {
+                            Debug.Log("WDLController::LoadWorldNext() " + IECount(task.Result));
+
+                            lock (m_mutex)
+                                m_players.AddRange(task.Result.Cast<User>());
+
+                            Debug.Log("WDLController::LoadWorldNext() end");
+                        }
+                    })
+                );
+        }
+
+        private Task LoadFriends(CancellationToken cancellationToken)
+        {
+            // The friends list never recalculates rankings. Only the current user gets a rank,
+            // taken from the global count.
+            User.CurrentUser.ranking = playerRanking;
+
+            return Task
+                .WhenAll(
+                    ParseUser.Query
+                    .WhereContainedIn("fbId", m_fbFriendsId)
+                    .WhereExists("score")
+                    .WhereNotEqualTo("objectId", User.CurrentUser.ObjectId)
+                    .WhereGreaterThanOrEqualTo("score", m_playerScore)
+                    .OrderBy("score")
+                    .Limit(5)
+                    .FindAsync(cancellationToken)
+                    .ContinueWith(task =>
+                        {
+                            lock (m_mutex)
+                                m_players.InsertRange(0, task.Result.Cast<User>());
+                        }),
+                    ParseUser.Query
+                    .WhereContainedIn("fbId", m_fbFriendsId)
+                    .WhereExists("score")
+                    .WhereLessThan("score", m_playerScore)
+                    .OrderByDescending("score")
+                    .Limit(5)
+                    .FindAsync(cancellationToken)
+                    .ContinueWith(task =>
+                        {
+                            lock (m_mutex)
+                                m_players.AddRange(task.Result.Cast<User>());
+                        })
+                )
+                .ContinueWith(task =>
+                    {
+                        RunInMainThread(() =>
+                            {
+                                m_scroll.gameObject.SetActive(true);
+                                m_spinner.SetActive(false);
+                            });
+
+                        // Unlike LoadWorld, a fault here keeps whatever partial results were
+                        // inserted, and nothing sets rankings for friends.
+                        cancellationToken.ThrowIfCancellationRequested();
+
+                        if (task.IsFaulted)
+                            Debug.LogException(task.Exception.InnerExceptions[0]);
+                    });
+        }
+
+        private Task LoadFriendsPrevious(CancellationToken cancellationToken)
+        {
+            return ParseUser.Query
+                .WhereContainedIn("fbId", m_fbFriendsId)
+                .WhereExists("score")
+                .WhereGreaterThanOrEqualTo("score", m_playerScore)
+                .OrderBy("score")
+                .Skip(m_playerIndex)
+                .Limit(10)
+                .FindAsync(cancellationToken)
+                .ContinueWith(task => RunInMainThread(() =>
+                    {
+                        m_spinner.SetActive(false);
+
+                        if (task.IsFaulted)
+                            Debug.LogException(task.Exception.InnerExceptions[0]);
+                        else
+                            lock (m_mutex)
+                                m_players.InsertRange(0, task.Result.Cast<User>());
+                    })
+                );
+        }
+
+        private Task LoadFriendsNext(CancellationToken cancellationToken)
+        {
+            return ParseUser.Query
+                .WhereContainedIn("fbId", m_fbFriendsId)
+                .WhereExists("score")
+                .WhereLessThan("score", m_playerScore)
+                .OrderByDescending("score")
+                .Skip(m_players.Count - m_playerIndex - 1)
+                .Limit(10)
+                .FindAsync(cancellationToken)
+                .ContinueWith(task => RunInMainThread(() =>
+                    {
+                        m_spinner.SetActive(false);
+
+                        if (task.IsFaulted)
+                            Debug.LogException(task.Exception.InnerExceptions[0]);
+                        else
+                            lock (m_mutex)
+                                m_players.AddRange(task.Result.Cast<User>());
+                    })
+                );
+        }
+
+        public void InviteFriends()
+        {
+            if (SoomlaProfile.IsLoggedIn(Provider.FACEBOOK))
+                DoInviteFriends();
+            else
+            {
+                m_invite = true;
+                SoomlaProfile.Login(Provider.FACEBOOK);
+            }
+        }
+
+        private void DoInviteFriends()
+        {
+            // Cleared first so that a later login, for example the one started by SwitchToFriends,
+            // does not send the invite again.
+            m_invite = false;
+
+            SoomlaProfile.Invite(Provider.FACEBOOK,
+                                 "Come wreck some cars on Extreme Gear, it's frigging awesome.",
+                                 null,
+                                 string.Empty);
+        }
+
+        private void FBLoginFinished(UserProfile user, bool autologin, string payload)
+        {
+            if (m_loadFriends)
+                m_spinner.SetActive(true);
+
+            // Contacts are refetched on every login, with reset starting from the first page.
+            SoomlaProfile.GetContacts(Provider.FACEBOOK, reset: true, payload: string.Empty);
+
+            if (m_invite)
+                DoInviteFriends();
+        }
+
+        private void FBGotFriends(Provider provider, SocialPageData<UserProfile> profiles, string payload)
+        {
+            // Pages accumulate across calls. Each login resets paging but does not clear this
+            // list, so ids can appear more than once.
+            m_fbFriendsId.AddRange(profiles.PageData.ConvertAll(p => p.ProfileId));
+                                
+            // Contact pages are fetched one after another. The friends board is built only after
+            // the last page, so queries use the full id list.
+            if (profiles.HasMore)
+                SoomlaProfile.GetContacts(Provider.FACEBOOK, reset: false, payload: string.Empty);
+            else if (m_loadFriends)
+                SwitchTo(m_friends);
+        }
+    }
+}
