@@ -82,7 +82,7 @@ namespace MELDENEX
 			yield break ;
 		}
 		
-		public static IEnumerator CallLater(MonoBehaviour source, float delay, Action callback)
+		public static IEnumerator CallLater(this MonoBehaviour source, float delay, Action callback)
 		{
 			yield return new WaitForSeconds(delay) ;
 			callback.Invoke() ;

@@ -25,6 +25,14 @@ namespace MELDENEX {
 			__Max = AllCars,
 		}
 
+		/// <summary>
+		/// Values of Camera: indices into the camera configurations (chase cam, hood cam).
+		/// </summary>
+		public static class CameraType {
+			public const int Pursuit = 0;
+			public const int Front = 2;
+		}
+
 		public static bool IsInputTypeSet { get { return PlayerPrefs.HasKey("InputType"); } }
 
 		public static int InputType {

@@ -80,7 +80,7 @@ namespace MELDENEX
 
 			m_particlesText.text = Options.CrashParticles.GetDescription().ToUpper();
 			m_particlesDown.interactable = Options.CrashParticles > Options.CarScope.SelfOnly;
-			m_particlesUp.interactable = Options.CrashParticles < Options.CarScope.All;
+			m_particlesUp.interactable = Options.CrashParticles < Options.CarScope.AllCars;
 
 			SetDamage(Options.HUDDamage);
 			SetScore(Options.HUDScore);
@@ -198,7 +198,7 @@ namespace MELDENEX
 			++Options.CrashParticles;
 			m_particlesText.text = Options.CrashParticles.GetDescription().ToUpper();
 			m_particlesDown.interactable = true;
-			m_particlesUp.interactable = Options.CrashParticles < Options.CarScope.All;
+			m_particlesUp.interactable = Options.CrashParticles < Options.CarScope.AllCars;
 		}
 
 		public void ToggleDamage()

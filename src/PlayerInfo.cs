@@ -14,7 +14,7 @@ namespace MELDENEX
 		public int m_spectating;
 		public int m_score;
 		public int m_WDLScore;
-		public System.Guid m_aiPlayer = System.Guid.Empty;
+		public Guid m_aiPlayer = Guid.Empty;
 
 		public PlayerInfo(int id) { m_Id = id; }
 

@@ -15,7 +15,7 @@ namespace MELDENEX
 		public int m_id;
 		public bool m_ready;
 		public Type m_type = Type.Empty;
-		public System.Guid m_aiPlayer = System.Guid.Empty;
+		public Guid m_aiPlayer = Guid.Empty;
 		public User m_user;
 
 		/// <summary>

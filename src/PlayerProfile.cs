@@ -474,7 +474,7 @@ namespace MELDENEX
 
                         var result = task.Result;
                         if (result.ContainsKey ("code")) {
-                            throw new ParseException ((ParseException.ErrorCode)Convert.ToInt32 (result ["code"]), (string)result ["message"], null);
+                            throw new ParseException ((Parse.ParseException.ErrorCode)Convert.ToInt32 (result ["code"]), (string)result ["message"], null);
                         }
                         return Task.FromResult (task.Result);
                     }

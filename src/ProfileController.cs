@@ -191,7 +191,7 @@ namespace MELDENEX
 
                     if (e is ParseException)
                     {
-                        parseExceptionCode = ((Parse.ParseException)e).Code;
+                        parseExceptionCode = ((ParseException)e).Code;
                     }
                     else if (e is Parse.ParseException)
                     {

@@ -130,7 +130,7 @@ namespace MELDENEX
 		{
 			foreach( var list in lists )
 			{
-				foreach( var p in list )
+				foreach( IPurchasable p in list )
 				{
 					if( !QualifyAsVirtualGood( p ) )
 					{
@@ -175,7 +175,7 @@ namespace MELDENEX
 				// Check with currency packs
 				foreach( var cp in m_currencyPacks )
 				{
-					foreach( var c in cp )
+					foreach( CurrencyPack c in cp )
 					{
 						var price = System.Array.Find( c.m_prices, p => p.m_type == Price.Type.RealMoney && p.productId == item.ProductId );
 						if( price != null )
@@ -188,7 +188,7 @@ namespace MELDENEX
 				// And other goods
 				foreach( var purchasableList in m_goods )
 				{
-					foreach( var p in purchasableList )
+					foreach( IPurchasable p in purchasableList )
 					{
 						// Upgrades are searched only when prices is null. An empty prices array
 						// ends the search.
@@ -231,7 +231,7 @@ namespace MELDENEX
 			goods.Add( AsVirtualGood( s_noAds, s_noAds.lifetime ) );
 			foreach( var purchasableList in m_goods )
 			{
-				foreach( var purchasable in purchasableList )
+				foreach( IPurchasable purchasable in purchasableList )
 				{
 					if( QualifyAsVirtualGood( purchasable ) )
 					{
@@ -271,7 +271,7 @@ namespace MELDENEX
 			foreach( var purchasableList in m_currencyPacks )
 			{
 				// Every pack is converted. Packs skip the qualifying check that goods go through.
-				foreach( var purchasable in purchasableList )
+				foreach( CurrencyPack purchasable in purchasableList )
 				{
 					pack.Add( AsVirtualCurrencyPack( purchasable ) );
 				}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+using System;
+
+namespace MELDENEX {
+    [AttributeUsage(AttributeTargets.Field)]
+    public class CarModelAttribute : PropertyAttribute {
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for Soomla's SoomlaUtils: logging through the engine's Debug.
+using UnityEngine;
+
+namespace Soomla
+{
+	public static class SoomlaUtils
+	{
+		public static void LogDebug(string tag, string message)
+		{
+			Debug.Log(tag + " " + message);
+		}
+
+		public static void LogError(string tag, string message)
+		{
+			Debug.LogError(tag + " " + message);
+		}
+	}
+}

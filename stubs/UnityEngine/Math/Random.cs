@@ -1,0 +1,52 @@
+// Stand-in for the Unity engine (UnityEngine.Random): one seeded System.Random, so runs are repeatable.
+using System;
+
+namespace UnityEngine
+{
+	public static partial class Random
+	{
+		static int s_seed;
+		static System.Random s_random = new System.Random(0);
+
+		static Random() { EngineHost.Resetting += ResetState; }
+		internal static void ResetState() { seed = 0; }
+
+		public static int seed { get { return s_seed; } set { s_seed = value; s_random = new System.Random(value); } }
+		public static float value { get { return (float)s_random.NextDouble(); } }
+
+		public static float Range(float min, float max) { return min + (max - min) * value; }
+		// max is exclusive; with max < min the result lies in (max, min].
+		public static int Range(int min, int max)
+		{
+			if (min == max)
+				return min;
+			return min < max ? s_random.Next(min, max) : min - s_random.Next(0, min - max);
+		}
+		public static Vector2 insideUnitCircle
+		{
+			get
+			{
+				float angle = value * 2f * Mathf.PI, r = Mathf.Sqrt(value);
+				return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
+			}
+		}
+		public static Vector3 onUnitSphere
+		{
+			get
+			{
+				float z = Range(-1f, 1f), angle = value * 2f * Mathf.PI, r = Mathf.Sqrt(1f - z * z);
+				return new Vector3(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r, z);
+			}
+		}
+		public static Vector3 insideUnitSphere { get { return onUnitSphere * (float)Math.Cbrt(value); } }
+		public static Quaternion rotation
+		{
+			get
+			{
+				// Uniform rotation (Shoemake).
+				float u = value, a = value * 2f * Mathf.PI, b = value * 2f * Mathf.PI, s = Mathf.Sqrt(1f - u), t = Mathf.Sqrt(u);
+				return new Quaternion(s * Mathf.Sin(a), s * Mathf.Cos(a), t * Mathf.Sin(b), t * Mathf.Cos(b));
+			}
+		}
+	}
+}
