@@ -32,7 +32,7 @@ public class ModifiedValue
 
 /// <summary>
 /// No forces: each FixedUpdate sets the rigidbody's velocity along the car's forward from the motor and brakes,
-/// bounded by maxSpeed, and its yaw rate from the steering (a bicycle of the car's wheelbase). The motor,
+/// bounded by maxSpeed, and its yaw rate from the steering (a bicycle of the car's wheelbase, within the sideways grip). The motor,
 /// brake-balance, friction and anti-roll settings are kept but not simulated.
 /// </summary>
 public class CarControl : MonoBehaviour
@@ -92,9 +92,12 @@ public class CarControl : MonoBehaviour
 		if (Mathf.Abs(speed) > top)
 			speed = Mathf.MoveTowards(speed, Mathf.Sign(speed) * top, BrakeDeceleration * dt);
 
+		// The turn is bounded by what the tyres hold sideways: a yaw rate of at most grip / speed.
+		float grip = SidewaysDeceleration * (frontSidewaysGrip + rearSidewaysGrip) * 0.5f * traction;
+		float yawLimit = grip / Mathf.Max(1f, Mathf.Abs(speed));
 		m_steerAngle = Mathf.Clamp(steerInput, -1f, 1f) * steerMax / (1f + autoSteerLevel * Mathf.Abs(speed) / Mathf.Max(1f, maxSpeed.value));
-		body.angularVelocity = up * (speed * Mathf.Tan(m_steerAngle * Mathf.Deg2Rad) / Wheelbase());
-		sideways = Vector3.MoveTowards(sideways, Vector3.zero, SidewaysDeceleration * (frontSidewaysGrip + rearSidewaysGrip) * 0.5f * traction * dt);
+		body.angularVelocity = up * Mathf.Clamp(speed * Mathf.Tan(m_steerAngle * Mathf.Deg2Rad) / Wheelbase(), -yawLimit, yawLimit);
+		sideways = Vector3.MoveTowards(sideways, Vector3.zero, grip * dt);
 		body.velocity = forward * speed + sideways + vertical;
 		m_speed = speed;
 	}

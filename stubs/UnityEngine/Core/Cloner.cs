@@ -75,7 +75,7 @@ namespace UnityEngine
 				var list = new List<FieldInfo>();
 				for (var t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!f.IsNotSerialized && (IsEngine(t) || !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))))
+						if (!f.IsDefined(typeof(NonSerializedAttribute), false) && (IsEngine(t) || !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))))
 							list.Add(f);
 				return s_fields[type] = list.ToArray();
 			}

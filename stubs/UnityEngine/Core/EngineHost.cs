@@ -30,6 +30,7 @@ namespace UnityEngine
 			for (int i = 0; i < frames; i++)
 			{
 				Time.Advance();
+				Input.BeginFrame();
 				Scene.FlushDeferred();
 				Scene.RunStarts();
 				while (Time.NextFixedStep())

@@ -172,9 +172,10 @@ namespace UnityEngine
 				return false;
 			try
 			{
+				var ps = m.GetParameters();
 				object[] args = null;
-				if (m.GetParameters().Length == 1)
-					args = new[] { arg ?? (m.GetParameters()[0].ParameterType.IsValueType ? Activator.CreateInstance(m.GetParameters()[0].ParameterType) : null) };
+				if (ps.Length == 1)
+					args = new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
 				var result = m.Invoke(target, BindingFlags.DoNotWrapExceptions, null, args, null);
 				if (result is IEnumerator routine && target is MonoBehaviour mb)
 					Coroutine.Start(mb, routine, null);
@@ -324,11 +325,19 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			s_pendingLevel = null;
-			foreach (var go in GameObjects())
-				if (go.transform.parent == null)
-					DestroyNow(go);
-			foreach (var o in Others())
-				DestroyNow(o);
+			// OnDestroy may make new objects (a singleton asked for again): a few passes, then the rest just go.
+			for (int pass = 0; pass < 3 && s_gameObjects.Exists(go => !go.m_destroyed); pass++)
+			{
+				foreach (var go in GameObjects())
+					if (go.transform.parent == null)
+						DestroyNow(go);
+				foreach (var o in Others())
+					DestroyNow(o);
+			}
+			foreach (var go in s_gameObjects)
+				go.m_destroyed = true;
+			foreach (var c in s_components)
+				c.m_destroyed = true;
 			s_gameObjects.Clear();
 			s_components.Clear();
 			s_others.Clear();

@@ -10,7 +10,7 @@ namespace UnityEngine.Events
 
 	// One scene-made listener: a method of the target found by name, taking no argument or the event's argument.
 	[Serializable]
-	public partial class PersistentCall
+	internal partial class PersistentCall
 	{
 		public Object m_Target;
 		public string m_MethodName;
