@@ -30,9 +30,8 @@ namespace MELDENEX
 
 			throttle = Mathf.Max(throttleMobile, throttleAxis);
 			brake = Mathf.Max(brakeMobile, brakeAxis);
-			// Steering inputs are added, then clamped to 0 to 1, so any combined negative steer
-			// becomes 0.
-			steer = Mathf.Clamp01(steerMobile + steerAxis);
+			// Steering inputs are added, then clamped to -1 to 1.
+			steer = Mathf.Clamp(steerMobile + steerAxis, -1f, 1f);
 		}
 	}
 }

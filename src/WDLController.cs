@@ -262,7 +262,7 @@ namespace MELDENEX
                         Debug.Log("WDLController::LoadWorld() prev");
 
                         lock (m_mutex)
-                            m_players.InsertRange(0, task.Result.Cast<User>());
+                            m_players.InsertRange(0, task.Result.Cast<User>().Reverse());
 
                         RunInMainThread(() => Debug.Log("WDLController::LoadWorld() prev end"));
                     }),
@@ -406,7 +406,7 @@ namespace MELDENEX
                     .ContinueWith(task =>
                         {
                             lock (m_mutex)
-                                m_players.InsertRange(0, task.Result.Cast<User>());
+                                m_players.InsertRange(0, task.Result.Cast<User>().Reverse());
                         }),
                     ParseUser.Query
                     .WhereContainedIn("fbId", m_fbFriendsId)

@@ -55,7 +55,8 @@ public class Ads
 		return m_videoLoaded;
 	}
 
-	// Watched to the end, then closed: VideoButton rewards its opener before the close forgets it.
+	// Watched to the end, then closed: VideoButton rewards its opener before the close forgets it. The service then
+	// fetches the next video by itself (the game loads one only at the button's Start).
 	public void ShowVideo()
 	{
 		if (!m_videoLoaded)
@@ -65,5 +66,6 @@ public class Ads
 			OnVideoFullyWatched();
 		if (OnVideoClosed != null)
 			OnVideoClosed();
+		LoadVideo();
 	}
 }

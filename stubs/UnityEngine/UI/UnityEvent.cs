@@ -15,20 +15,29 @@ namespace UnityEngine.Events
 		public Object m_Target;
 		public string m_MethodName;
 
-		internal static MethodInfo Find(Type type, string name, int argCount)
+		// Among overloads, the one whose parameter has the argument's type, else the first that takes it
+		// (ChangePattern(int) for an int event, ChangePattern(object) for an object one).
+		internal static MethodInfo Find(Type type, string name, int argCount, object arg = null)
 		{
+			MethodInfo taker = null;
 			for (Type t = type; t != null; t = t.BaseType)
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					if (m.Name == name && m.GetParameters().Length == argCount)
-						return m;
-			return argCount > 0 ? Find(type, name, 0) : null;
+					{
+						Type p = argCount > 0 ? m.GetParameters()[0].ParameterType : null;
+						if (arg == null || p == arg.GetType())
+							return m;
+						if (taker == null && p.IsInstanceOfType(arg))
+							taker = m;
+					}
+			return taker ?? (argCount > 0 ? Find(type, name, 0) : null);
 		}
 
 		internal void Invoke(object[] args)
 		{
 			if (m_Target == null)
 				return;
-			MethodInfo m = Find(m_Target.GetType(), m_MethodName, args.Length);
+			MethodInfo m = Find(m_Target.GetType(), m_MethodName, args.Length, args.Length > 0 ? args[0] : null);
 			if (m == null)
 				throw new MissingMethodException(m_Target.GetType().Name, m_MethodName);
 			m.Invoke(m_Target, BindingFlags.DoNotWrapExceptions, null, m.GetParameters().Length == 0 ? null : args, null);

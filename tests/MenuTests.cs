@@ -1,0 +1,552 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using MELDENEX;
+using Parse;
+using Soomla;
+using Soomla.Store;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+using UnityEngine.SocialPlatforms;
+using UnityEngine.UI;
+using Xunit;
+using Guid = MELDENEX.Guid;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+	/// <summary>
+	/// Main menu jobs: top bar, startup popups, back key and loading screen, leaderboard, tutorial,
+	/// first-run defaults and menu music.
+	/// </summary>
+	public class MenuTests : EngineTest
+	{
+		const int MenuLevel = 2;
+		readonly List<string> m_errors = new List<string>();
+		GenericPurchasable m_moreGas;
+
+		public MenuTests()
+		{
+			// KeyValueStorageCache keeps what it has read for the whole process; a new test is a new install.
+			((Dictionary<string, string>)typeof(KeyValueStorageCache).GetField("s_cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			EngineHost.Logged += Logged;
+		}
+
+		public override void Dispose()
+		{
+			EngineHost.Logged -= Logged;
+			base.Dispose();
+			Assert.Empty(m_errors);
+		}
+
+		void Logged(string kind, string text)
+		{
+			if (kind == "Error" || kind == "Exception")
+				m_errors.Add(text);
+		}
+
+		[Fact]
+		public void TopBar_ShowsPlayerState_AndFollowsChanges()
+		{
+			StartGame();
+			TopBarController bar = null;
+			Visit(() =>
+			{
+				bar = new GameObject("TopBar").AddComponent<TopBarController>();
+				bar.m_gasSeparator = (RectTransform)EngineHost.Prefab(new GameObject("Separator", typeof(Image))).transform;
+				Fill(bar);
+				bar.m_experience.fillRect = new GameObject("Fill", typeof(Image)).GetComponent<RectTransform>();
+				new GameObject("Bar", typeof(Image), typeof(LayoutElement)).transform.SetParent(bar.m_gas.transform);
+				bar.m_gasWidthPerUnit = 20;
+				bar.m_moreGas = m_moreGas;
+			});
+			var gasBar = bar.m_gas.GetComponentInChildren<LayoutElement>();
+
+			Assert.Equal("1000", bar.m_credits.text);
+			Assert.Equal("0", bar.m_gold.text);
+			Assert.Equal("LVL 1", bar.m_level.text);
+			Assert.Equal(100, bar.m_experience.maxValue);
+			Assert.Equal(5, bar.m_gas.value);
+			Assert.Equal(100, gasBar.minWidth);
+			Assert.Equal(4, gasBar.transform.childCount);
+			Assert.Equal(bar.m_gasFullColor, gasBar.GetComponent<Image>().color);
+			Assert.False(bar.m_xpBonus.gameObject.activeSelf);
+
+			StoreInventory.GiveItem("credits", 250);
+			PlayerLeveling.AwardExperience(30);
+			StoreInventory.TakeItem("gas", 4);
+			Assert.Equal("1250", bar.m_credits.text);
+			Assert.Equal(30, bar.m_experience.value);
+			Assert.Equal(1, bar.m_gas.value);
+			Assert.Equal(bar.m_gasEmptyColor, gasBar.transform.GetChild(1).GetComponent<Image>().color);
+
+			PlayerLeveling.AwardExperience(80);
+			Assert.Equal("LVL 2", bar.m_level.text);
+			Assert.Equal(105, bar.m_experience.maxValue);
+			Assert.Equal(0, bar.m_experience.value);
+		}
+
+		[Fact]
+		public void StartupPopups_ShowOneByPriority_EachUntilItsCooldown()
+		{
+			StartGame();
+			Visit(BuildPopups);
+			// First run: the daily reward wins over the credits popup, which also wants to show.
+			Assert.Equal(typeof(DailyRewardPopup), Shown());
+			Assert.Equal(1100, StoreInventory.GetItemBalance("credits"));
+			Assert.Equal("1", KeyValueStorage.GetValue("dailyreward.streak"));
+
+			Visit(BuildPopups);
+			Assert.Equal(typeof(CreditsPopup), Shown());
+
+			StoreInventory.TakeItem("gas", 5);
+			Visit(BuildPopups);
+			var gas = (GasPopup)Object.FindObjectOfType<Popup>();
+			Assert.IsType<GasPopup>(gas);
+			Assert.StartsWith("59:", gas.m_waitLabel.text);
+
+			// The rate popup wants the 4th ask, the Facebook one the 5th; showing restarts the count.
+			Visit(BuildPopups);
+			Assert.Equal(typeof(RatePopup), Shown());
+			Visit(BuildPopups);
+			Assert.Equal(typeof(FacebookPopup), Shown());
+			Visit(BuildPopups);
+			Assert.Null(Shown());
+			Assert.False(PopupController.instance.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void DailyReward_FollowsTheStreakByUtcCalendarDay()
+		{
+			StartGame();
+			var today = DateTime.UtcNow.Date;
+
+			// Yesterday 23:59 is less than a day ago, but another date: the streak goes on.
+			DailyRewardPopup.RestoreDailyRewards(1, today.AddMinutes(-1));
+			Visit(BuildPopups);
+			Assert.Equal("+200", RewardCredits());
+			Assert.Equal("2", KeyValueStorage.GetValue("dailyreward.streak"));
+
+			// Midnight today is today: no second reward.
+			DailyRewardPopup.RestoreDailyRewards(2, today);
+			Visit(BuildPopups);
+			Assert.NotEqual(typeof(DailyRewardPopup), Shown());
+
+			// After the last reward the streak wraps to the first.
+			DailyRewardPopup.RestoreDailyRewards(2, today.AddDays(-1));
+			Visit(BuildPopups);
+			Assert.Equal("+300", RewardCredits());
+			Assert.Equal("0", KeyValueStorage.GetValue("dailyreward.streak"));
+
+			// A missed day restarts the streak.
+			DailyRewardPopup.RestoreDailyRewards(2, today.AddDays(-2));
+			Visit(BuildPopups);
+			Assert.Equal("+100", RewardCredits());
+			Assert.Equal("1", KeyValueStorage.GetValue("dailyreward.streak"));
+		}
+
+		[Fact]
+		public void CreditsPopup_ComesBackAfter20Minutes_WhileCreditsAreLow()
+		{
+			StartGame();
+			DailyRewardPopup.RestoreDailyRewards(0, DateTime.UtcNow);
+			KeyValueStorageCache.Set("popup.credits.shown", DateTime.UtcNow.AddMinutes(-19));
+			Visit(BuildPopups);
+			Assert.Null(Shown());
+
+			KeyValueStorageCache.Set("popup.credits.shown", DateTime.UtcNow.AddMinutes(-21));
+			Visit(BuildPopups);
+			Assert.Equal(typeof(CreditsPopup), Shown());
+
+			KeyValueStorageCache.Set("popup.credits.shown", DateTime.UtcNow.AddMinutes(-21));
+			StoreInventory.GiveItem("credits", 1001);
+			Visit(BuildPopups);
+			Assert.Null(Shown());
+		}
+
+		[Fact]
+		public void BackKey_ClosesNewestScreenFirst_ThenQuits_AndLoadingHidesScreens()
+		{
+			MenuController menu = null;
+			GameObject background = null, screen = null, back = null;
+			Visit(() =>
+			{
+				new GameObject("EscapeStack", typeof(EscapeStack));
+				menu = new GameObject("Menu").AddComponent<MenuController>();
+				background = Child(menu.gameObject, new GameObject("Background", typeof(Image)));
+				screen = Child(menu.gameObject, new GameObject("Options"));
+				screen.SetActive(false);
+				back = Child(screen, new GameObject("Back", typeof(Button), typeof(ClickOnEscape)));
+				back.GetComponent<Button>().onClick.AddListener(() => screen.SetActive(false));
+				menu.m_background = background;
+				menu.m_loading = Child(menu.gameObject, new GameObject("Loading"));
+				menu.m_loading.SetActive(false);
+			});
+
+			// Opened screens take the back key in turn; closing one by its button drops its entry.
+			screen.SetActive(true);
+			Click(back);
+			screen.SetActive(true);
+			EngineHost.Step();
+			Escape();
+			Assert.False(screen.activeSelf);
+			Assert.False(EngineHost.QuitRequested);
+			Escape();
+			Assert.True(EngineHost.QuitRequested);
+			Escape();
+
+			screen.SetActive(true);
+			menu.ShowLoadingScreen();
+			Assert.False(screen.activeSelf);
+			Assert.True(background.activeSelf);
+			Assert.Equal(Color.black, background.GetComponent<Image>().color);
+			Assert.True(menu.m_loading.activeSelf);
+		}
+
+		[Fact]
+		public void Leaderboard_OpensOnlyOnceSignedIn()
+		{
+			var platform = new Platform();
+			Social.Active = platform;
+			new GameObject("EscapeStack", typeof(EscapeStack));
+			var menu = new GameObject("Menu").AddComponent<MenuController>();
+			EngineHost.Step();
+
+			menu.ShowLeaderboard();
+			Assert.Equal(1, platform.m_signIns);
+			Assert.Equal(0, platform.m_shown);
+
+			platform.m_answer = true;
+			menu.ShowLeaderboard();
+			Assert.Equal(2, platform.m_signIns);
+			Assert.Equal(1, platform.m_shown);
+		}
+
+		[Fact]
+		public void Tutorial_AdvancesStepByStep_AndRemembersTheEnd()
+		{
+			SignIn();
+			Tutorial tutorial = null;
+			Button upgrade = null, done = null;
+			Image blinking = null;
+			Action build = () =>
+			{
+				upgrade = new GameObject("Upgrade").AddComponent<Button>();
+				done = new GameObject("Done").AddComponent<Button>();
+				blinking = new GameObject("Arrow").AddComponent<Image>();
+				tutorial = BuildTutorial(TutorialStep("Buy an upgrade", upgrade, blinking),
+					TutorialStep("Try it", done, null, true), TutorialStep("Race!", null, null));
+			};
+			Visit(build);
+			Assert.Equal("Buy an upgrade", tutorial.m_text.text);
+			Assert.True(blinking.GetComponent<Blinker>().enabled);
+
+			Click(upgrade.gameObject);
+			Assert.Equal("Try it", tutorial.m_text.text);
+			Assert.False(blinking.GetComponent<Blinker>().enabled);
+
+			// A step waiting for the player hides on the first Next and moves on with the second.
+			tutorial.Next();
+			Assert.False(tutorial.gameObject.activeSelf);
+			Click(done.gameObject);
+			Assert.True(tutorial.gameObject.activeSelf);
+			Assert.Equal("Race!", tutorial.m_text.text);
+
+			Click(upgrade.gameObject);
+			Assert.Equal("Race!", tutorial.m_text.text);
+			tutorial.Next();
+			Assert.False(tutorial.gameObject.activeSelf);
+			Assert.Equal("3", KeyValueStorage.GetValue("tutorial.step"));
+
+			Visit(build);
+			Assert.False(tutorial.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void Tutorial_Skipped_StaysHidden()
+		{
+			SignIn();
+			Tutorial tutorial = null;
+			Action build = () => tutorial = BuildTutorial(TutorialStep("Welcome", null, null), TutorialStep("Garage", null, null));
+			Visit(build);
+			tutorial.Skip();
+			Assert.False(tutorial.gameObject.activeSelf);
+
+			Assert.Equal("True", KeyValueStorage.GetValue("tutorial.skipped"));
+
+			Visit(build);
+			Assert.False(tutorial.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void FirstRun_SetsDefaults_AndLeavesThePlayersChoicesLater()
+		{
+			SignIn();
+			var carA = new Guid("car-a");
+			var carB = new Guid("car-b");
+			var setup = new Guid("setup");
+			var db = ScriptableObject.CreateInstance<CarDefinitionsDatabase>();
+			db.m_models = new[] { new CarDefinition { m_id = carA, m_setup = setup }, new CarDefinition { m_id = carB, m_setup = setup } };
+			db.m_setups = new[] { new CarSetup { m_id = setup,
+				m_engine = new CarSetup.Engine { m_lifeBaseLevel = 1, m_performanceBaseLevel = 2, m_speedBaseLevel = 3 },
+				m_wheels = new CarSetup.Wheels { m_lifeBaseLevel = 4 } } };
+			GameObject garage = null, picker = null;
+			ShowInputOptionsIfNotSet input = null;
+			Action build = () =>
+			{
+				var random = new GameObject("RandomCar").AddComponent<RandomCarAndCustomIfNone>();
+				random.m_db = db;
+				random.m_configurations = new[] { new RandomCarAndCustomIfNone.Configuration { m_carId = carA,
+					m_cutomization = new CarCustomization { m_pattern = new Guid("stripes") } } };
+				var quality = new GameObject("Quality").AddComponent<AutoDetectQuality>();
+				quality.m_minQualityMemory = new[] { 0, 256, 512, 1024 };
+				quality.m_minShadowMemory = 1024;
+				garage = new GameObject("Garage");
+				picker = new GameObject("ControlPicker");
+				picker.SetActive(false);
+				input = new GameObject("InputCheck").AddComponent<ShowInputOptionsIfNotSet>();
+				input.m_toDisable = new[] { garage };
+				input.m_toEnable = new[] { picker };
+				input.m_header = new GameObject("Header").AddComponent<TMPro.TextMeshProUGUI>();
+				input.m_headerText = "CHOOSE YOUR CONTROLS";
+			};
+			Visit(build);
+			Assert.Equal(carA, User.CurrentUser.car);
+			Assert.Equal(new Guid("stripes"), User.CurrentUser.carCustomization.m_pattern);
+			Assert.Equal(10, User.CurrentUser.CTS);
+			Assert.Equal(2, QualitySettings.GetQualityLevel());
+			Assert.Equal(Options.CarScope.AllCars, Options.CrashParticles);
+			Assert.False(Options.GraphicShadows);
+			Assert.False(garage.activeSelf);
+			Assert.True(picker.activeSelf);
+			Assert.Equal("CHOOSE YOUR CONTROLS", input.m_header.text);
+
+			// The player backs out of the picker, picks another car and changes the graphics.
+			input.EnsureInputTypeIsSet();
+			User.CurrentUser.car = carB;
+			QualitySettings.SetQualityLevel(4);
+			Options.GraphicShadows = true;
+			Visit(build);
+			Assert.Equal(3, Options.InputType);
+			Assert.Equal(carB, User.CurrentUser.car);
+			Assert.Equal(4, QualitySettings.GetQualityLevel());
+			Assert.True(Options.GraphicShadows);
+			Assert.True(garage.activeSelf);
+			Assert.False(picker.activeSelf);
+		}
+
+		[Fact]
+		public void MenuMusic_IntroThenLoop_LevelMusic_NoIntroOnReturn()
+		{
+			var intro = AudioClip.Create("intro", 150, 1, 100, false, false);
+			var loop = AudioClip.Create("loop", 1000, 1, 100, false, false);
+			var menuAgain = AudioClip.Create("menu", 1000, 1, 100, false, false);
+			var race = AudioClip.Create("race", 1000, 1, 100, false, false);
+			var go = new GameObject("Music");
+			var music = go.AddComponent<MusicController>();
+			music.m_fadeDuration = 1;
+			music.m_mainMenuMusic = new MusicController.LoopableMusic { m_intro = intro, m_loop = loop };
+			music.m_mainMenuMusicWithoutIntro = menuAgain;
+			music.m_musics = new[] { race };
+			music.m_editorMusics = new AudioClip[0];
+			music.m_mainMenuSceneIndex = MenuLevel;
+			music.m_editorSceneIndex = 9;
+			Object.DontDestroyOnLoad(go);
+			EngineHost.RegisterLevel(1, "Login", () => { });
+			EngineHost.RegisterLevel(MenuLevel, "Menu", () => { });
+			EngineHost.RegisterLevel(3, "Race", () => new GameObject("LevelMusic").AddComponent<LevelMusic>().wrapped = race);
+
+			// The menu music starts at login and carries on into the menu.
+			Load(1);
+			Assert.Same(intro, Playing(go).clip);
+			EngineHost.Step(30);
+			Load(MenuLevel);
+			Assert.Same(intro, Playing(go).clip);
+			Assert.True(Playing(go).time > 0.6f);
+			EngineHost.Step(60);
+			Assert.Same(loop, Playing(go).clip);
+			Assert.True(Playing(go).loop);
+			Assert.InRange(Playing(go).volume, 0.89f, 0.92f);
+
+			Load(3);
+			EngineHost.Step(60);
+			Assert.Same(race, Playing(go).clip);
+			Load(MenuLevel);
+			EngineHost.Step(60);
+			Assert.Same(menuAgain, Playing(go).clip);
+
+			Options.MusicMute = true;
+			Assert.All(go.GetComponents<AudioSource>(), s => Assert.True(s.mute));
+		}
+
+		// What boot and login leave behind: the store, a signed-in player and the persistent objects.
+		void StartGame()
+		{
+			m_moreGas = ScriptableObject.CreateInstance<GenericPurchasable>();
+			m_moreGas.m_category = "gas";
+			m_moreGas.m_id = "capacity";
+			m_moreGas.m_prices = new[] { new Price { m_type = Price.Type.Credits, m_credits = 500 } };
+			var goods = ScriptableObject.CreateInstance<GenericPurchasableList>();
+			goods.m_items = new[] { m_moreGas };
+			var economy = ScriptableObject.CreateInstance<VirtualEconomy>();
+			economy.m_goods = new PurchasableList[] { goods };
+			economy.m_currencyPacks = new CurrencyPacks[0];
+			SoomlaStore.Initialize(economy);
+			SignIn();
+
+			var go = new GameObject("Persistent", typeof(GoogleAnalyticsV3), typeof(PlayerLeveling));
+			go.GetComponent<PlayerLeveling>().m_rateBonuses = new IAPRateBonus[0];
+			go.GetComponent<PlayerLeveling>().m_levelUpBonuses = new IAPRateBonus[0];
+			var tank = go.AddComponent<GasTank>();
+			tank.m_defaultCapacity = 5;
+			tank.m_maxCapacity = 8;
+			tank.m_defaultFillInterval = 3600;
+			tank.m_moreCapacity = m_moreGas;
+			tank.m_refill = m_moreGas;
+			tank.m_fillRateBonuses = new IAPRateBonus[0];
+			tank.m_lockBonuses = new IAPBonus[0];
+			tank.m_initialCredits = 1000;
+			Object.DontDestroyOnLoad(go);
+		}
+
+		static void SignIn()
+		{
+			ParseObject.RegisterSubclass<User>();
+			ParseObject.RegisterSubclass<Statistics>();
+			ParseObject.RegisterSubclass<Inventory>();
+			new User { Username = "player", Password = "secret", Email = "player@example.com" }.SignUpAsync().Wait();
+		}
+
+		// Opens the main menu scene as built by build.
+		static void Visit(Action build)
+		{
+			EngineHost.RegisterLevel(MenuLevel, "Menu", build);
+			Load(MenuLevel);
+		}
+
+		static void Load(int level)
+		{
+			Application.LoadLevel(level);
+			EngineHost.Step(3);
+		}
+
+		static void BuildPopups()
+		{
+			var root = new GameObject("Popups");
+			var daily = AddPopup<DailyRewardPopup>(root);
+			daily.m_rewards = new[] { Reward(100), Reward(200), Reward(300) };
+			daily.m_credits = Child(daily.gameObject, new GameObject("Credits", typeof(Text)));
+			daily.m_gold = Child(daily.gameObject, new GameObject("Gold", typeof(Text)));
+			daily.m_experience = Child(daily.gameObject, new GameObject("XP", typeof(Text))).GetComponent<Text>();
+			daily.m_level = Child(daily.gameObject, new GameObject("Levels", typeof(Text))).GetComponent<Text>();
+			daily.m_dayIcons = Child(daily.gameObject, new GameObject("Days")).transform;
+			AddPopup<CreditsPopup>(root);
+			var gas = AddPopup<GasPopup>(root);
+			gas.m_waitFormat = "{0}:{1:00}";
+			gas.m_waitLabel = Child(gas.gameObject, new GameObject("Wait", typeof(Text))).GetComponent<Text>();
+			AddPopup<RatePopup>(root);
+			AddPopup<FacebookPopup>(root);
+			root.AddComponent<PopupController>();
+		}
+
+		static T AddPopup<T>(GameObject root) where T : Popup
+		{
+			var go = Child(root, new GameObject(typeof(T).Name));
+			go.SetActive(false);
+			return go.AddComponent<T>();
+		}
+
+		static DailyRewardPopup.Reward Reward(int credits)
+		{
+			return new DailyRewardPopup.Reward { m_credits = credits };
+		}
+
+		static Type Shown()
+		{
+			var popup = Object.FindObjectOfType<Popup>();
+			return popup == null ? null : popup.GetType();
+		}
+
+		static string RewardCredits()
+		{
+			Assert.Equal(typeof(DailyRewardPopup), Shown());
+			return Object.FindObjectOfType<DailyRewardPopup>().m_credits.GetComponent<Text>().text;
+		}
+
+		static Tutorial BuildTutorial(params Tutorial.Step[] steps)
+		{
+			var tutorial = new GameObject("Tutorial").AddComponent<Tutorial>();
+			tutorial.m_popup = Child(tutorial.gameObject, new GameObject("Popup", typeof(RectTransform))).GetComponent<RectTransform>();
+			tutorial.m_text = Child(tutorial.gameObject, new GameObject("Text", typeof(Text))).GetComponent<Text>();
+			tutorial.m_skip = Child(tutorial.gameObject, new GameObject("Skip"));
+			tutorial.m_steps = steps;
+			tutorial.m_multiplayerStep = TutorialStep(null, null, null);
+			return tutorial;
+		}
+
+		static Tutorial.Step TutorialStep(string text, Button next, Graphic blink, bool waitForPlayer = false)
+		{
+			return new Tutorial.Step
+			{
+				m_text = text,
+				m_toBlink = blink == null ? new Graphic[0] : new[] { blink },
+				m_toDisable = new Selectable[0],
+				m_toNextStep = next,
+				m_customActions = new UnityEvent(),
+				m_customActionsOut = new UnityEvent(),
+				m_userInteraction = waitForPlayer,
+			};
+		}
+
+		// The one source heard once a cross-fade is over.
+		static AudioSource Playing(GameObject go)
+		{
+			return Assert.Single(go.GetComponents<AudioSource>(), s => s.isPlaying);
+		}
+
+		// Every null component field gets a component of its own, as the scene's references would.
+		static void Fill(MonoBehaviour behaviour)
+		{
+			foreach (var f in behaviour.GetType().GetFields())
+				if (typeof(Component).IsAssignableFrom(f.FieldType) && f.GetValue(behaviour) == null)
+					f.SetValue(behaviour, Child(behaviour.gameObject, new GameObject(f.Name)).AddComponent(f.FieldType));
+		}
+
+		static GameObject Child(GameObject parent, GameObject child)
+		{
+			child.transform.SetParent(parent.transform, false);
+			return child;
+		}
+
+		// The event system's pointer click: every click handler on the object.
+		static void Click(GameObject go)
+		{
+			foreach (var handler in go.GetComponents<IPointerClickHandler>())
+				handler.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
+		}
+
+		static void Escape()
+		{
+			EngineHost.SetKey(KeyCode.Escape, true);
+			EngineHost.SetKey(KeyCode.Escape, false);
+			EngineHost.Step();
+		}
+
+		// A social platform that records what the menu asks of it; sign-in succeeds only when told to.
+		class Platform : ISocialPlatform, ILocalUser
+		{
+			public bool m_answer;
+			public int m_signIns, m_shown;
+			bool m_authenticated;
+
+			public ILocalUser localUser { get { return this; } }
+			public bool authenticated { get { return m_authenticated; } }
+			public void Authenticate(Action<bool> callback) { m_signIns++; m_authenticated = m_answer; callback(m_answer); }
+			public void ReportScore(long score, string board, Action<bool> callback) { }
+			public void ReportProgress(string achievementID, double progress, Action<bool> callback) { }
+			public void ShowAchievementsUI() { }
+			public void ShowLeaderboardUI() { m_shown++; }
+		}
+	}
+}

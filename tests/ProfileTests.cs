@@ -1,0 +1,197 @@
+using System.Linq;
+using MELDENEX;
+using Parse;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+	public class ProfileTests : EngineTest
+	{
+		static ProfileController BuildProfile()
+		{
+			var levels = ScriptableObject.CreateInstance<LevelDatabase>();
+			levels.m_items = new[] { new LevelDefinition { m_name = "Desert", m_sceneName = "p-desert" }, new LevelDefinition { m_name = "Canyon", m_sceneName = "p-canyon" } };
+			var cars = ScriptableObject.CreateInstance<CarDefinitionsDatabase>();
+			cars.m_models = new[] { new CarDefinition { m_id = new MELDENEX.Guid("p-rat"), m_name = "Rat" }, new CarDefinition { m_id = new MELDENEX.Guid("p-beast"), m_name = "Beast" } };
+
+			var profile = new GameObject("Profile").AddComponent<ProfileController>();
+			profile.m_levels = levels;
+			profile.m_cars = cars;
+			profile.m_playerName = Cloud.Ui<InputField>();
+			profile.m_email = Cloud.Ui<InputField>();
+			profile.m_password = Cloud.Ui<InputField>();
+			profile.m_games = Cloud.Ui<Text>();
+			profile.m_victories = Cloud.Ui<Text>();
+			profile.m_rank = Cloud.Ui<Text>();
+			profile.m_kills = Cloud.Ui<Text>();
+			profile.m_deaths = Cloud.Ui<Text>();
+			profile.m_forfeits = Cloud.Ui<Text>();
+			profile.m_car = Cloud.Ui<Text>();
+			profile.m_arena = Cloud.Ui<Text>();
+			profile.m_money = Cloud.Ui<Text>();
+			profile.m_backflips = Cloud.Ui<Text>();
+			profile.m_info = Cloud.Ui<Text>();
+			profile.m_spinner = new GameObject("Spinner");
+			profile.m_saveButton = new GameObject("Save");
+			profile.m_restoreButton = new GameObject("Restore");
+			profile.m_spinner.SetActive(false);
+			EngineHost.Step();
+			return profile;
+		}
+
+		[Fact]
+		public void ProfileShowsStatisticsAndSavesTheNameAndAnAccount()
+		{
+			Cloud.Boot();
+			var stats = Cloud.SignUp("Bob", "pw").statistics;
+			stats.averagePosition = 2.5f;
+			stats.forfeits = 1;
+			stats.backflips = 4;
+			stats.carsUsed["p-beast"] = 3;
+			stats.carsUsed["p-rat"] = 1;
+			stats.globalStats["gamesPlayed"] = 3;
+			stats.globalStats["victories"] = 1;
+			stats.globalStats["money"] = 300;
+			stats.StatsForLevel("p-desert")["gamesPlayed"] = 1;
+			stats.StatsForLevel("p-canyon")["gamesPlayed"] = 2;
+			PlayerStatistics.Load(stats);
+			Assert.True(Cloud.Until(() => !User.CurrentUser.IsDirty));
+
+			var profile = BuildProfile();
+			Assert.Equal("Bob", profile.m_playerName.text);
+			Assert.Equal("3", profile.m_games.text);
+			Assert.Equal("1", profile.m_victories.text);
+			Assert.Equal("2.5", profile.m_rank.text);
+			Assert.Equal("1", profile.m_forfeits.text);
+			Assert.Equal("Beast", profile.m_car.text);
+			Assert.Equal("Canyon", profile.m_arena.text);
+			Assert.Equal("300", profile.m_money.text);
+			Assert.Equal("4", profile.m_backflips.text);
+			Assert.True(profile.m_email.interactable);
+
+			// The name is saved 2 s after the last change.
+			profile.PlayerNameChanged("Ro");
+			profile.PlayerNameChanged("Rob");
+			EngineHost.Step(90);
+			Assert.Equal(0, ParseUser.Query.WhereEqualTo("playerName", "Rob").CountAsync().Result);
+			Assert.True(Cloud.Until(() => ParseUser.Query.WhereEqualTo("playerName", "Rob").CountAsync().Result == 1));
+
+			profile.m_email.text = "Rob@Example.com";
+			profile.m_password.text = "hunter22";
+			profile.AccountSave();
+			Assert.True(Cloud.Until(() => profile.m_info.enabled && profile.m_info.text == "Saved"));
+			Assert.Equal(Color.green, profile.m_info.color);
+			Assert.False(profile.m_email.interactable);
+			Assert.Equal("", profile.m_password.text);
+			Assert.False(profile.m_spinner.activeSelf);
+			// The account can now be reached from another device.
+			ParseUser.LogOut();
+			Assert.Equal("Rob", ((User)ParseUser.LogInAsync("rob@example.com", "hunter22").Result).playerName);
+		}
+
+		[Fact]
+		public void AccountSaveShowsErrors()
+		{
+			Cloud.Boot();
+			Cloud.SignUp("Taken", "pw", "taken@example.com");
+			Cloud.SignUp("Bob", "pw");
+			var profile = BuildProfile();
+
+			profile.m_email.text = "bob@example";
+			profile.AccountSave();
+			Assert.Equal("Invalid email address", profile.m_info.text);
+			profile.m_email.text = "";
+			profile.m_password.text = "hunter22";
+			profile.AccountSave();
+			Assert.Equal("A password without an email address won't be of any use. Please provide one.", profile.m_info.text);
+
+			profile.m_email.text = "Taken@Example.com";
+			profile.AccountSave();
+			Assert.True(Cloud.Until(() => profile.m_info.enabled && profile.m_info.text == "This email address is already registered."));
+			Assert.Equal(Color.red, profile.m_info.color);
+			Assert.True(profile.m_email.interactable);
+			Assert.False(profile.m_spinner.activeSelf);
+			Assert.Equal(1, ParseUser.Query.WhereEqualTo("username", "taken@example.com").CountAsync().Result);
+		}
+
+		[Fact]
+		public void WorldRankingShowsTheRankAndOrdersPlayersByScore()
+		{
+			Cloud.Boot();
+			Cloud.SignUp("Ace", "pw", score: 300);
+			Cloud.SignUp("Bea", "pw", score: 200);
+			Cloud.SignUp("Cid", "pw", score: 120);
+			Cloud.SignUp("Dan", "pw", score: 100);
+			Cloud.SignUp("Eve", "pw");
+			var me = Cloud.SignUp("Me", "pw", score: 150);
+			me["ranking"] = 6; // the rank recorded at midnight, 0-based
+			me.SaveAsync().Wait();
+
+			var board = Cloud.Ui<WDLController>(false);
+			board.m_spinner = new GameObject("Spinner");
+			board.m_scroll = Cloud.Ui<ScrollRect>();
+			var digits = new GameObject("Ranking");
+			for (int i = 0; i < 4; i++)
+				Cloud.Ui<Text>().transform.SetParent(digits.transform, false);
+			var summaryObject = new GameObject("Summary", typeof(RectTransform));
+			summaryObject.SetActive(false);
+			var summary = summaryObject.AddComponent<WDLSummary>();
+			summary.m_ranking = digits;
+			summary.m_progression = Cloud.Ui<Text>();
+			summary.m_progressionArrow = Cloud.Ui<Image>();
+			summary.m_WDL = board;
+			summaryObject.SetActive(true);
+
+			Assert.True(Cloud.Until(() => summary.m_progression.text != ""));
+			Assert.Equal("0003", string.Concat(digits.GetComponentsInChildren<Text>().Select(t => t.text)));
+			Assert.Equal("+4", summary.m_progression.text);
+			Assert.Equal(Color.green, summary.m_progression.color);
+			Assert.True(summary.m_progressionArrow.gameObject.activeSelf);
+
+			board.gameObject.SetActive(true);
+			Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && board.Count == 5 && board.Cast<User>().Last().ranking == 4));
+			Assert.Equal(new[] { "Ace", "Bea", "Me", "Cid", "Dan" }, board.Cast<User>().Select(u => u.playerName));
+			Assert.Equal(new[] { 0, 1, 2, 3, 4 }, board.Cast<User>().Select(u => u.ranking));
+			Assert.False(board.m_spinner.activeSelf);
+		}
+
+		[Fact]
+		public void MatchmakingFillsTheLobbyWithMatchedUsersThenBots()
+		{
+			Cloud.Boot();
+			var ace = Cloud.SignUp("Ace", "pw");
+			ace.level = 7;
+			ace.SaveAsync().Wait();
+			var cub = Cloud.SignUp("Cub", "pw");
+			cub.level = 3;
+			cub.SaveAsync().Wait();
+			var me = Cloud.SignUp("Me", "pw");
+
+			var db = ScriptableObject.CreateInstance<CarDefinitionsDatabase>();
+			db.m_aiPlayers = Enumerable.Range(1, 3).Select(i => new AIPlayer { m_id = new MELDENEX.Guid("ai" + i), m_name = "Bot" + i }).ToArray();
+			var levels = ScriptableObject.CreateInstance<LevelDatabase>();
+			levels.m_items = new[] { new LevelDefinition { m_name = "Pit", m_sceneName = "pit" } };
+			var lobby = Cloud.Ui<MatchmakingController>(false);
+			lobby.m_db = db;
+			lobby.m_levels = levels;
+			lobby.m_levelImage = Cloud.Ui<Image>();
+			lobby.m_spinner = new GameObject("Spinner");
+			lobby.m_list = new GameObject("List");
+			lobby.m_toLevelSelect = Cloud.Ui<Button>();
+			lobby.gameObject.SetActive(true);
+
+			Assert.True(Cloud.Until(() => lobby.m_list.activeSelf));
+			Assert.False(lobby.m_spinner.activeSelf);
+			Assert.True(lobby.m_toLevelSelect.interactable);
+			var players = lobby.Cast<PlayerListItem>().ToList();
+			Assert.Equal(new[] { "Ace", "Cub", "Me", null }, players.Select(p => p.m_user == null ? null : p.m_user.playerName));
+			Assert.Equal(PlayerListItem.Type.Player, players[2].m_type);
+			Assert.True(players[2].m_user.HasSameId(me));
+			// Matched users drive a bot's identity each; the bots left fill the lobby, none twice.
+			var bots = players.Where(p => p.m_type == PlayerListItem.Type.AI).Select(p => p.m_aiPlayer.m_id).ToList();
+			Assert.Equal(3, bots.Distinct().Count());
+		}
+	}
+}
