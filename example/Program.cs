@@ -125,10 +125,10 @@ namespace Example
 		// Always true, so that it can sit in a RunUntil condition.
 		public bool Sample()
 		{
+			if (m_display == null || m_display.sprite == null)
+				return true;
 			var sprite = m_display.sprite;
 			float t = Time.time, v = m_display.color.r;
-			if (m_display == null || sprite == null)
-				return true;
 			if (sprite != m_sprite)
 			{
 				Flush();

@@ -349,7 +349,7 @@ namespace MELDENEX
                             Debug.Log("WDLController::LoadWorldPrevious() " + IECount(task.Result));
 
                             lock (m_mutex)
-                                m_players.InsertRange(0, task.Result.Cast<User>());
+                                m_players.InsertRange(0, task.Result.Cast<User>().Reverse());
 
                             Debug.Log("WDLController::LoadWorldPrevious() end");
                         }
@@ -456,7 +456,7 @@ namespace MELDENEX
                             Debug.LogException(task.Exception.InnerExceptions[0]);
                         else
                             lock (m_mutex)
-                                m_players.InsertRange(0, task.Result.Cast<User>());
+                                m_players.InsertRange(0, task.Result.Cast<User>().Reverse());
                     })
                 );
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using MELDENEX;
 using Parse;
@@ -8,6 +7,9 @@ using Soomla.Store;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+
+// The engine is stepped on the test's own thread, and Parse tasks never wait for it, so blocking on them is safe.
+#pragma warning disable xUnit1031
 
 namespace Tests
 {

@@ -5,6 +5,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
+// The engine is stepped on the test's own thread, and Parse tasks never wait for it, so blocking on them is safe.
+#pragma warning disable xUnit1031
+
 namespace Tests
 {
 	public class ProfileTests : EngineTest

@@ -17,6 +17,7 @@ namespace Parse
 		internal static readonly object Lock = new object();
 		static readonly Dictionary<string, Func<ParseObject>> s_factories = new Dictionary<string, Func<ParseObject>>();
 		static Dictionary<string, Dictionary<string, Dictionary<string, object>>> s_classes;
+		static readonly List<Task> s_running = new List<Task>();
 		static string s_session, s_path;
 
 		static ParseStore()
@@ -28,6 +29,11 @@ namespace Parse
 		/// reads the store file again from Application.persistentDataPath as it is then. Registered subclasses stay.</summary>
 		public static void Reset()
 		{
+			// Work already asked for ends first, so none of it reaches the store of the next run.
+			Task[] running;
+			lock (s_running)
+				running = s_running.ToArray();
+			try { Task.WaitAll(running, 5000); } catch (AggregateException) { }
 			lock (Lock)
 			{
 				s_classes = null;
@@ -44,7 +50,7 @@ namespace Parse
 
 		internal static Task<T> Run<T>(Func<T> work, CancellationToken cancellationToken = default)
 		{
-			return Task.Run(() =>
+			var task = Task.Run(() =>
 			{
 				lock (Lock)
 				{
@@ -53,6 +59,12 @@ namespace Parse
 					return work();
 				}
 			}, cancellationToken);
+			lock (s_running)
+			{
+				s_running.RemoveAll(t => t.IsCompleted);
+				s_running.Add(task);
+			}
+			return task;
 		}
 
 		static void Load()
