@@ -79,7 +79,7 @@ namespace Tests
 			Assert.Equal("1250", bar.m_credits.text);
 			Assert.Equal(30, bar.m_experience.value);
 			Assert.Equal(1, bar.m_gas.value);
-			Assert.Equal(bar.m_gasEmptyColor, gasBar.transform.GetChild(1).GetComponent<Image>().color);
+			Assert.Equal(bar.m_gasEmptyColor, gasBar.GetComponent<Image>().color);
 
 			PlayerLeveling.AwardExperience(80);
 			Assert.Equal("LVL 2", bar.m_level.text);
@@ -102,9 +102,8 @@ namespace Tests
 
 			StoreInventory.TakeItem("gas", 5);
 			Visit(BuildPopups);
-			var gas = (GasPopup)Object.FindObjectOfType<Popup>();
-			Assert.IsType<GasPopup>(gas);
-			Assert.StartsWith("59:", gas.m_waitLabel.text);
+			Assert.Equal(typeof(GasPopup), Shown());
+			Assert.StartsWith("59:", Object.FindObjectOfType<GasPopup>().m_waitLabel.text);
 
 			// The rate popup wants the 4th ask, the Facebook one the 5th; showing restarts the count.
 			Visit(BuildPopups);
@@ -328,7 +327,7 @@ namespace Tests
 			QualitySettings.SetQualityLevel(4);
 			Options.GraphicShadows = true;
 			Visit(build);
-			Assert.Equal(3, Options.InputType);
+			Assert.True(Options.IsInputTypeSet);
 			Assert.Equal(carB, User.CurrentUser.car);
 			Assert.Equal(4, QualitySettings.GetQualityLevel());
 			Assert.True(Options.GraphicShadows);

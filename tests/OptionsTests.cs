@@ -39,7 +39,7 @@ namespace Tests
 			var sound = new GameObject("Sound", typeof(SoundOptionsEventHandler));
 			int camera = -1;
 			// The camera's listener (CamerasWrapper) is not in the build yet: the test listens in its place.
-			MELDENEX.Event.Get<int>("Camera").Subscribe(c => camera = c);
+			var cameraListener = MELDENEX.Event.Get<int>("Camera").Subscribe(c => camera = c);
 			var ui = BuildOptions();
 			EngineHost.Step();
 			Assert.Equal(1, ui.m_inputCollection.selectedIndex);
@@ -61,6 +61,7 @@ namespace Tests
 			ui.CameraFront();
 			Assert.Equal(Options.CameraType.Front, camera);
 			Assert.True(ui.m_sensiPanel.interactable);
+			cameraListener.Dispose();
 
 			// A destroyed listener hears nothing more.
 			Object.Destroy(sound);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using MELDENEX;
 using MELDENEX.UI;
 using Parse;
@@ -30,6 +31,14 @@ namespace Tests
 			var analytics = new GameObject("GAnalytics");
 			analytics.AddComponent<GoogleAnalyticsV3>();
 			analytics.AddComponent<GAnalytics>();
+		}
+
+		public override void Dispose()
+		{
+			// The game's Parse saves finish on the thread pool; let them land before the data folder goes.
+			SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, 1000);
+			Thread.Sleep(10);
+			base.Dispose();
 		}
 
 		protected static GameObject Child(GameObject parent, string name, bool active = true)
