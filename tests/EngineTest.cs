@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Threading;
+using MELDENEX;
 using UnityEngine;
 using Xunit;
 
@@ -9,7 +13,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Base of the tests: a fresh engine and an empty data folder for each test.
+	/// Base of the tests: a fresh engine and an empty data folder for each test, as a new install.
 	/// </summary>
 	public abstract class EngineTest : IDisposable
 	{
@@ -17,14 +21,18 @@ namespace Tests
 
 		protected EngineTest()
 		{
-			m_dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+			m_dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(m_dataPath);
 			EngineHost.Reset();
 			EngineHost.SetPersistentDataPath(m_dataPath);
+			// KeyValueStorageCache keeps what it has read for the whole process.
+			((Dictionary<string, string>)typeof(KeyValueStorageCache).GetField("s_cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		}
 
 		public virtual void Dispose()
 		{
+			// The game's Parse saves finish on the thread pool; let them land before the data folder goes.
+			SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, 1000);
 			EngineHost.Reset();
 			Directory.Delete(m_dataPath, true);
 		}

@@ -39,14 +39,6 @@ namespace Tests
 			};
 		}
 
-		static T Asset<T, TPack, TItem>(TPack[] packs, Price price) where T : CustomizationPacks<TPack, TItem> where TPack : CustomizationPack<TItem>
-		{
-			var asset = ScriptableObject.CreateInstance<T>();
-			asset.m_packs = packs;
-			asset.m_price = price;
-			return asset;
-		}
-
 		static void Serialized(Collection c, Object datasource)
 		{
 			typeof(Collection).GetField("m_datasource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, datasource);

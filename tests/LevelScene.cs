@@ -39,7 +39,6 @@ namespace Tests
 		/// </summary>
 		public static User Player()
 		{
-			typeof(KeyValueStorageCache).GetField("s_cache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Dictionary<string, string>());
 			var economy = ScriptableObject.CreateInstance<VirtualEconomy>();
 			economy.m_goods = new PurchasableList[0];
 			economy.m_currencyPacks = new CurrencyPacks[0];

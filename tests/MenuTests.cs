@@ -28,8 +28,6 @@ namespace Tests
 
 		public MenuTests()
 		{
-			// KeyValueStorageCache keeps what it has read for the whole process; a new test is a new install.
-			((Dictionary<string, string>)typeof(KeyValueStorageCache).GetField("s_cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			EngineHost.Logged += Logged;
 		}
 

@@ -5,7 +5,6 @@ using System.Threading;
 using MELDENEX;
 using MELDENEX.UI;
 using Parse;
-using Soomla.Profile;
 using Soomla.Store;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -25,20 +24,11 @@ namespace Tests
 		protected StoreTest()
 		{
 			// KeyValueStorageCache lives for the process, as in the player; a new test is a new run.
-			typeof(KeyValueStorageCache).GetField("s_cache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Dictionary<string, string>());
 			ParseObject.RegisterSubclass<User>();
 			new User { Username = "racer", Password = "secret", playerName = "Racer" }.SignUpAsync().Wait();
 			var analytics = new GameObject("GAnalytics");
 			analytics.AddComponent<GoogleAnalyticsV3>();
 			analytics.AddComponent<GAnalytics>();
-		}
-
-		public override void Dispose()
-		{
-			// The game's Parse saves finish on the thread pool; let them land before the data folder goes.
-			SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, 1000);
-			Thread.Sleep(10);
-			base.Dispose();
 		}
 
 		protected static GameObject Child(GameObject parent, string name, bool active = true)
