@@ -71,9 +71,8 @@ namespace MELDENEX
             }
             else if (!string.IsNullOrEmpty(e.m_left) || !string.IsNullOrEmpty(e.m_right))
             {
-                // Only one side is set here; a left side that is empty but not null would be
-                // chosen over the right.
-                string txt = e.m_left ?? e.m_right;
+                // Only one side is set here.
+                string txt = string.IsNullOrEmpty(e.m_left) ? e.m_right : e.m_left;
                 AddTextEntry(txt, m_content, "Credits text");
             }
             else

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using MELDENEX;
 using Soomla.Store;
 using UnityEngine;
@@ -77,6 +78,23 @@ namespace Tests
 			EngineHost.Step();
 			Assert.True(m_built);
 			Assert.Equal(Level, Application.loadedLevel);
+		}
+
+		// The alternative first scene: behind Play licensing nothing is fetched; once the main expansion file is there, level 1 loads.
+		[Fact]
+		public void ObbDownloadLoadsLevelOneOnlyOnceTheMainExpansionFileIsThere()
+		{
+			EngineHost.RegisterLevel(1, "Boot", null);
+			new GameObject("ObbDownload").AddComponent<ObbDownload>().m_publicKey = "key";
+			EngineHost.Step(10);
+			string obb = GooglePlayDownloader.GetExpansionFilePath();
+			Assert.False(Directory.Exists(obb) && Directory.GetFiles(obb).Length > 0);
+			Assert.Equal(0, Application.loadedLevel);
+
+			Directory.CreateDirectory(obb);
+			File.WriteAllText(Path.Combine(obb, "main.1.com.example.obb"), "");
+			EngineHost.Step();
+			Assert.Equal(1, Application.loadedLevel);
 		}
 	}
 }

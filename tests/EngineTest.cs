@@ -18,6 +18,12 @@ namespace Tests
 	public abstract class EngineTest : IDisposable
 	{
 		protected readonly string m_dataPath;
+		readonly List<string> m_errors = new List<string>();
+
+		/// <summary>
+		/// Whether an error or exception that the game logs during a test fails it.
+		/// </summary>
+		protected virtual bool ErrorsFail { get { return false; } }
 
 		protected EngineTest()
 		{
@@ -27,6 +33,13 @@ namespace Tests
 			EngineHost.SetPersistentDataPath(m_dataPath);
 			// KeyValueStorageCache keeps what it has read for the whole process.
 			((Dictionary<string, string>)typeof(KeyValueStorageCache).GetField("s_cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+			EngineHost.Logged += Logged;
+		}
+
+		void Logged(string kind, string text)
+		{
+			if (kind == "Error" || kind == "Exception")
+				m_errors.Add(text);
 		}
 
 		public virtual void Dispose()
@@ -34,7 +47,10 @@ namespace Tests
 			// The game's Parse saves finish on the thread pool; let them land before the data folder goes.
 			SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, 1000);
 			EngineHost.Reset();
+			EngineHost.Logged -= Logged;
 			Directory.Delete(m_dataPath, true);
+			if (ErrorsFail)
+				Assert.Empty(m_errors);
 		}
 	}
 }

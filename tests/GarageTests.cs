@@ -349,5 +349,35 @@ namespace Tests
 			Click(yellow);
 			Assert.Equal(Color.yellow, m_color1.color);
 		}
+
+		// C8: the preview spins; a drag turns it by hand, and spinning resumes 5 s after the last drag ends.
+		[Fact]
+		public void DraggedPreviewTurnsByHandAndSpinsAgainFiveSecondsAfterTheDrag()
+		{
+			OpenGarage();
+			m_garage.m_displayRotationRate = 90f;
+			m_garage.m_rotationDragFactor = 0.5f;
+			var display = m_garage.m_carDisplay;
+			float y = display.localEulerAngles.y;
+			System.Func<float> turned = () => Mathf.DeltaAngle(y, display.localEulerAngles.y);
+			EngineHost.Step(10);
+			Assert.Equal(18f, turned(), 2);
+
+			var drag = new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(40f, 0f) };
+			m_garage.BeginCarDrag(drag);
+			y = display.localEulerAngles.y;
+			m_garage.CarDrag(drag);
+			Assert.Equal(-20f, turned(), 2);
+			m_garage.EndCarDrag(drag);
+			// A second drag 2 s later cancels the first timer: still at rest 5 s after the first drag ended.
+			EngineHost.Step(100);
+			m_garage.BeginCarDrag(drag);
+			m_garage.EndCarDrag(drag);
+			y = display.localEulerAngles.y;
+			EngineHost.Step(240);
+			Assert.Equal(0f, turned(), 2);
+			EngineHost.Step(20);
+			Assert.True(turned() > 5f);
+		}
 	}
 }

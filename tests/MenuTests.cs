@@ -23,26 +23,9 @@ namespace Tests
 	public class MenuTests : EngineTest
 	{
 		const int MenuLevel = 2;
-		readonly List<string> m_errors = new List<string>();
 		GenericPurchasable m_moreGas;
 
-		public MenuTests()
-		{
-			EngineHost.Logged += Logged;
-		}
-
-		public override void Dispose()
-		{
-			EngineHost.Logged -= Logged;
-			base.Dispose();
-			Assert.Empty(m_errors);
-		}
-
-		void Logged(string kind, string text)
-		{
-			if (kind == "Error" || kind == "Exception")
-				m_errors.Add(text);
-		}
+		protected override bool ErrorsFail { get { return true; } }
 
 		[Fact]
 		public void TopBar_ShowsPlayerState_AndFollowsChanges()
@@ -375,6 +358,53 @@ namespace Tests
 
 			Options.MusicMute = true;
 			Assert.All(go.GetComponents<AudioSource>(), s => Assert.True(s.mute));
+		}
+
+		// I: the credits screen builds a row per entry, scrolls them in from above the top and loops once they are past the bottom.
+		[Fact]
+		public void Credits_BuildTheirRows_AndScrollInALoop()
+		{
+			var view = new GameObject("Credits", typeof(RectTransform), typeof(ScrollRect));
+			((RectTransform)view.transform).sizeDelta = new Vector2(400f, 400f);
+			var scroll = view.GetComponent<ScrollRect>();
+			// Sized as the content's size fitter leaves it.
+			scroll.content = (RectTransform)Child(view, new GameObject("Content", typeof(RectTransform))).transform;
+			scroll.content.sizeDelta = new Vector2(400f, 2400f);
+			var credits = view.AddComponent<Credits>();
+			credits.m_fontSize = 20;
+			credits.m_scrollSpeed = 0.5f;
+			credits.m_fadeSize = new RectOffset();
+			// Unset strings are empty, as the scene file holds them.
+			credits.m_entries = new[]
+			{
+				new Credits.Entry { m_left = "", m_right = "", m_image = Sprite.Create(new Texture2D(200, 100), new Rect(0, 0, 200, 100), Vector2.zero) },
+				new Credits.Entry { m_left = "Code", m_right = "Ann" },
+				new Credits.Entry { m_left = "", m_right = "Thanks for playing" },
+				new Credits.Entry { m_left = "", m_right = "" },
+			};
+			EngineHost.Step();
+			var rows = new List<string>();
+			foreach (Transform row in scroll.content)
+				rows.Add(row.name);
+			Assert.Equal(new[] { "Credits image", "Credits texts", "Credits text", "Space" }, rows);
+			var image = scroll.content.GetChild(0).GetComponent<LayoutElement>();
+			Assert.Equal(new Vector2(200f, 100f), new Vector2(image.preferredWidth, image.preferredHeight));
+			Assert.Equal(new[] { "Code", "Ann", "Thanks for playing" }, Array.ConvertAll(scroll.content.GetComponentsInChildren<Text>(), t => t.text));
+			Assert.All(scroll.content.GetComponentsInChildren<Graphic>(), g => Assert.True(g.enabled));
+			// 1.1 view heights above the top (view 400, range 2000), less one frame's scroll.
+			Assert.Equal(1.21f, scroll.verticalNormalizedPosition, 3);
+
+			float last = scroll.verticalNormalizedPosition, lowest = last;
+			Assert.True(EngineHost.RunUntil(() =>
+			{
+				float now = scroll.verticalNormalizedPosition;
+				bool wrapped = now > last;
+				last = now;
+				lowest = Mathf.Min(lowest, now);
+				return wrapped;
+			}, 200));
+			Assert.True(lowest < -0.2f);
+			Assert.Equal(1.22f, last, 2);
 		}
 
 		// What boot and login leave behind: the store, a signed-in player and the persistent objects.

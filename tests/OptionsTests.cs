@@ -13,25 +13,7 @@ namespace Tests
 	/// </summary>
 	public class OptionsTests : EngineTest
 	{
-		readonly List<string> m_errors = new List<string>();
-
-		public OptionsTests()
-		{
-			EngineHost.Logged += Logged;
-		}
-
-		public override void Dispose()
-		{
-			EngineHost.Logged -= Logged;
-			base.Dispose();
-			Assert.Empty(m_errors);
-		}
-
-		void Logged(string kind, string text)
-		{
-			if (kind == "Error" || kind == "Exception")
-				m_errors.Add(text);
-		}
+		protected override bool ErrorsFail { get { return true; } }
 
 		[Fact]
 		public void OptionsScreen_ShowsSavedSettings_SavesAndPublishesChanges()

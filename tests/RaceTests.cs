@@ -18,25 +18,13 @@ namespace Tests
 	public class RaceTests : EngineTest
 	{
 		readonly List<IDisposable> m_subscriptions = new List<IDisposable>();
-		readonly List<string> m_errors = new List<string>();
 
-		public RaceTests()
-		{
-			EngineHost.Logged += Logged;
-		}
+		protected override bool ErrorsFail { get { return true; } }
 
 		public override void Dispose()
 		{
 			m_subscriptions.ForEach(s => s.Dispose());
-			EngineHost.Logged -= Logged;
 			base.Dispose();
-			Assert.Empty(m_errors);
-		}
-
-		void Logged(string kind, string text)
-		{
-			if (kind == "Error" || kind == "Exception")
-				m_errors.Add(text);
 		}
 
 		List<PlayerCarController.Message> Announced()
