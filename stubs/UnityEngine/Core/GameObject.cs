@@ -161,20 +161,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { Deliver(new[] { this }, methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			var all = new List<GameObject>();
-			foreach (var t in transform.Subtree())
-				all.Add(t.gameObject);
-			Deliver(all, methodName, value, options);
-		}
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			var all = new List<GameObject>();
-			for (var t = transform; t != null; t = t.parent)
-				all.Add(t.gameObject);
-			Deliver(all, methodName, value, options);
-		}
 		static void Deliver(IEnumerable<GameObject> targets, string methodName, object value, SendMessageOptions options)
 		{
 			bool found = false;

@@ -62,8 +62,6 @@ namespace UnityEngine
 		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { s_dirty |= Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); s_dirty = true; }
 
 		public static void Save()
 		{

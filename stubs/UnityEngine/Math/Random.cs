@@ -30,23 +30,5 @@ namespace UnityEngine
 				return new Vector2(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r);
 			}
 		}
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				float z = Range(-1f, 1f), angle = value * 2f * Mathf.PI, r = Mathf.Sqrt(1f - z * z);
-				return new Vector3(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r, z);
-			}
-		}
-		public static Vector3 insideUnitSphere { get { return onUnitSphere * (float)Math.Cbrt(value); } }
-		public static Quaternion rotation
-		{
-			get
-			{
-				// Uniform rotation (Shoemake).
-				float u = value, a = value * 2f * Mathf.PI, b = value * 2f * Mathf.PI, s = Mathf.Sqrt(1f - u), t = Mathf.Sqrt(u);
-				return new Quaternion(s * Mathf.Sin(a), s * Mathf.Cos(a), t * Mathf.Sin(b), t * Mathf.Cos(b));
-			}
-		}
 	}
 }

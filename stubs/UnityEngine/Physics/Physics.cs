@@ -11,7 +11,6 @@ namespace UnityEngine
 
 		static Vector3 s_gravity;
 		static readonly int[] s_ignoredLayers = new int[32];
-		static readonly HashSet<(Collider, Collider)> s_ignoredPairs = new HashSet<(Collider, Collider)>(PairComparer.Instance);
 
 		static Physics()
 		{
@@ -23,21 +22,12 @@ namespace UnityEngine
 		{
 			s_gravity = new Vector3(0f, -9.81f, 0f);
 			Array.Clear(s_ignoredLayers, 0, 32);
-			s_ignoredPairs.Clear();
 			s_contacts.Clear();
 			// The project's layer matrix: ghost cars pass through cars (Ghost.cs).
 			IgnoreLayerCollision(LayerMask.NameToLayer("Ghost"), LayerMask.NameToLayer("Car"));
 		}
 
 		public static Vector3 gravity { get { return s_gravity; } set { s_gravity = value; } }
-
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-		{
-			if (ignore)
-				s_ignoredPairs.Add((collider1, collider2));
-			else
-				s_ignoredPairs.Remove((collider1, collider2));
-		}
 
 		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
 		{
@@ -77,11 +67,6 @@ namespace UnityEngine
 		public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layermask)
 		{
 			return Colliders(layermask).Any(c => SegmentSqrDistance(c.bounds, start, end) <= radius * radius);
-		}
-
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers)
-		{
-			return Colliders(layerMask).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
 		}
 
 		// Enabled colliders of active objects on the given layers (wheels are rays, not shapes).

@@ -55,7 +55,7 @@ namespace UnityEngine
 
 		static bool Ignored(Collider a, Collider b)
 		{
-			return (s_ignoredLayers[a.gameObject.layer] & 1 << b.gameObject.layer) != 0 || s_ignoredPairs.Contains((a, b));
+			return (s_ignoredLayers[a.gameObject.layer] & 1 << b.gameObject.layer) != 0;
 		}
 
 		static void Raise(Collider a, Collider b, bool trigger, string phase, Bounds ba, Bounds bb)

@@ -14,11 +14,8 @@ namespace UnityEngine
 		public bool GetBool(string name) { return Props.Get<bool>(m_params, name); }
 		public void SetFloat(string name, float value) { m_params = Props.With(m_params, name, value); }
 		public float GetFloat(string name) { return Props.Get<float>(m_params, name); }
-		public void SetInteger(string name, int value) { m_params = Props.With(m_params, name, value); }
-		public int GetInteger(string name) { return Props.Get<int>(m_params, name); }
 		// A trigger stays set: no transition consumes it.
 		public void SetTrigger(string name) { m_params = Props.With(m_params, name, true); }
-		public void ResetTrigger(string name) { m_params = Props.With(m_params, name, false); }
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
 		{
@@ -34,7 +31,6 @@ namespace UnityEngine
 		internal string m_name, m_tag;
 
 		public float normalizedTime { get; internal set; }
-		public bool IsName(string name) { return name == (m_name ?? ""); }
 		public bool IsTag(string tag) { return tag == (m_tag ?? ""); }
 	}
 
@@ -101,9 +97,5 @@ namespace UnityEngine
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
 		}
 
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-		}
 	}
 }

@@ -27,7 +27,6 @@ namespace UnityEngine
 			set { m_aspect = value; }
 		}
 
-		public void ResetAspect() { m_aspect = -1f; }
 		// Headless: there is no image to produce.
 		public void Render() { }
 
@@ -51,13 +50,7 @@ namespace UnityEngine
 
 		public static int width { get { return s_width; } }
 		public static int height { get { return s_height; } }
-		public static float dpi { get { return 160f; } }
 
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			s_width = width;
-			s_height = height;
-		}
 	}
 
 	public sealed partial class Projector : Behaviour
@@ -65,10 +58,6 @@ namespace UnityEngine
 		public float nearClipPlane { get; set; } = 0.1f;
 		public float farClipPlane { get; set; } = 100f;
 		public float fieldOfView { get; set; } = 60f;
-		public float aspectRatio { get; set; } = 1f;
-		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 2f;
-		public int ignoreLayers { get; set; }
 		public Material material { get; set; }
 	}
 

@@ -34,28 +34,13 @@ namespace UnityEngine
 
 	public sealed partial class Texture2D : Texture
 	{
-		Color[] m_pixels = new Color[0];
-
 		Texture2D() { }
 
 		public Texture2D(int width, int height)
 		{
 			m_width = width;
 			m_height = height;
-			m_pixels = new Color[width * height];
 		}
-
-		public Color GetPixel(int x, int y) { return m_pixels.Length == 0 ? default(Color) : m_pixels[Mathf.Clamp(y, 0, m_height - 1) * m_width + Mathf.Clamp(x, 0, m_width - 1)]; }
-		public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = color;
-		}
-
-		public void SetPixels(Color[] colors) { m_pixels = (Color[])colors.Clone(); }
-		// Nothing to upload headless: the pixels are already kept.
-		public void Apply() { }
 	}
 
 	public sealed partial class Cubemap : Texture { }

@@ -10,7 +10,6 @@ namespace UnityEngine
 
 		public float startLifetime { get; set; } = 5f;
 		public float startSpeed { get; set; } = 5f;
-		public float startSize { get; set; } = 1f;
 		public Color startColor { get; set; } = Color.white;
 		public int maxParticles { get; set; } = 1000;
 		public float emissionRate { get; set; } = 10f;

@@ -17,11 +17,6 @@ namespace UnityEngine
 			get { return m_materials == null ? new Material[0] : (Material[])m_materials.Clone(); }
 			set { m_materials = value == null ? new Material[0] : (Material[])value.Clone(); }
 		}
-		public Material sharedMaterial
-		{
-			get { return m_materials != null && m_materials.Length > 0 ? m_materials[0] : null; }
-			set { var m = sharedMaterials; if (m.Length == 0) m = new Material[1]; m[0] = value; m_materials = m; }
-		}
 
 		public void SetPropertyBlock(MaterialPropertyBlock properties)
 		{

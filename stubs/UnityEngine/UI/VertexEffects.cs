@@ -21,7 +21,6 @@ namespace UnityEngine.UI
 
 		public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
 		public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
-		public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; } }
 
 		// Vertices start..end-1 become the offset copy in color and the originals are appended after the list.
 		protected void ApplyShadow(List<UIVertex> verts, Color32 color, int start, int end, float x, float y)
