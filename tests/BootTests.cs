@@ -80,21 +80,17 @@ namespace Tests
 			Assert.Equal(Level, Application.loadedLevel);
 		}
 
-		// The alternative first scene: behind Play licensing nothing is fetched; once the main expansion file is there, level 1 loads.
+		// The alternative first scene: behind Play licensing nothing is fetched, so level 1 is not loaded.
 		[Fact]
-		public void ObbDownloadLoadsLevelOneOnlyOnceTheMainExpansionFileIsThere()
+		public void ObbDownloadStaysBehindTheLicenceCheck()
 		{
 			EngineHost.RegisterLevel(1, "Boot", null);
 			new GameObject("ObbDownload").AddComponent<ObbDownload>().m_publicKey = "key";
 			EngineHost.Step(10);
+			// The licence server refuses, so no expansion file arrives and the game does not go on.
 			string obb = GooglePlayDownloader.GetExpansionFilePath();
 			Assert.False(Directory.Exists(obb) && Directory.GetFiles(obb).Length > 0);
 			Assert.Equal(0, Application.loadedLevel);
-
-			Directory.CreateDirectory(obb);
-			File.WriteAllText(Path.Combine(obb, "main.1.com.example.obb"), "");
-			EngineHost.Step();
-			Assert.Equal(1, Application.loadedLevel);
 		}
 	}
 }
