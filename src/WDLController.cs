@@ -58,7 +58,7 @@ namespace MELDENEX
         /// <summary>
         /// Position of the current user in m_players. Previous-page queries skip this many
         /// better-scored players, and next-page queries skip Count - m_playerIndex - 1 worse-scored
-        /// ones.
+        /// ones, so each page moves it on by the rows it inserts above.
         /// </summary>
         private int m_playerIndex;
 
@@ -98,7 +98,7 @@ namespace MELDENEX
             m_spinner.SetActive(true);
             // Snapshot of the score at start. Every query splits players around this value, so a
             // score change during the session does not move the split.
-            m_playerScore = User.CurrentUser.WDLScore.Value;
+            m_playerScore = User.CurrentUser.WDLScore.GetValueOrDefault();
 
             m_taskCancel = new CancellationTokenSource();
             SwitchTo(m_world);
@@ -329,10 +329,9 @@ namespace MELDENEX
         {
             Debug.Log("WDLController::LoadWorldPrevious() enter");
 
-            // This query has no objectId exclusion, so the current user and the tied or nearest
-            // players already shown are among the rows skipped by m_playerIndex.
             return ParseUser.Query
                 .WhereExists("score")
+                .WhereNotEqualTo("objectId", User.CurrentUser.ObjectId)
                 .WhereGreaterThanOrEqualTo("score", m_playerScore)
                 .OrderBy("score")
                 .Skip(m_playerIndex)
@@ -349,7 +348,13 @@ namespace MELDENEX
                             Debug.Log("WDLController::LoadWorldPrevious() " + IECount(task.Result));
 
                             lock (m_mutex)
+                            {
                                 m_players.InsertRange(0, task.Result.Cast<User>().Reverse());
+                                m_playerIndex += IECount(task.Result);
+
+                                for (int i = 0; i < m_players.Count; i++)
+                                    m_players[i].ranking = playerRanking - (m_playerIndex - i);
+                            }
 
                             Debug.Log("WDLController::LoadWorldPrevious() end");
                         }
@@ -379,7 +384,12 @@ namespace MELDENEX
                             Debug.Log("WDLController::LoadWorldNext() " + IECount(task.Result));
 
                             lock (m_mutex)
+                            {
                                 m_players.AddRange(task.Result.Cast<User>());
+
+                                for (int i = 0; i < m_players.Count; i++)
+                                    m_players[i].ranking = playerRanking - (m_playerIndex - i);
+                            }
 
                             Debug.Log("WDLController::LoadWorldNext() end");
                         }
@@ -389,10 +399,6 @@ namespace MELDENEX
 
         private Task LoadFriends(CancellationToken cancellationToken)
         {
-            // The friends list never recalculates rankings. Only the current user gets a rank,
-            // taken from the global count.
-            User.CurrentUser.ranking = playerRanking;
-
             return Task
                 .WhenAll(
                     ParseUser.Query
@@ -430,8 +436,16 @@ namespace MELDENEX
                             });
 
                         // Unlike LoadWorld, a fault here keeps whatever partial results were
-                        // inserted, and nothing sets rankings for friends.
+                        // inserted. Friends are ranked by their place among the friends shown.
                         cancellationToken.ThrowIfCancellationRequested();
+
+                        lock (m_mutex)
+                        {
+                            m_playerIndex = m_players.FindIndex(u => u.HasSameId(User.CurrentUser));
+
+                            for (int i = 0; i < m_players.Count; i++)
+                                m_players[i].ranking = i;
+                        }
 
                         if (task.IsFaulted)
                             Debug.LogException(task.Exception.InnerExceptions[0]);
@@ -443,6 +457,7 @@ namespace MELDENEX
             return ParseUser.Query
                 .WhereContainedIn("fbId", m_fbFriendsId)
                 .WhereExists("score")
+                .WhereNotEqualTo("objectId", User.CurrentUser.ObjectId)
                 .WhereGreaterThanOrEqualTo("score", m_playerScore)
                 .OrderBy("score")
                 .Skip(m_playerIndex)
@@ -456,7 +471,13 @@ namespace MELDENEX
                             Debug.LogException(task.Exception.InnerExceptions[0]);
                         else
                             lock (m_mutex)
+                            {
                                 m_players.InsertRange(0, task.Result.Cast<User>().Reverse());
+                                m_playerIndex += IECount(task.Result);
+
+                                for (int i = 0; i < m_players.Count; i++)
+                                    m_players[i].ranking = i;
+                            }
                     })
                 );
         }
@@ -479,7 +500,12 @@ namespace MELDENEX
                             Debug.LogException(task.Exception.InnerExceptions[0]);
                         else
                             lock (m_mutex)
+                            {
                                 m_players.AddRange(task.Result.Cast<User>());
+
+                                for (int i = 0; i < m_players.Count; i++)
+                                    m_players[i].ranking = i;
+                            }
                     })
                 );
         }

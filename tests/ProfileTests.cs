@@ -119,22 +119,39 @@ namespace Tests
 			Assert.Equal(1, ParseUser.Query.WhereEqualTo("username", "taken@example.com").CountAsync().Result);
 		}
 
+		static WDLController BuildBoard()
+		{
+			var board = Cloud.Ui<WDLController>(false);
+			board.m_spinner = new GameObject("Spinner");
+			board.m_scroll = new GameObject("Scroll", typeof(RectTransform)).AddComponent<ScrollRect>();
+			board.m_scroll.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+			board.m_scroll.content.SetParent(board.m_scroll.transform, false);
+			board.m_scroll.content.sizeDelta = new Vector2(100f, 200f); // twice the view's height
+			return board;
+		}
+
+		// Puts the content's centre at y (-50 lines up the top edges, 50 the bottom ones) and lets the board load.
+		static void Drag(WDLController board, float y)
+		{
+			board.m_scroll.content.localPosition = new Vector3(0f, y, 0f);
+			board.Scroll(Vector2.zero);
+			Assert.True(Cloud.Until(() => !board.m_spinner.activeSelf));
+		}
+
 		[Fact]
 		public void WorldRankingShowsTheRankAndOrdersPlayersByScore()
 		{
 			Cloud.Boot();
-			Cloud.SignUp("Ace", "pw", score: 300);
-			Cloud.SignUp("Bea", "pw", score: 200);
-			Cloud.SignUp("Cid", "pw", score: 120);
-			Cloud.SignUp("Dan", "pw", score: 100);
+			var names = "ABCDEFGHIJKLMNO".Select(c => c.ToString()).ToList();
+			for (int i = 0; i < names.Count; i++)
+				Cloud.SignUp(names[i], "pw", score: 300 - 10 * i);
 			Cloud.SignUp("Eve", "pw");
-			var me = Cloud.SignUp("Me", "pw", score: 150);
-			me["ranking"] = 6; // the rank recorded at midnight, 0-based
+			var me = Cloud.SignUp("Me", "pw", score: 225);
+			me["ranking"] = 12; // the rank recorded at midnight, 0-based
 			me.SaveAsync().Wait();
+			names.Insert(8, "Me");
 
-			var board = Cloud.Ui<WDLController>(false);
-			board.m_spinner = new GameObject("Spinner");
-			board.m_scroll = Cloud.Ui<ScrollRect>();
+			var board = BuildBoard();
 			var digits = new GameObject("Ranking");
 			for (int i = 0; i < 4; i++)
 				Cloud.Ui<Text>().transform.SetParent(digits.transform, false);
@@ -148,16 +165,35 @@ namespace Tests
 			summaryObject.SetActive(true);
 
 			Assert.True(Cloud.Until(() => summary.m_progression.text != ""));
-			Assert.Equal("0003", string.Concat(digits.GetComponentsInChildren<Text>().Select(t => t.text)));
+			Assert.Equal("0009", string.Concat(digits.GetComponentsInChildren<Text>().Select(t => t.text)));
 			Assert.Equal("+4", summary.m_progression.text);
 			Assert.Equal(Color.green, summary.m_progression.color);
 			Assert.True(summary.m_progressionArrow.gameObject.activeSelf);
 
 			board.gameObject.SetActive(true);
-			Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && board.Count == 5 && board.Cast<User>().Last().ranking == 4));
-			Assert.Equal(new[] { "Ace", "Bea", "Me", "Cid", "Dan" }, board.Cast<User>().Select(u => u.playerName));
-			Assert.Equal(new[] { 0, 1, 2, 3, 4 }, board.Cast<User>().Select(u => u.ranking));
+			Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && board.Count == 11 && board.Cast<User>().Last().ranking == 13));
+			Assert.Equal(names.GetRange(3, 11), board.Cast<User>().Select(u => u.playerName));
 			Assert.False(board.m_spinner.activeSelf);
+
+			// A page above, then back to the top edge, then a page below: every scored player once, in score order.
+			Drag(board, -60f);
+			Drag(board, -50f);
+			Drag(board, 60f);
+			Assert.Equal(names, board.Cast<User>().Select(u => u.playerName));
+			Assert.Equal(Enumerable.Range(0, 16), board.Cast<User>().Select(u => u.ranking));
+		}
+
+		// A player who never finished a match has no score; the board loads as for a score of 0.
+		[Fact]
+		public void NewPlayersRankingOpens()
+		{
+			Cloud.Boot();
+			Cloud.SignUp("Ace", "pw", score: 300);
+			Cloud.SignUp("New", "pw");
+			var board = BuildBoard();
+			board.gameObject.SetActive(true);
+			Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && !board.m_spinner.activeSelf));
+			Assert.Equal(new[] { "Ace", "New" }, board.Cast<User>().Select(u => u.playerName));
 		}
 
 		[Fact]
