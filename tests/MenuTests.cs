@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using GooglePlayGames;
 using MELDENEX;
 using Parse;
 using Soomla;
@@ -8,7 +9,6 @@ using Soomla.Store;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using Xunit;
 using Guid = MELDENEX.Guid;
@@ -187,20 +187,16 @@ namespace Tests
 		[Fact]
 		public void Leaderboard_OpensOnlyOnceSignedIn()
 		{
-			var platform = new Platform();
-			Social.Active = platform;
 			new GameObject("EscapeStack", typeof(EscapeStack));
 			var menu = new GameObject("Menu").AddComponent<MenuController>();
 			EngineHost.Step();
 
 			menu.ShowLeaderboard();
-			Assert.Equal(1, platform.m_signIns);
-			Assert.Equal(0, platform.m_shown);
+			Assert.Empty(PlayGamesHost.Opened);
 
-			platform.m_answer = true;
+			PlayGamesHost.Account = "player@example.com";
 			menu.ShowLeaderboard();
-			Assert.Equal(2, platform.m_signIns);
-			Assert.Equal(1, platform.m_shown);
+			Assert.Equal(new[] { "leaderboards" }, PlayGamesHost.Opened);
 		}
 
 		[Fact]
@@ -558,22 +554,6 @@ namespace Tests
 			EngineHost.SetKey(KeyCode.Escape, true);
 			EngineHost.SetKey(KeyCode.Escape, false);
 			EngineHost.Step();
-		}
-
-		// A social platform that records what the menu asks of it; sign-in succeeds only when told to.
-		class Platform : ISocialPlatform, ILocalUser
-		{
-			public bool m_answer;
-			public int m_signIns, m_shown;
-			bool m_authenticated;
-
-			public ILocalUser localUser { get { return this; } }
-			public bool authenticated { get { return m_authenticated; } }
-			public void Authenticate(Action<bool> callback) { m_signIns++; m_authenticated = m_answer; callback(m_answer); }
-			public void ReportScore(long score, string board, Action<bool> callback) { }
-			public void ReportProgress(string achievementID, double progress, Action<bool> callback) { }
-			public void ShowAchievementsUI() { }
-			public void ShowLeaderboardUI() { m_shown++; }
 		}
 	}
 }

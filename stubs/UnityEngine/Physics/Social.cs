@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Social, UnityEngine.SocialPlatforms): sign-in stand-in, never signed in; reports are refused.
+// Stand-in for the Unity engine (UnityEngine.Social, UnityEngine.SocialPlatforms): Social passes each call to the active platform (a plug-in such as Google Play Games sets it when activated); the one in place until then never signs in and refuses reports.
 using System;
 using UnityEngine.SocialPlatforms;
 
