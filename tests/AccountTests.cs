@@ -253,6 +253,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FacebookLoginMakesThenReopensTheAccount()
+		{
+			Cloud.Boot();
+			FacebookHost.Account = new FacebookAccount("10001", "Maximilianusz");
+			BuildLogin().FacebookLogin();
+			Assert.True(Cloud.Until(() => Application.loadedLevel == Menu));
+			var id = User.CurrentUser.ObjectId;
+			ParseUser.LogOut();
+			EngineHost.Reset();
+
+			Cloud.Boot();
+			FacebookHost.Account = new FacebookAccount("10001", "Max");
+			BuildLogin().FacebookLogin();
+			Assert.True(Cloud.Until(() => Application.loadedLevel == Menu));
+			Assert.Equal((id, "Maximilianus", "10001"), (User.CurrentUser.ObjectId, User.CurrentUser.playerName, User.CurrentUser.Get<string>("fbId")));
+		}
+
+		[Fact]
 		public void BalanceChangesAreMirroredToTheCloud()
 		{
 			Cloud.Store();

@@ -22,6 +22,7 @@ namespace Parse
 			EmailTaken = 203,
 			EmailNotFound = 205,
 			InvalidSessionToken = 209,
+			InvalidLinkedSession = 251,
 		}
 
 		internal ParseException(ErrorCode code, string message, Exception cause = null) : base(message, cause)

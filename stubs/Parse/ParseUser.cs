@@ -1,4 +1,4 @@
-// Stand-in for the Parse SDK (ParseUser, ParseFacebookUtils): accounts of the in-process store; Facebook sign-in is never available.
+// Stand-in for the Parse SDK (ParseUser, ParseFacebookUtils): accounts of the in-process store, also reached through the device's Facebook session.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -120,7 +120,7 @@ namespace Parse
 			return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(objectId + ":" + password)));
 		}
 
-		static ParseUser FromSession(string sessionToken)
+		internal static ParseUser FromSession(string sessionToken)
 		{
 			if (sessionToken == null)
 				return null;
@@ -128,7 +128,7 @@ namespace Parse
 			return row.Key == null ? null : (ParseUser)ParseStore.Materialize("_User", row.Key);
 		}
 
-		static ParseUser SetCurrent(ParseUser user)
+		internal static ParseUser SetCurrent(ParseUser user)
 		{
 			ParseStore.Session = (string)ParseStore.Table("_User")[user.ObjectId][TokenKey];
 			ParseStore.Persist();
@@ -148,9 +148,28 @@ namespace Parse
 
 	public static class ParseFacebookUtils
 	{
+		// The server checks the token with Facebook (the device's FB session), then signs in the user linked
+		// to that Facebook id, made on its first login.
 		public static Task<ParseUser> LogInAsync(string userId, string accessToken, DateTime expiresAt)
 		{
-			return Task.Run(new Func<ParseUser>(() => throw new ParseException(ParseException.ErrorCode.OtherCause, "Facebook sign-in is not available.")));
+			return ParseStore.Run(() =>
+			{
+				if (string.IsNullOrEmpty(accessToken) || accessToken != FB.AccessToken || userId != FB.UserId)
+					throw new ParseException(ParseException.ErrorCode.InvalidLinkedSession, "Invalid Facebook session.");
+				var users = ParseStore.Table("_User");
+				var id = users.FirstOrDefault(r => r.Value.GetValueOrDefault("authData") is Dictionary<string, object> a
+					&& a.GetValueOrDefault("facebook") is Dictionary<string, object> f && Equals(f.GetValueOrDefault("id"), userId)).Key;
+				if (id == null)
+				{
+					id = ParseStore.NewId();
+					users[id] = new Dictionary<string, object> { { "username", ParseStore.NewId() }, { ParseUser.TokenKey, ParseUser.NewToken() } };
+				}
+				users[id]["authData"] = new Dictionary<string, object> { { "facebook", new Dictionary<string, object>
+					{ { "id", userId }, { "access_token", accessToken }, { "expiration_date", expiresAt.ToUniversalTime().ToString("o") } } } };
+				if (!(users[id].GetValueOrDefault(ParseUser.TokenKey) is string))
+					users[id][ParseUser.TokenKey] = ParseUser.NewToken();
+				return ParseUser.SetCurrent(ParseUser.FromSession((string)users[id][ParseUser.TokenKey]));
+			});
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Soomla's rewards (Reward, VirtualItemReward, Schedule): the data a social action carries.
+// Stand-in for Soomla's rewards (Reward, VirtualItemReward, Schedule): what a social action gives once done.
 namespace Soomla
 {
 	public abstract class Reward
@@ -12,6 +12,9 @@ namespace Soomla
 			ID = id;
 			Name = name;
 		}
+
+		// Gives the reward; the callers' schedule, any time without limit, always allows it.
+		internal abstract void Give();
 	}
 
 	public class VirtualItemReward : Reward
@@ -23,6 +26,11 @@ namespace Soomla
 		{
 			AssociatedItemId = associatedItemId;
 			Amount = amount;
+		}
+
+		internal override void Give()
+		{
+			Store.StoreInventory.GiveItem(AssociatedItemId, Amount);
 		}
 	}
 
