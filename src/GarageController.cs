@@ -47,6 +47,7 @@ namespace MELDENEX
         GameObject m_currentyDisplayed;
         int m_selectionIndex;
         bool m_rotateCar;
+        IEnumerator m_resumeRotation;
         CarDefinition m_currentDefinition;
         CustomizationHandler m_handler;
         CarCustomization m_customization;
@@ -246,9 +247,8 @@ namespace MELDENEX
         {
             if (m_currentyDisplayed != null)
             {
-                // Stops the delayed decal refresh and the resume-rotation timer too, since both
-                // would target the model being destroyed.
-                StopAllCoroutines();
+                // Stops the delayed decal refresh, which would target the model being destroyed.
+                StopCoroutine("UpdateDecals");
                 GameObject.Destroy(m_currentyDisplayed);
             }
             m_carName.text = m_currentDefinition.m_name;
@@ -542,8 +542,8 @@ namespace MELDENEX
                 User.CurrentUser.SaveAsync();
                 // Restarting the coroutine debounces typing: decals are rebuilt only 2 seconds
                 // after the last change.
-                StopAllCoroutines();
-                StartCoroutine(UpdateDecals());
+                StopCoroutine("UpdateDecals");
+                StartCoroutine("UpdateDecals");
             }
         }
 
@@ -609,8 +609,8 @@ namespace MELDENEX
             m_customization.m_teamName = teamName;
             User.CurrentUser.SaveCustomization();
             User.CurrentUser.SaveAsync();
-            StopAllCoroutines();
-            StartCoroutine(UpdateDecals());
+            StopCoroutine("UpdateDecals");
+            StartCoroutine("UpdateDecals");
         }
 
         public void OnTeamNameOutline(bool outline)
@@ -678,7 +678,8 @@ namespace MELDENEX
         {
             // Cancels a pending resume-rotation timer so an earlier drag cannot restart spinning
             // during this one.
-            StopAllCoroutines();
+            if (m_resumeRotation != null)
+                StopCoroutine(m_resumeRotation);
             m_rotateCar = false;
         }
 
@@ -692,7 +693,7 @@ namespace MELDENEX
         {
             // Automatic rotation resumes 5 seconds after the drag ends, unless a new drag starts
             // first.
-            StartCoroutine(Cx.CallLater(this, 5f, new System.Action(() =>
+            StartCoroutine(m_resumeRotation = Cx.CallLater(this, 5f, new System.Action(() =>
                 {
                     m_rotateCar = true;
                 })));

@@ -237,8 +237,7 @@ namespace MELDENEX
 		{
 			ShowLoginControls(false);
 
-			// The address is sent as typed, without the lower-casing used for login.
-			ParseUser.RequestPasswordResetAsync(m_loginEmailField.text).ContinueWith(
+			ParseUser.RequestPasswordResetAsync(m_loginEmailField.text.ToLower()).ContinueWith(
 				delegate(Task task)
 				{
 					ShowLoginControls(true);

@@ -608,7 +608,7 @@ namespace MELDENEX
             experience = oldExperience + amount * GetRate();
             User.CurrentUser.SaveAsync();
 
-            OnExperienceAwarded(amount);
+            OnExperienceAwarded(experience - oldExperience);
 
             // check for level
             if (experience >= currentLevelMaxExperience)

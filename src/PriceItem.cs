@@ -31,12 +31,6 @@ public class PriceItem : MELDENEX.UI.CollectionItem {
 	void Update() {
 		m_image.sprite = selected ? m_selectedSprite : m_normalSprite;
 
-		// Balances and labels are only worked out again when the bound item changes; the sprite
-		// still follows the selection every frame.
-		if (item.Equals(m_previousItem)) {
-			return;
-		}
-
 		var price = (Price)item;
 
 		switch (price.m_type) {
@@ -55,6 +49,12 @@ public class PriceItem : MELDENEX.UI.CollectionItem {
 			interactable = true; // Let's always assume we can afford real money...
 			break;
 		}
+
+		// Labels are only worked out again when the bound item changes; the sprite and the
+		// interactable state follow the selection and the balances every frame.
+		if (item.Equals(m_previousItem)) {
+			return;
+		}
 	
 		m_creditsLine.SetActive(price.m_type == Price.Type.Credits || price.m_type == Price.Type.CreditsAndGold);
 		m_credits.text = price.m_credits.ToString();
@@ -65,8 +65,6 @@ public class PriceItem : MELDENEX.UI.CollectionItem {
 		m_moneyLine.SetActive(price.m_type == Price.Type.RealMoney);
 		m_money.text = price.marketPrice;
 
-		// Stored only after the update, so a balance change alone does not refresh the
-		// interactable state.
 		m_previousItem = item;
 	}
 

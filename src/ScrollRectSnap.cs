@@ -104,10 +104,10 @@ namespace MELDENEX
 			// content shrank.
 			m_page = Mathf.Clamp(m_page, 0, m_numPages - 1);			
 			
-			// The buttons are written here without null checks, unlike in Start, so both must be
-			// assigned.
-			m_previous.interactable = (m_page > 0);
-			m_next.interactable = (m_page < (m_numPages - 1));
+			if(m_previous != null)
+				m_previous.interactable = (m_page > 0);
+			if(m_next != null)
+				m_next.interactable = (m_page < (m_numPages - 1));
 
 			// Avoid fighting with ScrollRect while we're dragging
 			if (m_dragging)

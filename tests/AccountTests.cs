@@ -214,9 +214,9 @@ namespace Tests
 			ParseUser.LogOut();
 			var login = BuildLogin();
 
-			login.m_loginEmailField.text = "ann@example.com";
+			login.m_loginEmailField.text = "Ann@Example.com";
 			login.PasswordReset();
-			Assert.True(Cloud.Until(() => login.m_loginError.text == "Instructions to change your password have been sent to ann@example.com"));
+			Assert.True(Cloud.Until(() => login.m_loginError.text == "Instructions to change your password have been sent to Ann@Example.com"));
 			login.m_loginEmailField.text = "nobody@example.com";
 			login.PasswordReset();
 			Assert.True(Cloud.Until(() => login.m_loginError.text == "Error while sending password"));

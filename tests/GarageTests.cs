@@ -371,12 +371,18 @@ namespace Tests
 			m_garage.EndCarDrag(drag);
 			// A second drag 2 s later cancels the first timer: still at rest 5 s after the first drag ended.
 			EngineHost.Step(100);
+			m_number.text = "7";
 			m_garage.BeginCarDrag(drag);
 			m_garage.EndCarDrag(drag);
 			y = display.localEulerAngles.y;
-			EngineHost.Step(240);
+			// The drag leaves the redraw of the number typed before it; typing and browsing leave its resume timer.
+			Assert.True(EngineHost.RunUntil(() => GameObject.Find("Text: 07") != null, 110));
+			m_number.text = "8";
+			m_garage.OnTeamNameChange("Aces");
+			m_garage.NextCar();
+			EngineHost.Step(130);
 			Assert.Equal(0f, turned(), 2);
-			EngineHost.Step(20);
+			EngineHost.Step(30);
 			Assert.True(turned() > 5f);
 		}
 	}

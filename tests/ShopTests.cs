@@ -179,6 +179,13 @@ namespace Tests
 			var prices = m_buy.m_prices.GetComponentsInChildren<PriceItem>();
 			Assert.Equal(2, prices.Length);
 			Assert.Equal("300", prices[0].m_credits.text);
+			// Payable follows the balances: greyed after spending, payable again after earning.
+			StoreInventory.TakeItem("gold", 6);
+			EngineHost.Step();
+			Assert.False(prices[1].interactable);
+			StoreInventory.GiveItem("gold", 6);
+			EngineHost.Step();
+			Assert.True(prices[1].interactable);
 
 			m_buy.ConfirmPurchase();
 			EngineHost.Step(2);
