@@ -119,14 +119,16 @@ namespace MELDENEX
 		protected override Transform FindSpawnPoint(int playerId)
 		{
 			// Only points with the shortest spawn queue are used, and of those only points with no
-			// car within radius 1 on the "Car" layer. If every candidate is blocked the list is
-			// empty and the index below throws.
+			// car within radius 1 on the "Car" layer. If every candidate is blocked, any of them is
+			// used: GameType.Update holds the queued spawn until its point is clear.
 			int spawnPointQueue = Mathf.Min(System.Array.ConvertAll(spawnPoints, t => SpawnQueueLength(t)));
 
 			var validPoints = new List<Transform>();
+			var candidates = new List<Transform>();
 			foreach (Transform each in spawnPoints)
 			{
 				if (SpawnQueueLength(each) > spawnPointQueue) continue;
+				candidates.Add(each);
 				
 				if (!Physics.CheckSphere(each.position, 1, 1 << LayerMask.NameToLayer("Car")))
 				{
@@ -134,6 +136,7 @@ namespace MELDENEX
 				}
 			}
 
+			if (validPoints.Count == 0) validPoints = candidates;
 			return validPoints[Random.Range(0, validPoints.Count)];
 		}
 	}

@@ -21,8 +21,10 @@ public class BackflipAchievement : AchievementLogic
     public override void OnGameStart ( string levelName, int localPlayerId, bool multiplayer, string[] args )
     {
         m_playerId = localPlayerId;
-        // Only backflips after OnGameStart are seen; OnGameDestroy must follow to drop the
-        // subscription.
+        // Each game starts with no backflip, and an earlier game's subscription is dropped.
+        m_ok = false;
+        if ( m_event != null )
+            m_event.Dispose();
         m_event = Event.Get<FlyCheck.Message>( FlyCheck.MessageType.BackFlip ).Subscribe( FlipDone );
     }
 
@@ -34,7 +36,7 @@ public class BackflipAchievement : AchievementLogic
     /// <returns></returns>
     public override int OnGameFinished ( PlayerInfo[] classification )
     {
-        // Returns 1 if the local player backflipped at least once since subscribing, win or lose.
+        // Returns 1 if the local player backflipped at least once this game, win or lose.
         return m_ok ? 1 : 0;
     }
 

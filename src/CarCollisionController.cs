@@ -65,9 +65,10 @@ namespace MELDENEX
 		}
 
 		/// <summary>
-		/// Damage per m/s of impact speed along the contact normal: a 20 km/h shunt does about 6.
+		/// Damage per m/s of impact speed along the contact normal: a parking-speed shunt (2 m/s) does 6,
+		/// a head-on at 100 km/h about 83, past the big-collision notice's 60.
 		/// </summary>
-		public float m_damagePerSpeed = 1f;
+		public float m_damagePerSpeed = 3f;
 		/// <summary>
 		/// Slower impacts (resting and scraping contacts, small pushes) do no damage, in m/s.
 		/// </summary>

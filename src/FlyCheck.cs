@@ -53,13 +53,11 @@ namespace MELDENEX
 			m_playerId = GetComponent<PlayerCarController>().playerId;
 			m_wheels = GetComponentsInChildren<WheelCollider>();
 			m_renderers = GetComponentsInChildren<MeshRenderer>();
-			// Starting as true means no Flying message can fire on the first step. The first real
-			// check then sets the state.
-			m_flying = true;
-
-			// Only the local player's car runs FixedUpdate. Cars of other players keep their Start
-			// values.
+			// Only the local player's car runs FixedUpdate. It starts as flying, so no Flying message
+			// can fire on the first step, and the first real check then sets the state. Cars of
+			// other players are not flying.
 			enabled = m_playerId == GameType.current.GetLocalPlayerInfo().m_Id;
+			m_flying = enabled;
 		}
 
 		private void FixedUpdate()

@@ -8,11 +8,14 @@ namespace MELDENEX
 /// </summary>
 public class SoloGamesPlayed : AchievementLogic
 {
+    private bool m_multiplayer;
+
     /// <summary>
-    /// Stores nothing, so no state carries between games.
+    /// Stores only whether the game is online.
     /// </summary>
     public override void OnGameStart ( string levelName, int localPlayerId, bool multiplayer, string[] args )
     {
+        m_multiplayer = multiplayer;
     }
 
     /// <summary>
@@ -23,8 +26,8 @@ public class SoloGamesPlayed : AchievementLogic
     /// <returns></returns>
     public override int OnGameFinished ( PlayerInfo[] classification )
     {
-        // Each finished game reports 1, whatever the classification holds.
-        return 1;
+        // Each finished offline game reports 1 and an online one 0, whatever the classification holds.
+        return m_multiplayer ? 0 : 1;
     }
 
     public override void OnGameDestroy ()
