@@ -119,7 +119,7 @@ namespace Tests
 			Assert.Equal(1, ParseUser.Query.WhereEqualTo("username", "taken@example.com").CountAsync().Result);
 		}
 
-		static WDLController BuildBoard()
+		internal static WDLController BuildBoard()
 		{
 			var board = Cloud.Ui<WDLController>(false);
 			board.m_spinner = new GameObject("Spinner");
@@ -131,7 +131,7 @@ namespace Tests
 		}
 
 		// Puts the content's centre at y (-50 lines up the top edges, 50 the bottom ones) and lets the board load.
-		static void Drag(WDLController board, float y)
+		internal static void Drag(WDLController board, float y)
 		{
 			board.m_scroll.content.localPosition = new Vector3(0f, y, 0f);
 			board.Scroll(Vector2.zero);
