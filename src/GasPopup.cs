@@ -12,7 +12,6 @@ namespace MELDENEX
     {
         public string m_waitFormat;
         public Text m_waitLabel;
-        DateTime m_nextFill;
 
         public override int priority { get { return 3; } }
 
@@ -27,11 +26,6 @@ namespace MELDENEX
             return lastShow == default(DateTime) || (DateTime.UtcNow - lastShow).TotalMinutes > 10.0;
         }
 
-        void OnEnable()
-        {
-            m_nextFill = GasTank.instance.GetNextFillDate();
-        }
-
         void Start()
         {
             KeyValueStorageCache.Set("popup.gas.shown", DateTime.UtcNow);
@@ -39,10 +33,10 @@ namespace MELDENEX
 
         void Update()
         {
-            var remaining = m_nextFill - DateTime.UtcNow;
-            // Only the Minutes and Seconds parts are shown, so a wait of 1h05m displays as 5
-            // minutes, and past the fill time both go negative.
-            m_waitLabel.text = string.Format(m_waitFormat, remaining.Minutes, remaining.Seconds);
+            var remaining = GasTank.instance.GetNextFillDate() - DateTime.UtcNow;
+            if (remaining < TimeSpan.Zero)
+                remaining = TimeSpan.Zero;
+            m_waitLabel.text = string.Format(m_waitFormat, (int)remaining.TotalMinutes, remaining.Seconds);
         }
     }
 }

@@ -74,8 +74,9 @@ namespace MELDENEX {
 			public void FadeIn(AudioClip clip, float duration, bool loop = false) {
 				if (m_fadeRoutine != null) {
 					m_source.StopCoroutine(m_fadeRoutine);
-					// A fade interrupted midway continues from the current volume, so only the
-					// remaining share of the duration is used: at 0.45 of 0.9, half the duration.
+					// A fade interrupted midway continues from the current volume at the whole fade's
+					// rate, so only the remaining share of the duration is used: at 0.45 of 0.9, half
+					// the duration.
 					m_fadeEnd = Time.realtimeSinceStartup + duration * ((Options.MusicVolume - m_audio.volume) / Options.MusicVolume);
 				} else {
 					m_fadeEnd = Time.realtimeSinceStartup + duration;
@@ -129,11 +130,11 @@ namespace MELDENEX {
 
 			IEnumerator FadeIn() {
 				isFadingIn = true;
-				float factor = 1f / (m_fadeEnd - Time.realtimeSinceStartup);
+				float factor = (Options.MusicVolume - m_audio.volume) / (m_fadeEnd - Time.realtimeSinceStartup);
 				while (m_audio.volume < Options.MusicVolume) {
 					// Dividing deltaTime by timeScale keeps the fade speed independent of game
 					// slow-motion; a timeScale of zero would divide by zero.
-					m_audio.volume += Time.deltaTime / Time.timeScale * factor * Options.MusicVolume;
+					m_audio.volume = Mathf.Min(m_audio.volume + Time.deltaTime / Time.timeScale * factor, Options.MusicVolume);
 					yield return null;
 				}
 				isFadingIn = false;

@@ -179,6 +179,14 @@ namespace MELDENEX
 				{
 					DisableStep(m_multiplayerStep);
 					m_showingMultiplayer = false;
+					if (stepIndex < m_steps.Length)
+					{
+						EnableStep(currentStep);
+					}
+					else
+					{
+						gameObject.SetActive(false);
+					}
 				}
 			}
 			// Cheking if user didin't interact with tutorial, and let them click again
@@ -205,8 +213,8 @@ namespace MELDENEX
 		
 		public void Skip()
 		{
-			// Must run while stepIndex is still in range, because currentStep indexes m_steps.
-			DisableStep(currentStep);
+			// Disables the step on screen: the multiplayer tip while it shows, else the current step.
+			DisableStep(m_showingMultiplayer ? m_multiplayerStep : currentStep);
 			skipped = true;
 			gameObject.SetActive(false);
 		}

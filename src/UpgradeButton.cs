@@ -59,8 +59,7 @@ namespace MELDENEX
 		private void UpdateButton()
 		{
 			m_currentLevel = StoreInventory.GetGoodUpgradeLevel(m_specificUpgrades.id);
-			// The level cap of 3 is fixed here and does not come from the upgrade data.
-			int maxLevel = 3;
+			int maxLevel = m_specificUpgrades.upgrades.Length;
 
 			if(m_currentLevel < maxLevel)
 			{

@@ -64,9 +64,10 @@ namespace Tests
 			foreach (var s in seen)
 			{
 				Assert.Equal(0f, s[0]);
-				Assert.True(s.FindAll(r => r > 0.9f).Count >= 10, "white for the display time");
+				Assert.True(s.FindAll(r => r == 1f).Count >= 10, "full white for the display time");
 				Assert.True(s[s.Count - 1] < 0.25f, "faded out before the next splash or the level");
 			}
+			Assert.Equal(0f, seen[1][seen[1].Count - 1]); // black when the level loads
 			Assert.True(m_built);
 			Assert.Equal("Login", Application.loadedLevelName);
 		}

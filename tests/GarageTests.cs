@@ -64,7 +64,7 @@ namespace Tests
 			m_upgrades.m_items = kinds;
 			m_upgrades.m_database = m_db;
 			m_upgrades.m_creditsForFirstUpgradeByBaseLevel = new[] { 100, 100, 100, 100 };
-			m_upgrades.m_tiers = new[] { new UpgradeTier { m_levels = new[] { new UpgradeTierLevel(), new UpgradeTierLevel { m_creditsFactor = 2 }, new UpgradeTierLevel { m_creditsFactor = 2, m_gold = 1 } } } };
+			m_upgrades.m_tiers = new[] { new UpgradeTier { m_levels = new[] { new UpgradeTierLevel(), new UpgradeTierLevel { m_creditsFactor = 2 }, new UpgradeTierLevel { m_creditsFactor = 2, m_gold = 1 }, new UpgradeTierLevel { m_creditsFactor = 0.5f } } } };
 			var cars = ScriptableObject.CreateInstance<CarDatabase>();
 			cars.m_database = m_db;
 			m_colorPacks.m_packs = new[]
@@ -237,13 +237,13 @@ namespace Tests
 		public void UpgradesClimbTheChainToMax()
 		{
 			OpenGarage();
-			Assert.Equal("0/3", m_speed.m_text.text);
+			Assert.Equal("0/4", m_speed.m_text.text);
 			Wallet(1000, 0);
 
 			m_speed.Upgrade();
 			m_buy.ConfirmPurchase();
 			EngineHost.Step(2);
-			Assert.Equal("1/3", m_speed.m_text.text);
+			Assert.Equal("1/4", m_speed.m_text.text);
 			Assert.Equal(900, Balance("credits"));
 			Assert.Equal(4f, m_garage.m_speedSlider.value);
 			Assert.Equal(9, User.CurrentUser.CTS);
@@ -251,7 +251,7 @@ namespace Tests
 			m_speed.Upgrade();
 			m_buy.ConfirmPurchase();
 			EngineHost.Step(2);
-			Assert.Equal("2/3", m_speed.m_text.text);
+			Assert.Equal("2/4", m_speed.m_text.text);
 			Assert.Equal(700, Balance("credits"));
 
 			// The last level also costs a gold.
@@ -262,16 +262,23 @@ namespace Tests
 			m_speed.Upgrade();
 			m_buy.ConfirmPurchase();
 			EngineHost.Step(2);
-			Assert.Equal("MAX", m_speed.m_text.text);
-			Assert.False(m_speed.GetComponent<Selectable>().interactable);
+			Assert.Equal("3/4", m_speed.m_text.text);
 			Assert.Equal(300, Balance("credits"));
 			Assert.Equal(0, Balance("gold"));
-			Assert.Equal(3, User.CurrentUser.upgrades["speed"]);
-			Assert.Equal(11, User.CurrentUser.CTS);
+
+			// The tier's fourth level is its last.
+			m_speed.Upgrade();
+			m_buy.ConfirmPurchase();
+			EngineHost.Step(2);
+			Assert.Equal("MAX", m_speed.m_text.text);
+			Assert.False(m_speed.GetComponent<Selectable>().interactable);
+			Assert.Equal(100, Balance("credits"));
+			Assert.Equal(4, User.CurrentUser.upgrades["speed"]);
+			Assert.Equal(12, User.CurrentUser.CTS);
 
 			StoreInventory.UpgradeGood("car.a.speed");
-			Assert.Equal(300, Balance("credits"));
-			Assert.Equal(3, StoreInventory.GetGoodUpgradeLevel("car.a.speed"));
+			Assert.Equal(100, Balance("credits"));
+			Assert.Equal(4, StoreInventory.GetGoodUpgradeLevel("car.a.speed"));
 		}
 
 		// C4: the picker opens on the current colour; a pick paints the car, the button and the saved customization.

@@ -97,6 +97,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void GasPopup_CountsDownToTheTanksNextUnitInWholeMinutes()
+		{
+			StartGame();
+			GasTank.instance.m_defaultFillInterval = 7200;
+			Visit(BuildPopups);
+			Visit(BuildPopups);
+			StoreInventory.TakeItem("gas", 5);
+			Visit(BuildPopups);
+			var label = Object.FindObjectOfType<GasPopup>().m_waitLabel;
+			Assert.StartsWith("119:", label.text);
+			// The wait goes on (the fill date moves back): 5 s to the next unit, then it arrives and the count restarts.
+			GasTank.RestoreFillDate(DateTime.UtcNow.AddSeconds(-7195));
+			EngineHost.Step();
+			Assert.StartsWith("0:0", label.text);
+			GasTank.RestoreFillDate(DateTime.UtcNow.AddSeconds(-7205));
+			EngineHost.Step(2);
+			Assert.StartsWith("119:", label.text);
+		}
+
+		[Fact]
 		public void DailyReward_FollowsTheStreakByUtcCalendarDay()
 		{
 			StartGame();
@@ -207,6 +227,7 @@ namespace Tests
 		public void Tutorial_AdvancesStepByStep_AndRemembersTheEnd()
 		{
 			SignIn();
+			new GameObject("GameData").AddComponent<GameData>().m_multiplayer = true;
 			Tutorial tutorial = null;
 			Button upgrade = null, done = null;
 			Image blinking = null;
@@ -217,8 +238,12 @@ namespace Tests
 				blinking = new GameObject("Arrow").AddComponent<Image>();
 				tutorial = BuildTutorial(TutorialStep("Buy an upgrade", upgrade, blinking),
 					TutorialStep("Try it", done, null, true), TutorialStep("Race!", null, null));
+				tutorial.m_multiplayerStep.m_text = "Race online";
 			};
 			Visit(build);
+			// In multiplayer the tip comes first, once; Next goes on to the tutorial.
+			Assert.Equal("Race online", tutorial.m_text.text);
+			tutorial.Next();
 			Assert.Equal("Buy an upgrade", tutorial.m_text.text);
 			Assert.True(blinking.GetComponent<Blinker>().enabled);
 
@@ -247,10 +272,19 @@ namespace Tests
 		public void Tutorial_Skipped_StaysHidden()
 		{
 			SignIn();
+			new GameObject("GameData").AddComponent<GameData>().m_multiplayer = true;
 			Tutorial tutorial = null;
-			Action build = () => tutorial = BuildTutorial(TutorialStep("Welcome", null, null), TutorialStep("Garage", null, null));
+			Image arrow = null;
+			Action build = () =>
+			{
+				arrow = new GameObject("Arrow").AddComponent<Image>();
+				tutorial = BuildTutorial(TutorialStep("Welcome", null, null), TutorialStep("Garage", null, null));
+				tutorial.m_multiplayerStep = TutorialStep("Race online", null, arrow);
+			};
 			Visit(build);
+			// Skipped while the multiplayer tip shows: the tip goes with it.
 			tutorial.Skip();
+			Assert.False(arrow.GetComponent<Blinker>().enabled);
 			Assert.False(tutorial.gameObject.activeSelf);
 
 			Assert.Equal("True", KeyValueStorage.GetValue("tutorial.skipped"));
@@ -347,11 +381,20 @@ namespace Tests
 			EngineHost.Step(60);
 			Assert.Same(loop, Playing(go).clip);
 			Assert.True(Playing(go).loop);
-			Assert.InRange(Playing(go).volume, 0.89f, 0.92f);
+			Assert.Equal(0.9f, Playing(go).volume);
 
 			Load(3);
 			EngineHost.Step(60);
 			Assert.Same(race, Playing(go).clip);
+			Load(MenuLevel);
+			// Back to the race half way through: its music, faded out to about 0.45, climbs back at 0.9 a second to 0.9.
+			EngineHost.Step(22);
+			Load(3);
+			var raceSource = Array.Find(go.GetComponents<AudioSource>(), s => s.clip == race);
+			EngineHost.Step(10);
+			Assert.InRange(raceSource.volume, 0.64f, 0.7f);
+			EngineHost.Step(20);
+			Assert.Equal(0.9f, raceSource.volume);
 			Load(MenuLevel);
 			EngineHost.Step(60);
 			Assert.Same(menuAgain, Playing(go).clip);
