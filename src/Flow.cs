@@ -107,7 +107,7 @@ public class Flow
 					var ie = ((ICoroutineJob)job).ExecuteCoroutineWork();
 					while (ie.MoveNext()) 
 					{
-						yield return ie;
+						yield return ie.Current;
 					}
 					lock (m_runningJobs)
 						m_runningJobs.Remove(job);
@@ -142,6 +142,7 @@ public class Flow
 				// Gives up the frame so the loop does not spin while waiting for thread callbacks.
 				yield return null;
 			}
+			m_isRunning = false;
 		}
 		else
 		{
@@ -157,13 +158,14 @@ public class Flow
 	{
 		if (finishedObjects != null)
 		{
+			Job[] finishedJobs = Array.ConvertAll(finishedObjects, o => (Job)o);
 			lock (m_runningJobs)
-				m_runningJobs.RemoveAll(j => { return Array.IndexOf((Job[])finishedObjects, j) != -1; });
+				m_runningJobs.RemoveAll(j => { return Array.IndexOf(finishedJobs, j) != -1; });
 
 			lock (m_completedJobs)
-				m_completedJobs.AddRange(finishedObjects as Job[]);
+				m_completedJobs.AddRange(finishedJobs);
 
-			foreach (Job job in finishedObjects as Job[])
+			foreach (Job job in finishedJobs)
 			{
 				int threadJobCount = 0;
 				foreach (var nextThreadedJob in job.GetNextThreadedJobs())
@@ -179,7 +181,6 @@ public class Flow
 					m_toExecute.AddRange(job.GetNextCoroutineJobs());
 			}
 		}
-		m_isRunning = false;
 	}
 }
 }

@@ -20,7 +20,7 @@ namespace Tests
 		{
 			var sound = new GameObject("Sound", typeof(SoundOptionsEventHandler));
 			int camera = -1;
-			// The camera's listener (CamerasWrapper) is not in the build yet: the test listens in its place.
+			// The test listens on the "Camera" event itself, in place of the camera's listener (CamerasWrapper).
 			var cameraListener = MELDENEX.Event.Get<int>("Camera").Subscribe(c => camera = c);
 			var ui = BuildOptions();
 			EngineHost.Step();

@@ -1,6 +1,8 @@
 // Stand-in for Soomla Store's purchase types: payment with virtual items, and a market (billing) stand-in that answers unpaid.
 using System.Globalization;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace Soomla.Store
 {
 	public abstract class PurchaseType
@@ -57,7 +59,7 @@ namespace Soomla.Store
 	public class PurchaseWithMarket : PurchaseType
 	{
 		// For tests only: when a test sets it, market purchases are paid. Game code never sets it. Cleared on EngineHost.Reset.
-		public static bool TestPaying;
+		internal static bool TestPaying;
 
 		public MarketItem MarketItem;
 

@@ -182,11 +182,6 @@ namespace UnityEngine
 					i.m_cancelled = true;
 		}
 
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return s_all.Exists(i => !i.m_cancelled && ReferenceEquals(i.m_owner, owner) && i.m_method == method);
-		}
-
 		internal static void Run()
 		{
 			foreach (var i in s_all.ToArray())

@@ -42,11 +42,9 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return m_components.Count > 0 ? m_components[0] as Transform : null; } }
-		public GameObject gameObject { get { return this; } }
 
 		public string tag { get { return m_tag; } set { m_tag = value; } }
 		public int layer { get { return m_layer; } set { m_layer = value; } }
-		public bool CompareTag(string tag) { return m_tag == tag; }
 
 		public bool activeSelf { get { return m_activeSelf; } }
 		public bool activeInHierarchy { get { return m_activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
@@ -153,12 +151,8 @@ namespace UnityEngine
 		// Unity 4.6 shortcuts.
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { Deliver(new[] { this }, methodName, value, options); }
 		static void Deliver(IEnumerable<GameObject> targets, string methodName, object value, SendMessageOptions options)

@@ -28,8 +28,6 @@ namespace UnityEngine
 		[SerializeField] string m_text = "";
 
 		public TextAsset() { }
-		// Host side: an asset with the given contents.
-		public TextAsset(string text) { m_text = text ?? ""; }
 
 		public string text { get { return m_text; } }
 		public override string ToString() { return m_text; }

@@ -19,7 +19,6 @@ namespace UnityEngine
 		static void Check(int index) { if ((uint)index >= 16) throw new IndexOutOfRangeException("Invalid matrix index!"); }
 
 		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-		public static Matrix4x4 identity { get { Matrix4x4 m = new Matrix4x4(); m.m00 = m.m11 = m.m22 = m.m33 = 1f; return m; } }
 		public Matrix4x4 inverse { get { return Inverse(this); } }
 
 		public Vector4 GetColumn(int i) { return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]); }

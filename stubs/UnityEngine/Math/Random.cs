@@ -14,7 +14,6 @@ namespace UnityEngine
 		public static int seed { get { return s_seed; } set { s_seed = value; s_random = new System.Random(value); } }
 		public static float value { get { return (float)s_random.NextDouble(); } }
 
-		public static float Range(float min, float max) { return min + (max - min) * value; }
 		// max is exclusive; with max < min the result lies in (max, min].
 		public static int Range(int min, int max)
 		{

@@ -11,7 +11,6 @@ namespace UnityEngine
 		public float x, y, z;
 
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
 		public float this[int index]
 		{
@@ -26,16 +25,13 @@ namespace UnityEngine
 		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
 		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
 		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
 
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public float magnitude { get { return Mathf.Sqrt(sqrMagnitude); } }
 		public Vector3 normalized { get { return Normalize(this); } }
 		public void Normalize() { this = Normalize(this); }
-		public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
 		public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 
-		public static float SqrMagnitude(Vector3 a) { return a.sqrMagnitude; }
 		public static Vector3 Normalize(Vector3 value)
 		{
 			float m = value.magnitude;
@@ -62,10 +58,6 @@ namespace UnityEngine
 			float m = d.magnitude;
 			return m <= maxDistanceDelta || m == 0f ? target : current + d / m * maxDistanceDelta;
 		}
-		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-		{
-			return vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
-		}
 		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
 		{
 			float n = Dot(onNormal, onNormal);
@@ -84,15 +76,6 @@ namespace UnityEngine
 			Vector3 dir = Turn(current / cm, target / tm, Mathf.Min(maxRadiansDelta, angle));
 			return dir * Mathf.MoveTowards(cm, tm, maxMagnitudeDelta);
 		}
-		public static Vector3 Slerp(Vector3 from, Vector3 to, float t) { return SlerpUnclamped(from, to, Mathf.Clamp01(t)); }
-		public static Vector3 SlerpUnclamped(Vector3 from, Vector3 to, float t)
-		{
-			float fm = from.magnitude, tm = to.magnitude;
-			if (fm <= kEpsilon || tm <= kEpsilon)
-				return LerpUnclamped(from, to, t);
-			float angle = Mathf.Acos(Mathf.Clamp(Dot(from / fm, to / tm), -1f, 1f));
-			return Turn(from / fm, to / tm, angle * t) * Mathf.LerpUnclamped(fm, tm, t);
-		}
 		// Unit vector a turned by radians in the plane towards unit vector b.
 		static Vector3 Turn(Vector3 a, Vector3 b, float radians)
 		{
@@ -104,29 +87,6 @@ namespace UnityEngine
 				axis = Cross(a, Mathf.Abs(a.x) < 0.9f ? right : up);
 			}
 			return Quaternion.AngleAxis(radians * Mathf.Rad2Deg, axis.normalized) * a;
-		}
-
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed = Mathf.Infinity)
-		{
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-		}
-		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
-		{
-			// Same spring as Mathf.SmoothDamp, with the speed limit on the vector's length.
-			smoothTime = Mathf.Max(0.0001f, smoothTime);
-			float omega = 2f / smoothTime, x = omega * deltaTime;
-			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-			Vector3 goal = target, change = ClampMagnitude(current - target, maxSpeed * smoothTime);
-			target = current - change;
-			Vector3 temp = (currentVelocity + omega * change) * deltaTime;
-			currentVelocity = (currentVelocity - omega * temp) * exp;
-			Vector3 output = target + (change + temp) * exp;
-			if (Dot(goal - current, output - goal) > 0f)
-			{
-				output = goal;
-				currentVelocity = (output - goal) / deltaTime;
-			}
-			return output;
 		}
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }

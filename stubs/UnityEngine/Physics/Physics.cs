@@ -7,8 +7,6 @@ namespace UnityEngine
 {
 	public static partial class Physics
 	{
-		public const int DefaultRaycastLayers = ~(1 << 2);
-
 		static Vector3 s_gravity;
 		static readonly int[] s_ignoredLayers = new int[32];
 

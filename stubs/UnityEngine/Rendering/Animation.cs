@@ -8,19 +8,9 @@ namespace UnityEngine
 		Dictionary<string, object> m_params;
 		AnimatorStateInfo m_state;
 
-		public float speed { get; set; } = 1f;
-
 		public void SetBool(string name, bool value) { m_params = Props.With(m_params, name, value); }
-		public bool GetBool(string name) { return Props.Get<bool>(m_params, name); }
-		public void SetFloat(string name, float value) { m_params = Props.With(m_params, name, value); }
-		public float GetFloat(string name) { return Props.Get<float>(m_params, name); }
 		// A trigger stays set: no transition consumes it.
 		public void SetTrigger(string name) { m_params = Props.With(m_params, name, true); }
-
-		public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
-		{
-			m_state = new AnimatorStateInfo { m_name = stateName, normalizedTime = normalizedTime };
-		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return m_state; }
 		public bool IsInTransition(int layerIndex) { return false; }
@@ -28,9 +18,8 @@ namespace UnityEngine
 
 	public partial struct AnimatorStateInfo
 	{
-		internal string m_name, m_tag;
+		internal string m_tag;
 
-		public float normalizedTime { get; internal set; }
 		public bool IsTag(string tag) { return tag == (m_tag ?? ""); }
 	}
 
@@ -73,8 +62,6 @@ namespace UnityEngine
 			set { m_keys = (Keyframe[])value.Clone(); System.Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time)); }
 		}
 
-		public int length { get { return m_keys.Length; } }
-
 		// Cubic Hermite between the two keys around time; clamped outside the keys.
 		public float Evaluate(float time)
 		{
@@ -89,12 +76,6 @@ namespace UnityEngine
 			float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
 			return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * a.outTangent * dt
 				+ (-2f * t3 + 3f * t2) * b.value + (t3 - t2) * b.inTangent * dt;
-		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float s = (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
 		}
 
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Camera, Screen, Projector, GUITexture): headless data holders; nothing is drawn.
+// Stand-in for the Unity engine (UnityEngine.Camera, Screen, GUITexture): headless data holders; nothing is drawn.
 namespace UnityEngine
 {
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
@@ -10,7 +10,6 @@ namespace UnityEngine
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
-		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0.02f);
@@ -53,14 +52,6 @@ namespace UnityEngine
 
 	}
 
-	public sealed partial class Projector : Behaviour
-	{
-		public float nearClipPlane { get; set; } = 0.1f;
-		public float farClipPlane { get; set; } = 100f;
-		public float fieldOfView { get; set; } = 60f;
-		public Material material { get; set; }
-	}
-
 	public partial class GUIElement : Behaviour
 	{
 		// Position and scale are in viewport units, as for Unity's GUI elements.
@@ -79,7 +70,6 @@ namespace UnityEngine
 	public sealed partial class GUITexture : GUIElement
 	{
 		public Color color { get; set; } = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-		public Texture texture { get; set; }
 		public Rect pixelInset { get; set; }
 
 		public override Rect GetScreenRect()

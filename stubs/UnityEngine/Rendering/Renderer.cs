@@ -78,25 +78,7 @@ namespace UnityEngine
 
 	public partial class Mesh : Object
 	{
-		Vector3[] m_vertices = new Vector3[0];
-		int[] m_triangles = new int[0];
-
 		public Bounds bounds { get; set; }
-		public Vector3[] vertices { get { return (Vector3[])m_vertices.Clone(); } set { m_vertices = (Vector3[])value.Clone(); } }
-		// Assigning triangles recalculates the bounds, as in Unity.
-		public int[] triangles { get { return (int[])m_triangles.Clone(); } set { m_triangles = (int[])value.Clone(); RecalculateBounds(); } }
-
-		public void RecalculateBounds()
-		{
-			if (m_vertices.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
-			Vector3 min = m_vertices[0], max = m_vertices[0];
-			foreach (var v in m_vertices)
-			{
-				min = new Vector3(Mathf.Min(min.x, v.x), Mathf.Min(min.y, v.y), Mathf.Min(min.z, v.z));
-				max = new Vector3(Mathf.Max(max.x, v.x), Mathf.Max(max.y, v.y), Mathf.Max(max.z, v.z));
-			}
-			bounds = new Bounds((min + max) * 0.5f, max - min);
-		}
 	}
 
 	public sealed partial class MaterialPropertyBlock
@@ -106,9 +88,6 @@ namespace UnityEngine
 
 		public void SetFloat(string name, float value) { m_values = Props.With(m_values, name, value); }
 		public void SetTexture(string name, Texture value) { m_values = Props.With(m_values, name, value); }
-		public float GetFloat(string name) { return Props.Get<float>(m_values, name); }
-		public Texture GetTexture(string name) { return Props.Get<Texture>(m_values, name); }
-		public void Clear() { m_values = null; }
 	}
 
 	// Copy-on-write property tables, so objects cloned by field copy do not share later changes.

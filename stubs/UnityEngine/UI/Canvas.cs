@@ -33,7 +33,6 @@ namespace UnityEngine
 		[SerializeField] private int m_Left, m_Right, m_Top, m_Bottom;
 
 		public RectOffset() { }
-		public RectOffset(int left, int right, int top, int bottom) { m_Left = left; m_Right = right; m_Top = top; m_Bottom = bottom; }
 
 		public int left { get { return m_Left; } set { m_Left = value; } }
 		public int right { get { return m_Right; } set { m_Right = value; } }
