@@ -58,7 +58,13 @@ namespace UnityEngine
 	public partial class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return Coroutine.Start(this, routine, null); }
+		public Coroutine StartCoroutine(string methodName)
+		{
+			var m = Scene.FindMessage(GetType(), methodName, null, true);
+			return m == null ? null : Coroutine.Start(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new object[] { null }), methodName);
+		}
 		public void StopCoroutine(IEnumerator routine) { Coroutine.Stop(this, routine, null); }
+		public void StopCoroutine(string methodName) { Coroutine.Stop(this, null, methodName); }
 		public void StopAllCoroutines() { Coroutine.Stop(this, null, null); }
 
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Invocation.Add(this, methodName, time, repeatRate); }
