@@ -316,13 +316,21 @@ namespace MELDENEX
                             // 5 gets 43.
                             m_playerIndex = m_players.FindIndex(u => u.HasSameId(User.CurrentUser));
 
-                            for (int i = 0; i < m_players.Count; i++)
-                                m_players[i].ranking = playerRanking - (m_playerIndex - i);
+                            RankFrom(playerRanking - m_playerIndex);
                         }
                     }
 
                     RunInMainThread(() => Debug.Log("WDLController::LoadWorld() final end"));
                 });
+        }
+
+        /// <summary>
+        /// Numbers the rows in order from the rank of the first one. Callers hold m_mutex.
+        /// </summary>
+        private void RankFrom(int first)
+        {
+            for (int i = 0; i < m_players.Count; i++)
+                m_players[i].ranking = first + i;
         }
 
         private Task LoadWorldPrevious(CancellationToken cancellationToken)
@@ -352,8 +360,7 @@ namespace MELDENEX
                                 m_players.InsertRange(0, task.Result.Cast<User>().Reverse());
                                 m_playerIndex += IECount(task.Result);
 
-                                for (int i = 0; i < m_players.Count; i++)
-                                    m_players[i].ranking = playerRanking - (m_playerIndex - i);
+                                RankFrom(playerRanking - m_playerIndex);
                             }
 
                             Debug.Log("WDLController::LoadWorldPrevious() end");
@@ -387,8 +394,7 @@ namespace MELDENEX
                             {
                                 m_players.AddRange(task.Result.Cast<User>());
 
-                                for (int i = 0; i < m_players.Count; i++)
-                                    m_players[i].ranking = playerRanking - (m_playerIndex - i);
+                                RankFrom(playerRanking - m_playerIndex);
                             }
 
                             Debug.Log("WDLController::LoadWorldNext() end");
@@ -443,8 +449,7 @@ namespace MELDENEX
                         {
                             m_playerIndex = m_players.FindIndex(u => u.HasSameId(User.CurrentUser));
 
-                            for (int i = 0; i < m_players.Count; i++)
-                                m_players[i].ranking = i;
+                            RankFrom(0);
                         }
 
                         if (task.IsFaulted)
@@ -475,8 +480,7 @@ namespace MELDENEX
                                 m_players.InsertRange(0, task.Result.Cast<User>().Reverse());
                                 m_playerIndex += IECount(task.Result);
 
-                                for (int i = 0; i < m_players.Count; i++)
-                                    m_players[i].ranking = i;
+                                RankFrom(0);
                             }
                     })
                 );
@@ -503,8 +507,7 @@ namespace MELDENEX
                             {
                                 m_players.AddRange(task.Result.Cast<User>());
 
-                                for (int i = 0; i < m_players.Count; i++)
-                                    m_players[i].ranking = i;
+                                RankFrom(0);
                             }
                     })
                 );

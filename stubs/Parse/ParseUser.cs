@@ -65,9 +65,7 @@ namespace Parse
 				var row = ParseStore.Table("_User").FirstOrDefault(r => Equals(r.Value.GetValueOrDefault("username"), username));
 				if (row.Key == null || password == null || !Equals(row.Value.GetValueOrDefault(HashKey), Hash(password, row.Key)))
 					throw new ParseException(ParseException.ErrorCode.ObjectNotFound, "Invalid username/password.");
-				if (!(row.Value.GetValueOrDefault(TokenKey) is string))
-					row.Value[TokenKey] = NewToken();
-				return SetCurrent(FromSession((string)row.Value[TokenKey]));
+				return SignIn(row.Value);
 			});
 		}
 
@@ -120,7 +118,7 @@ namespace Parse
 			return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(objectId + ":" + password)));
 		}
 
-		internal static ParseUser FromSession(string sessionToken)
+		static ParseUser FromSession(string sessionToken)
 		{
 			if (sessionToken == null)
 				return null;
@@ -128,7 +126,15 @@ namespace Parse
 			return row.Key == null ? null : (ParseUser)ParseStore.Materialize("_User", row.Key);
 		}
 
-		internal static ParseUser SetCurrent(ParseUser user)
+		// Makes the user of a store record current, giving the record a session token if it has none.
+		internal static ParseUser SignIn(Dictionary<string, object> record)
+		{
+			if (!(record.GetValueOrDefault(TokenKey) is string))
+				record[TokenKey] = NewToken();
+			return SetCurrent(FromSession((string)record[TokenKey]));
+		}
+
+		static ParseUser SetCurrent(ParseUser user)
 		{
 			ParseStore.Session = (string)ParseStore.Table("_User")[user.ObjectId][TokenKey];
 			ParseStore.Persist();
@@ -162,13 +168,11 @@ namespace Parse
 				if (id == null)
 				{
 					id = ParseStore.NewId();
-					users[id] = new Dictionary<string, object> { { "username", ParseStore.NewId() }, { ParseUser.TokenKey, ParseUser.NewToken() } };
+					users[id] = new Dictionary<string, object> { { "username", ParseStore.NewId() } };
 				}
 				users[id]["authData"] = new Dictionary<string, object> { { "facebook", new Dictionary<string, object>
 					{ { "id", userId }, { "access_token", accessToken }, { "expiration_date", expiresAt.ToUniversalTime().ToString("o") } } } };
-				if (!(users[id].GetValueOrDefault(ParseUser.TokenKey) is string))
-					users[id][ParseUser.TokenKey] = ParseUser.NewToken();
-				return ParseUser.SetCurrent(ParseUser.FromSession((string)users[id][ParseUser.TokenKey]));
+				return ParseUser.SignIn(users[id]);
 			});
 		}
 	}
