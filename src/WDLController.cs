@@ -41,7 +41,23 @@ namespace MELDENEX
         public ScrollRect m_scroll; // The ScrollRect that will contain our views.
         public float m_distanceToLoad;
 
-        public int playerRanking { get; set; }
+        private int m_playerRanking;
+        /// <summary>
+        /// The player's 0-based world rank, set by WDLSummary once its count comes back, before or
+        /// after the first page: the world rows are ranked again from it.
+        /// </summary>
+        public int playerRanking
+        {
+            get { return m_playerRanking; }
+            set
+            {
+                m_playerRanking = value;
+
+                lock (m_mutex)
+                    if (m_methods == m_world)
+                        RankFrom(value - m_playerIndex);
+            }
+        }
 
         bool m_invite = false;
         bool m_loadFriends = false;
@@ -110,6 +126,8 @@ namespace MELDENEX
 
         public void SwitchToWorld()
         {
+            // A friends request still waiting for its sign-in is dropped.
+            m_loadFriends = false;
             Clear();
             SwitchTo(m_world);
         }

@@ -37,7 +37,7 @@ namespace MELDENEX
                             throw task.Exception.InnerExceptions[0];
 
                         // A null score is passed on as null, and the next step turns it into -1 so
-                        // no ranking is shown.
+                        // no ranking is shown, after ranking the board from the players with a score.
                         return Task.FromResult(task.Result.WDLScore);
                     })
                 .Unwrap()
@@ -52,7 +52,18 @@ namespace MELDENEX
                                 .WhereGreaterThanOrEqualTo("score", task.Result.Value)
                                 .CountAsync();
                         else
-                            return Task.FromResult(-1);
+                            // Such a player comes after every player with a score.
+                            return ParseUser.Query
+                                .WhereExists("score")
+                                .CountAsync()
+                                .ContinueWith(count =>
+                                    {
+                                        if (count.IsFaulted || count.IsCanceled)
+                                            throw count.Exception.InnerExceptions[0];
+
+                                        RunInMainThread(() => { m_WDL.playerRanking = count.Result; });
+                                        return -1;
+                                    });
                     })
                 .Unwrap()
                 .ContinueWith(task =>

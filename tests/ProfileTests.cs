@@ -138,8 +138,32 @@ namespace Tests
 			Assert.True(Cloud.Until(() => !board.m_spinner.activeSelf));
 		}
 
-		[Fact]
-		public void WorldRankingShowsTheRankAndOrdersPlayersByScore()
+		// The rank summary beside the board, four digit boxes; it starts once its object is made active.
+		static WDLSummary BuildSummary(WDLController board)
+		{
+			var digits = new GameObject("Ranking");
+			for (int i = 0; i < 4; i++)
+				Cloud.Ui<Text>().transform.SetParent(digits.transform, false);
+			var summaryObject = new GameObject("Summary", typeof(RectTransform));
+			summaryObject.SetActive(false);
+			var summary = summaryObject.AddComponent<WDLSummary>();
+			summary.m_ranking = digits;
+			summary.m_progression = Cloud.Ui<Text>();
+			summary.m_progressionArrow = Cloud.Ui<Image>();
+			summary.m_WDL = board;
+			return summary;
+		}
+
+		static bool Ranked(WDLController board, int first, int count)
+		{
+			return board.Count == count && board.Cast<User>().Select(u => u.ranking).SequenceEqual(Enumerable.Range(first, count));
+		}
+
+		// The summary's count comes back before or after the board's first page; either way the page shows the real ranks.
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void WorldRankingShowsTheRankAndOrdersPlayersByScore(bool summaryFirst)
 		{
 			Cloud.Boot();
 			var names = "ABCDEFGHIJKLMNO".Select(c => c.ToString()).ToList();
@@ -152,26 +176,22 @@ namespace Tests
 			names.Insert(8, "Me");
 
 			var board = BuildBoard();
-			var digits = new GameObject("Ranking");
-			for (int i = 0; i < 4; i++)
-				Cloud.Ui<Text>().transform.SetParent(digits.transform, false);
-			var summaryObject = new GameObject("Summary", typeof(RectTransform));
-			summaryObject.SetActive(false);
-			var summary = summaryObject.AddComponent<WDLSummary>();
-			summary.m_ranking = digits;
-			summary.m_progression = Cloud.Ui<Text>();
-			summary.m_progressionArrow = Cloud.Ui<Image>();
-			summary.m_WDL = board;
-			summaryObject.SetActive(true);
+			var summary = BuildSummary(board);
+			if (!summaryFirst)
+			{
+				board.gameObject.SetActive(true);
+				Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && board.Count == 11));
+			}
+			summary.gameObject.SetActive(true);
 
 			Assert.True(Cloud.Until(() => summary.m_progression.text != ""));
-			Assert.Equal("0009", string.Concat(digits.GetComponentsInChildren<Text>().Select(t => t.text)));
+			Assert.Equal("0009", string.Concat(summary.m_ranking.GetComponentsInChildren<Text>().Select(t => t.text)));
 			Assert.Equal("+4", summary.m_progression.text);
 			Assert.Equal(Color.green, summary.m_progression.color);
 			Assert.True(summary.m_progressionArrow.gameObject.activeSelf);
 
 			board.gameObject.SetActive(true);
-			Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && board.Count == 11 && board.Cast<User>().Last().ranking == 13));
+			Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && Ranked(board, 3, 11)));
 			Assert.Equal(names.GetRange(3, 11), board.Cast<User>().Select(u => u.playerName));
 			Assert.False(board.m_spinner.activeSelf);
 
@@ -183,17 +203,22 @@ namespace Tests
 			Assert.Equal(Enumerable.Range(0, 16), board.Cast<User>().Select(u => u.ranking));
 		}
 
-		// A player who never finished a match has no score; the board loads as for a score of 0.
+		// A player who never finished a match has no score: the board loads as for a score of 0 and ranks the player
+		// after every player with a score, and the summary shows no rank.
 		[Fact]
 		public void NewPlayersRankingOpens()
 		{
 			Cloud.Boot();
 			Cloud.SignUp("Ace", "pw", score: 300);
+			Cloud.SignUp("Bee", "pw", score: 200);
 			Cloud.SignUp("New", "pw");
 			var board = BuildBoard();
+			var summary = BuildSummary(board);
 			board.gameObject.SetActive(true);
-			Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && !board.m_spinner.activeSelf));
-			Assert.Equal(new[] { "Ace", "New" }, board.Cast<User>().Select(u => u.playerName));
+			summary.gameObject.SetActive(true);
+			Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && !board.m_spinner.activeSelf && Ranked(board, 0, 3)));
+			Assert.Equal(new[] { "Ace", "Bee", "New" }, board.Cast<User>().Select(u => u.playerName));
+			Assert.All(summary.m_ranking.GetComponentsInChildren<Text>(), t => Assert.Equal("", t.text));
 		}
 
 		[Fact]
