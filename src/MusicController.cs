@@ -137,6 +137,7 @@ namespace MELDENEX {
 					m_audio.volume = Mathf.Min(m_audio.volume + Time.deltaTime / Time.timeScale * factor, Options.MusicVolume);
 					yield return null;
 				}
+				m_audio.volume = Options.MusicVolume;
 				isFadingIn = false;
 				m_fadeRoutine = null;
 			}

@@ -397,8 +397,12 @@ namespace Tests
 			EngineHost.Step(20);
 			Assert.Equal(0.9f, raceSource.volume);
 			Load(MenuLevel);
-			EngineHost.Step(60);
+			// The music volume set to 0.3 while the menu music fades in at about 0.45: the fade ends at 0.3.
+			EngineHost.Step(22);
+			Options.MusicVolume = 0.3f;
+			EngineHost.Step(38);
 			Assert.Same(menuAgain, Playing(go).clip);
+			Assert.Equal(0.3f, Playing(go).volume);
 
 			Options.MusicMute = true;
 			Assert.All(go.GetComponents<AudioSource>(), s => Assert.True(s.mute));
