@@ -16,6 +16,7 @@ namespace MELDENEX
 		private MeshRenderer[] m_renderers;
 
 		private bool m_flying;
+		private bool m_local;
 
 		private Vector3 m_previousForward;
 		private Vector3 m_previousUp;
@@ -53,11 +54,11 @@ namespace MELDENEX
 			m_playerId = GetComponent<PlayerCarController>().playerId;
 			m_wheels = GetComponentsInChildren<WheelCollider>();
 			m_renderers = GetComponentsInChildren<MeshRenderer>();
-			// Only the local player's car runs FixedUpdate. It starts as flying, so no Flying message
-			// can fire on the first step, and the first real check then sets the state. Cars of
-			// other players are not flying.
-			enabled = m_playerId == GameType.current.GetLocalPlayerInfo().m_Id;
-			m_flying = enabled;
+			// Every car runs the ground check; only the local player's car reports stunts. It starts
+			// as flying, so no Flying message can fire on the first step, and the first real check
+			// then sets the state.
+			m_local = m_playerId == GameType.current.GetLocalPlayerInfo().m_Id;
+			m_flying = true;
 		}
 
 		private void FixedUpdate()
@@ -94,14 +95,14 @@ namespace MELDENEX
 			// A Flying message and a new timer start only on the step where the state changes from
 			// grounded to airborne.
 			if (!m_flying) {
-				if (contact) {
+				if (contact && m_local) {
 					m_startFlyTime = Time.time;
 					Event.Get<Message>(MessageType.Flying).OnNext(new Message() { m_playerId = m_playerId, m_car = gameObject });
 				}
 			}
 			m_flying = contact;
 
-			if (contact) {
+			if (contact && m_local) {
 				// Each angle is the signed change since the last step around one local axis. The
 				// sign comes from which side the previous direction lay on.
 				Vector3 previous = Vector3.ProjectOnPlane(m_previousForward, transform.up);

@@ -219,12 +219,13 @@ namespace MELDENEX
 
 
         /// <summary>
-        /// Damage is summed across one collision scope, from begin to end, to decide on a
-        /// big-collision notice.
+        /// Damage to the player's car is summed across one of its collision scopes, from begin to
+        /// end, to decide on a big-collision notice.
         /// </summary>
         private void CollisionBegin(CarCollisionController.CollisionScopeEvent ev)
         {
-            m_damageAccumulator = 0f;
+            if (ev.m_car.GetComponent<PlayerCarController>().playerId == m_playerId)
+                m_damageAccumulator = 0f;
         }
 
 
@@ -252,7 +253,8 @@ namespace MELDENEX
             }
 
             // Big collision: Player receive huge damage.
-            m_damageAccumulator += ev.m_damage;
+            if (playerId == m_playerId)
+                m_damageAccumulator += ev.m_damage;
         }
 
 
