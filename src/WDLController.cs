@@ -309,6 +309,10 @@ namespace MELDENEX
                             m_spinner.SetActive(false);
                         });
 
+                    // A cancelled load stops here, before it can empty the list or overwrite
+                    // m_playerIndex or rankings for a list a newer load now owns.
+                    cancellationToken.ThrowIfCancellationRequested();
+
                     // A partial result could leave the list without its split point, so the list
                     // is emptied on any fault or cancel.
                     if (task.IsFaulted || task.IsCanceled)
@@ -316,10 +320,6 @@ namespace MELDENEX
                         lock (m_mutex)
                             m_players.Clear();
                     }
-
-                    // A cancelled load stops here, before it can overwrite m_playerIndex or
-                    // rankings for a list a newer load now owns.
-                    cancellationToken.ThrowIfCancellationRequested();
 
                     if (task.IsFaulted)
                     {

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using MELDENEX;
 using Parse;
 using UnityEngine;
@@ -219,6 +221,27 @@ namespace Tests
 			Assert.True(Cloud.Until(() => board.m_scroll.gameObject.activeSelf && !board.m_spinner.activeSelf && Ranked(board, 0, 3)));
 			Assert.Equal(new[] { "Ace", "Bee", "New" }, board.Cast<User>().Select(u => u.playerName));
 			Assert.All(summary.m_ranking.GetComponentsInChildren<Text>(), t => Assert.Equal("", t.text));
+		}
+
+		// World chosen again while the first page is still on its way: the cancelled load leaves the new board alone.
+		[Fact]
+		public void ChoosingWorldDuringALoadShowsTheNewLoad()
+		{
+			Cloud.Boot();
+			Cloud.SignUp("Ace", "pw", score: 300);
+			Cloud.SignUp("Low", "pw", score: 100);
+			Cloud.SignUp("Me", "pw", score: 200);
+			var board = BuildBoard();
+			// The server answers nothing until both loads have asked.
+			lock (typeof(ParseStore).GetField("Lock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+			{
+				board.gameObject.SetActive(true);
+				EngineHost.Step();
+				SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, 1000);
+				board.SwitchToWorld();
+			}
+			Assert.True(Cloud.Until(() => board.Count == 3 && board.m_scroll.gameObject.activeSelf && !board.m_spinner.activeSelf));
+			Assert.Equal(new[] { "Ace", "Me", "Low" }, board.Cast<User>().Select(u => u.playerName));
 		}
 
 		[Fact]
