@@ -378,7 +378,7 @@ public class BaseCheckpointManager : MonoBehaviour
 
             int currentLap = _GetCurrentLap(car);
 
-            if (currentLap < laps)
+            if (currentLap >= laps)
             {
                 return;
             }
@@ -485,15 +485,15 @@ public class BaseCheckpointManager : MonoBehaviour
             int leaderLastSector = _GetLastCompletedSector(leader);
             // A lap whose last sector is complete counts as finished, so the lap number is lowered
             // to compare the two cars on the same lap they last closed. Example: 3 checkpoints,
-            // sector 3 would mean the lap is full.
-            if (leaderLastSector == checkpoints.Count)
+            // sector 2 means the lap is full.
+            if (leaderLastSector == checkpoints.Count - 1)
             {
                 leaderLap--;
             }
 
             int lap = _GetCurrentLap(car);
             int lastSector = _GetLastCompletedSector(car);
-            if (lastSector == checkpoints.Count)
+            if (lastSector == checkpoints.Count - 1)
             {
                 lap--;
             }
@@ -835,7 +835,7 @@ public class BaseCheckpointManager : MonoBehaviour
 
             int currentLap = _GetCurrentLap(car);
 
-            if (currentLap < laps)
+            if (currentLap >= laps)
             {
                 return;
             }
@@ -893,10 +893,11 @@ public class BaseCheckpointManager : MonoBehaviour
 
                 if (sectorTime != null && (personalBestSectorTime == null || (sectorTime != null && personalBestSectorTime != null && sectorTime.Value < personalBestSectorTime.Value)))
                 {
+                    // Read before the personal best moves, as the holder may be this car.
+                    float? absoluteBestSectorTime = _GetAbsoluteBestSectorTime(checkpointIndex);
                     raceInformation.personalBestSectors[checkpointIndex] = currentLap;
                     isPB = true;
 
-                    float? absoluteBestSectorTime = _GetAbsoluteBestSectorTime(checkpointIndex);
                     if (absoluteBestSectorTime == null || (sectorTime != null && absoluteBestSectorTime != null && sectorTime.Value < absoluteBestSectorTime.Value))
                     {
                         absoluteBestSectorVehicle[checkpointIndex] = car;
@@ -920,10 +921,11 @@ public class BaseCheckpointManager : MonoBehaviour
 
                 if (sectorTime != null && (personalBestSectorTime == null || (sectorTime != null && personalBestSectorTime != null && sectorTime.Value < personalBestSectorTime.Value)))
                 {
+                    // Read before the personal best moves, as the holder may be this car.
+                    float? absoluteBestSectorTime = _GetAbsoluteBestSectorTime(checkpointIndex);
                     raceInformation.personalBestSectors[checkpointIndex] = currentLap;
                     isPB = true;
 
-                    float? absoluteBestSectorTime = _GetAbsoluteBestSectorTime(checkpointIndex);
                     if (absoluteBestSectorTime == null || (sectorTime != null && absoluteBestSectorTime != null && sectorTime.Value < absoluteBestSectorTime.Value))
                     {
                         absoluteBestSectorVehicle[checkpointIndex] = car;
@@ -945,6 +947,11 @@ public class BaseCheckpointManager : MonoBehaviour
 
                     if (lapTime != null && (personalBestLapTime == null || (lapTime != null && personalBestLapTime != null && lapTime.Value < personalBestLapTime.Value)))
                     {
+                        // Reads the current holder's time before personalBestLap and
+                        // absoluteBestLapVehicle change, so the comparison is against the old best
+                        // even when the holder is this car.
+                        float? absoluteBestLapTime = _GetAbsoluteBestLapTime();
+
                         raceInformation.personalBestLap = currentLap;
                         isLapPB = true;
 
@@ -952,9 +959,6 @@ public class BaseCheckpointManager : MonoBehaviour
                         // this lap's time, which the race-completed event reports.
                         personalBestLapTime = _GetLapTime(car, currentLap);
 
-                        // Reads the current holder's time before absoluteBestLapVehicle is
-                        // reassigned, so the comparison is against the old best.
-                        float? absoluteBestLapTime = _GetAbsoluteBestLapTime();
                         if (absoluteBestLapTime == null || (lapTime != null && absoluteBestLapTime != null && lapTime.Value < absoluteBestLapTime.Value))
                         {
                             absoluteBestLapVehicle = car;
@@ -972,13 +976,13 @@ public class BaseCheckpointManager : MonoBehaviour
 
                         bool raceEnd = true;
 
-                        // The race ends only when every vehicle's current lap is at least laps -
-                        // 1, that is, each has at least started its final lap.
+                        // The race ends only when every vehicle's current lap is at least laps,
+                        // that is, each has completed its final lap.
                         foreach (VehicleInterface v in vehicles)
                         {
                             int lap = _GetCurrentLap(v);
 
-                            if (lap < laps - 1)
+                            if (lap < laps)
                             {
                                 raceEnd = false;
                             }
@@ -1014,7 +1018,7 @@ public class BaseCheckpointManager : MonoBehaviour
 
             int currentLap = _GetCurrentLap(car);
 
-            if (currentLap < laps)
+            if (currentLap >= laps)
             {
                 return;
             }
@@ -1047,7 +1051,7 @@ public class BaseCheckpointManager : MonoBehaviour
 
             int currentLap = _GetCurrentLap(car);
 
-            if (currentLap < laps)
+            if (currentLap >= laps)
             {
                 return;
             }
@@ -1091,7 +1095,7 @@ public class BaseCheckpointManager : MonoBehaviour
 
             int currentLap = _GetCurrentLap(car);
 
-            if (currentLap < laps)
+            if (currentLap >= laps)
             {
                 return;
             }
@@ -1132,7 +1136,7 @@ public class BaseCheckpointManager : MonoBehaviour
 
             int currentLap = _GetCurrentLap(car);
 
-            if (currentLap < laps)
+            if (currentLap >= laps)
             {
                 return;
             }
@@ -1248,9 +1252,15 @@ public class BaseCheckpointManager : MonoBehaviour
         }
 
         vehicles.Add(newV);
-        // The new vehicle takes over the old one's record. The record's vehicle field still refers
-        // to the old vehicle.
+        // The new vehicle takes over the old one's record, which then names the new vehicle, and
+        // the overall bests the old one held.
         info[newV] = info[oldV];
+        info[newV].vehicle = newV;
+        if (absoluteBestLapVehicle == oldV)
+        {
+            absoluteBestLapVehicle = newV;
+        }
+        absoluteBestSectorVehicle = absoluteBestSectorVehicle.ConvertAll(v => v == oldV ? newV : v);
         _RemoveVehicle(oldV);
     }
 

@@ -208,6 +208,98 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CheckpointManager_LapsOfTwoCars_FlagOverallBests_CountNoLapDownWithinALap_AndEndTheRaceWhenAllFinish()
+		{
+			LevelScene.Player();
+			var db = LevelScene.Database();
+			var manager = LevelScene.Track();
+			manager.laps = 2;
+			VehicleInterface a = ParkedCar(db, 1), b = ParkedCar(db, 2);
+			var log = EventLog(manager);
+			EngineHost.Step();
+			manager.RegisterStartOfRace(a, Time.fixedTime);
+			manager.RegisterStartOfRace(b, Time.fixedTime);
+
+			// Lap 0: a has just completed it, b is a sector behind on the same lap.
+			Pass(manager, a, 0, 10); Pass(manager, b, 0, 5); Pass(manager, a, 1, 5); Pass(manager, a, 2, 10); Pass(manager, b, 1, 5);
+			Assert.Equal(0, manager.GetLapsDown(b));
+
+			// Lap 1: a beats its own first sector and its lap, both the overall bests, and finishes
+			// while b is on its last lap; the race ends once b has finished too.
+			Pass(manager, a, 0, 3); Pass(manager, b, 2, 7); Pass(manager, a, 1, 1); Pass(manager, a, 2, 6);
+			Assert.True(((CheckpointReachedEvent)log.m_events.Find(e => e is CheckpointReachedEvent c && c.vehicle == a && c.lap == 1 && c.sector == 0)).isOverallBest);
+			Assert.True(((LapCompletedEvent)log.m_events.Find(e => e is LapCompletedEvent l && l.vehicle == a && l.lap == 1)).isOverallBest);
+			Assert.DoesNotContain(log.m_events, e => e is RaceEndEvent);
+			Pass(manager, b, 0, 5); Pass(manager, b, 1, 5); Pass(manager, b, 2, 5);
+			var end = (RaceEndEvent)Assert.Single(log.m_events, e => e is RaceEndEvent);
+			Assert.Equal(new[] { a, b }, end.classification);
+		}
+
+		[Fact]
+		public void CheckpointManager_PitStopPlannedDuringTheRace_IsServedInThePitLane()
+		{
+			LevelScene.Player();
+			var db = LevelScene.Database();
+			var manager = LevelScene.Track();
+			VehicleInterface car = ParkedCar(db, 1);
+			var log = EventLog(manager);
+			EngineHost.Step();
+			manager.RegisterStartOfRace(car, Time.fixedTime);
+			Pass(manager, car, 0, 10);
+
+			manager.PlanPitStop(car, PitStopType.StopAndGoPenalty);
+			manager.RegisterPitIn(car);
+			manager.RegisterPitStopStart(car, true);
+			EngineHost.Step(50);
+			manager.RegisterPitStopEnd(car);
+			EngineHost.Step(10);
+			manager.RegisterPitOut(car);
+
+			Assert.Equal(new[] { typeof(RaceStartEvent), typeof(CheckpointReachedEvent), typeof(PitInEvent), typeof(PitStopStartEvent), typeof(PitStopCompletedEvent), typeof(PitOutEvent) },
+				log.m_events.ConvertAll(e => e.GetType()));
+			var start = (PitStopStartEvent)log.m_events[3];
+			Assert.Equal(PitStopType.StopAndGoPenalty, start.pitStopType);
+			Assert.Equal(10f, start.duration);
+			var pitOut = (PitOutEvent)log.m_events[5];
+			Assert.Equal(0, pitOut.lap);
+			Assert.Equal(60 * Time.fixedDeltaTime, pitOut.pitLaneTime, 3);
+			Assert.Equal(50 * Time.fixedDeltaTime, pitOut.pitStopTime.Value, 3);
+		}
+
+		/// <summary>A human car parked off the track, so that only the test registers its checkpoints.</summary>
+		static VehicleInterface ParkedCar(CarDefinitionsDatabase db, int playerId)
+		{
+			var car = CarInstantiator.Instantiate(db.m_logicPrefab, playerId, db.m_models[0], User.CurrentUser.carCustomization, new Dictionary<string, int>(), null, new Vector3(100f + 10f * playerId, 0f, 0f), Quaternion.identity);
+			return car.GetComponent<PlayerCarController>();
+		}
+
+		/// <summary>Every event of the checkpoint manager, in order.</summary>
+		static CheckpointEventLog EventLog(BaseCheckpointManager manager)
+		{
+			var log = new GameObject("Checkpoint events").AddComponent<CheckpointEventLog>();
+			manager.checkpointReachedEvent = manager.checkpointMissedEvent = manager.lapCompletedEvent = manager.pitInEvent = manager.pitOutEvent = manager.pitStopStartEvent =
+				manager.pitStopCompletedEvent = manager.raceStartEvent = manager.raceCompletedEvent = manager.raceEndEvent = new EventCallback(log.gameObject, "Record");
+			return log;
+		}
+
+		public class CheckpointEventLog : MonoBehaviour
+		{
+			public readonly List<object> m_events = new List<object>();
+
+			void Record(object ev)
+			{
+				m_events.Add(ev);
+			}
+		}
+
+		/// <summary>After <paramref name="frames"/> frames the car passes the checkpoint, as its trigger reports it.</summary>
+		static void Pass(BaseCheckpointManager manager, VehicleInterface car, int checkpoint, int frames)
+		{
+			EngineHost.Step(frames);
+			manager.RegisterCheckpoint(car, manager.checkpoints[checkpoint]);
+		}
+
+		[Fact]
 		public void Race_WreckedCar_ReturnsAfterFiveSecondsAtItsLastCheckpoint_KeepingItsLap()
 		{
 			var game = Race(ai: 1, laps: 2);
@@ -225,6 +317,10 @@ namespace Tests
 			Assert.Equal(checkpoint.position + Vector3.up, car.transform.position);
 			EngineHost.Step();
 			Assert.Equal(0, Sector(car));
+			// The new car takes over the wrecked one's place in the checkpoint manager's classification
+			// and its best first sector.
+			Assert.Equal(0, BaseCheckpointManager.instance.GetVehicleAccuratePosition(car.GetComponent<PlayerCarController>()));
+			Assert.Same(car.GetComponent<PlayerCarController>(), BaseCheckpointManager.instance.GetAbsoluteBestSectorVehicle(0));
 			Assert.Equal(LayerMask.NameToLayer("Ghost"), car.GetComponentInChildren<CarCollidersWrapper>().gameObject.layer);
 			Assert.True(EngineHost.RunUntil(() => Sector(car) == 1, 600));
 		}
