@@ -175,6 +175,8 @@ public class Flow
 				}
 				if (threadJobCount > 0)
 				{
+					lock (m_runningJobs)
+						m_runningJobs.AddRange(job.GetNextThreadedJobs());
 					m_scheduler.StartASyncThreads(new List<Job>(job.GetNextThreadedJobs()).ConvertAll(j => (IThreadWorkerObject)j).ToArray(), OnAllCompleted);
 				}
 				lock (m_toExecute)

@@ -44,7 +44,7 @@ namespace MELDENEX
 
 		public bool Equals(Guid other)
 		{
-			return this.m_id == other.m_id;
+			return (object)other != null && this.m_id == other.m_id;
 		}
 
 		public override string ToString()
@@ -56,11 +56,13 @@ namespace MELDENEX
 
 		public override int GetHashCode()
 		{
-			return this.m_id.GetHashCode();
+			return this.m_id == null ? 0 : this.m_id.GetHashCode();
 		}
 
 		public static bool operator == (Guid a, Guid b)
 		{
+			if ((object)a == null || (object)b == null)
+				return (object)a == (object)b;
 			return a.m_id == b.m_id;
 		}
 		public static bool operator == (Guid a, string b)

@@ -281,8 +281,10 @@ namespace MELDENEX
 			{
 				if (task.IsCanceled || task.IsFaulted)
 				{
-					Debug.LogException(task.Exception.InnerExceptions[0]);
-					throw task.Exception.InnerExceptions[0];
+					ShowSignupControls(true);
+					Exception e = task.IsFaulted ? task.Exception.InnerExceptions[0] : new TaskCanceledException(task);
+					Debug.LogException(e);
+					throw e;
 				}
 
 				// Initialize statistics
@@ -361,7 +363,7 @@ namespace MELDENEX
 			else
 			{
 				Debug.LogWarning("Error fetching player statistics");
-				return Task.FromResult<Statistics>(task.Result);
+				return Task.FromResult<Statistics>(null);
 			}
 		}
 

@@ -122,6 +122,10 @@ namespace MELDENEX
         /// </summary>
         readonly object m_mutex = new object();
         readonly List<PlayerListItem> m_players = new List<PlayerListItem>();
+        /// <summary>
+        /// Counts the lobby's openings and closings, so an answer to an earlier opening is dropped.
+        /// </summary>
+        int m_request;
 
         Dictionary<Guid, string> m_carNameCache;
         Dictionary<Guid, AIPlayer> m_aiCache;
@@ -198,9 +202,12 @@ namespace MELDENEX
             // One shuffled pass over the AI roster, shared by matched users and filler opponents
             // so no AI identity is handed out twice.
             m_aiEnum = new List<AIPlayer>(m_db.m_aiPlayers.Shuffle()).GetEnumerator();
+            int request = ++m_request;
             
             ParseCloud.CallFunctionAsync<IList<User>>("matchmaking", null).ContinueWith(task =>
             {
+                if (request != m_request)
+                    return;
                 // Unity objects may only be touched on the main thread, so every UI change inside
                 // the continuation is marshalled.
                 RunInMainThread(() =>
@@ -212,6 +219,8 @@ namespace MELDENEX
                 {
                     lock (m_mutex)
                     {
+                        if (request != m_request)
+                            return;
                         m_players.Add(new PlayerListItem()
                         {
                             m_type = PlayerListItem.Type.Player,
@@ -256,6 +265,7 @@ namespace MELDENEX
             lock (m_mutex)
             {
                 m_players.Clear();                
+                m_request++;
             }
         }
 

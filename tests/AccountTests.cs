@@ -250,6 +250,15 @@ namespace Tests
 			Assert.False(login.m_spinner.activeSelf);
 			Assert.Null(User.CurrentUser);
 			Assert.NotEqual(Menu, Application.loadedLevel);
+
+			// Facebook signs in, but the game's server answers with an error (its store is unreadable).
+			System.IO.File.WriteAllText(System.IO.Path.Combine(m_dataPath, "parse.json"), "?");
+			ParseStore.Reset();
+			FacebookHost.Account = new FacebookAccount("10001", "Ann");
+			login.FacebookLogin();
+			EngineHost.Step();
+			Assert.True(Cloud.Until(() => login.m_signupControls.activeSelf && !login.m_spinner.activeSelf));
+			Assert.NotEqual(Menu, Application.loadedLevel);
 		}
 
 		[Fact]

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using MELDENEX;
 using Parse;
 using UnityEngine;
@@ -256,6 +258,19 @@ namespace Tests
 			// Matched users drive a bot's identity each; the bots left fill the lobby, none twice.
 			var bots = players.Where(p => p.m_type == PlayerListItem.Type.AI).Select(p => p.m_aiPlayer.m_id).ToList();
 			Assert.Equal(3, bots.Distinct().Count());
+
+			// Closed before the server (kept busy here) answers, then opened again: only the new answer fills the list.
+			lock (typeof(ParseStore).GetField("Lock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+			{
+				lobby.gameObject.SetActive(false);
+				lobby.gameObject.SetActive(true);
+				lobby.gameObject.SetActive(false);
+				lobby.gameObject.SetActive(true);
+			}
+			Assert.True(Cloud.Until(() => lobby.m_list.activeSelf));
+			Thread.Sleep(50);
+			EngineHost.Step();
+			Assert.Equal(new[] { "Ace", "Cub", "Me", null }, lobby.Cast<PlayerListItem>().Select(p => p.m_user == null ? null : p.m_user.playerName));
 		}
 	}
 }

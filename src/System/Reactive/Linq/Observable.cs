@@ -22,22 +22,22 @@ namespace System.Reactive.Linq
 			}
 			public void OnCompleted ()
 			{
-				foreach(var observer in Observers)
+				foreach(var observer in Observers.ToArray())
 					observer.OnCompleted();
 				Observers.Clear ();
 			}
 
 			public void OnError (Exception error)
 			{ 
-				foreach(var observer in Observers)
+				foreach(var observer in Observers.ToArray())
 					observer.OnError(error);
-				// Listeners get OnCompleted right after OnError, and the list is then cleared.
-				OnCompleted ();
+				// An error ends the stream: the list is cleared, with no OnCompleted after it.
+				Observers.Clear ();
 			}
 			public void OnNext (TSource value)
 			{ 
 				currentValue = accumulator (currentValue, value);
-				foreach(var observer in Observers)
+				foreach(var observer in Observers.ToArray())
 					observer.OnNext(currentValue);
 			}
 
@@ -142,7 +142,7 @@ namespace System.Reactive.Linq
 			{ 
 				foreach(var observer in Observers.ToArray())
 					observer.OnError(e);
-				OnCompleted();
+				Observers.Clear ();
 			}
 			public void OnNext (TSource value)
 			{ 
@@ -211,7 +211,7 @@ namespace System.Reactive.Linq
 			{ 
 				foreach(var observer in Observers.ToArray())
 					observer.OnError(e);
-				OnCompleted();
+				Observers.Clear ();
 			}
 			public void OnNext (TSource value)
 			{
