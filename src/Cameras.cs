@@ -25,10 +25,10 @@ namespace MELDENEX {
         public int camera {
             get { return m_currentConfig; }
             set {
-                // Wraps the index into range, e.g. 5 with three configurations gives 2. An empty
-                // array makes this throw. Setting it makes the next Update snap instead of
-                // damping.
-                m_currentConfig = value % m_configs.Length;
+                // Wraps the index into range, e.g. 5 with three configurations gives 2 and -1 gives
+                // 2. An empty array makes this throw. Setting it makes the next Update snap instead
+                // of damping.
+                m_currentConfig = (value % m_configs.Length + m_configs.Length) % m_configs.Length;
                 m_configSwitch = true;
             }
         }

@@ -30,7 +30,7 @@ namespace MELDENEX
         private void Awake()
         {
             // An FX set in the inspector wins. Otherwise the first one in the scene is used.
-            m_fx = m_fx ?? FindObjectOfType<FX>();
+            m_fx = m_fx != null ? m_fx : FindObjectOfType<FX>();
 
             foreach (var effect in m_carCollisionEnterEffects)
                 m_fx.SetFXLimit(effect.prefab, effect.m_maxLimit);
@@ -70,9 +70,10 @@ namespace MELDENEX
 
                         if (g.tag == "sparks")
                         {
-                            // The spark count grows exponentially with impact speed. For example,
-                            // a speed of 9 emits about 20 and 15 emits about 148.
-                            g.particleSystem.Emit((int)Mathf.Exp(collision.relativeVelocity.magnitude / 3F));
+                            // The spark count grows exponentially with impact speed, up to the
+                            // system's maximum. For example, a speed of 9 emits about 20 and 15
+                            // emits about 148.
+                            g.particleSystem.Emit((int)Mathf.Min(Mathf.Exp(collision.relativeVelocity.magnitude / 3F), g.particleSystem.maxParticles));
                         }
                         else if (g.tag == "metalbits")
                         {

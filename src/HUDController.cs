@@ -131,6 +131,9 @@ namespace MELDENEX {
                     yield return null;
                 } else {
                     m_playerInfo = GameType.current.GetLocalPlayerInfo();
+                    if (m_playerInfo == null) {
+                        yield return null;
+                    }
                 }
             }
             if (m_playerInfo == null) {

@@ -48,11 +48,11 @@ namespace MELDENEX
 		}
 
 		/// <summary>
-		/// Pauses whenever the app is paused or resumed, as long as the match is still running.
+		/// Pauses when the app goes to the background, as long as the match is still running.
 		/// </summary>
 		void OnApplicationPause(bool pause)
 		{
-			if (!GameType.current.gameEnded)
+			if (pause && !GameType.current.gameEnded)
 			{
 				PauseGame();
 			}

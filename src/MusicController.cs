@@ -37,7 +37,10 @@ namespace MELDENEX {
 			public bool isFadingIn { get; private set; }
 			public bool isFadingOut { get; private set; }
 			public bool isFading { get { return isFadingIn || isFadingOut; } }
-			public bool isPlaying { get { return m_audio.isPlaying; } }
+			/// <summary>
+			/// A paused source still holds its clip in play.
+			/// </summary>
+			public bool isPlaying { get { return m_audio.isPlaying || m_paused; } }
 			public float remainingPlayTime { get { return isPlaying ? m_audio.clip.length - m_audio.time : 0f; } }
 
 			readonly MonoBehaviour m_source;

@@ -55,9 +55,9 @@ namespace MELDENEX {
 				m_y = MathfX.ClampAngle(m_y, m_yMinLimit, m_yMaxLimit);
 			}
 			float zoom = Input.GetAxis("Editor Zoom");
-			// Zoom is applied every frame without the button and is not clamped, so distance can
-			// go to zero or negative.
-			m_distance += zoom * m_zoomFactor;
+			// Zoom is applied every frame without the button; zooming in stops at the target, so
+			// the camera never passes through to the other side.
+			m_distance = Mathf.Max(m_distance + zoom * m_zoomFactor, 0f);
 
 			Quaternion rotation = Quaternion.Euler(m_y, m_x, 0);
 			

@@ -104,6 +104,7 @@ namespace MELDENEX
 		{
 			base.OnDisable();
 			
+			foreach (var feedback in m_stack) feedback.Dispose();
 			m_stack.Clear();
 			m_stack = null;
 		}
@@ -183,6 +184,7 @@ namespace MELDENEX
 		{
 			base.OnDisable();
 			
+			foreach (var feedback in m_queue) feedback.Dispose();
 			m_queue.Clear();
 			m_queue = null;
 		}
@@ -213,17 +215,18 @@ namespace MELDENEX
 			{
 				// Find position and insert feedback
 				Queue<VisualFeedback> temp = new Queue<VisualFeedback>();
-				// The new entry goes in ahead of the leading run of lower-priority entries, which
-				// is re-added behind it.
-				while (m_queue.Count > 0 && m_queue.Peek().priority < msg.priority)
+				// The new entry goes in behind the leading run of entries of its priority or higher,
+				// ahead of the lower-priority entries, which are re-added behind it.
+				while (m_queue.Count > 0 && m_queue.Peek().priority >= msg.priority)
 				{
 					temp.Enqueue(m_queue.Dequeue());
 				}
-				m_queue.Enqueue(msg);
-				while (temp.Count > 0)
+				temp.Enqueue(msg);
+				while (m_queue.Count > 0)
 				{
-					m_queue.Enqueue(temp.Dequeue());
+					temp.Enqueue(m_queue.Dequeue());
 				}
+				m_queue = temp;
 			}
 		}	
 		

@@ -117,8 +117,8 @@ namespace MELDENEX
 
 
         /// <summary>
-        /// Polls for up to 5 seconds for the local player id; 0 means not yet known, and the loop
-        /// yields only while no game type exists.
+        /// Polls for up to 5 seconds for the local player id, a frame at a time; 0 means not yet
+        /// known.
         /// </summary>
         System.Collections.IEnumerator Start()
         {
@@ -128,7 +128,11 @@ namespace MELDENEX
                 if (GameType.current == null)
                     yield return null;
                 else
+                {
                     m_playerId = GameType.current.GetLocalPlayerInfo().m_Id;
+                    if (m_playerId == 0)
+                        yield return null;
+                }
             }
 
             // Without a player id every car's events would match nothing useful, so the whole

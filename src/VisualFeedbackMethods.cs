@@ -140,7 +140,7 @@ namespace MELDENEX
     public class ReplaceSlot : SingleSlot
     {
         /// <summary>
-        /// Equal priority replaces the current notice; the replaced one is not disposed here.
+        /// Equal priority replaces the current notice, which is disposed.
         /// </summary>
         public override void AddFeedback(VisualFeedback msg)
         {
@@ -166,6 +166,7 @@ namespace MELDENEX
                 }
                 else if (msg.priority == displayed.priority)
                 {
+                    displayed.Dispose();
                     DisplayFeedback(msg);
                 }
                 else
@@ -175,6 +176,19 @@ namespace MELDENEX
                     m_lowPriorityFeedback = msg;
                 }
             }
+        }
+
+
+        /// <summary>
+        /// A deferred notice is dropped with the shown one, so none comes back after a toggle.
+        /// </summary>
+        public override void OnDisable()
+        {
+            base.OnDisable();
+
+            if (m_lowPriorityFeedback != null)
+                m_lowPriorityFeedback.Dispose();
+            m_lowPriorityFeedback = null;
         }
 
 

@@ -403,6 +403,30 @@ namespace Tests
 		}
 
 		[Fact]
+		public void QueueSlot_ANormalNoticeAddedBehindANormalAndALowOne_IsShownBeforeTheLowOne()
+		{
+			var slot = new QueueSlot { m_image = new GameObject("Notice").AddComponent<UnityEngine.UI.Image>() };
+			GeneralSpriteVisualFeedback<FishesFeedback>.RegisterSprite(Resources.Load<Sprite>("HUD/m_fishes"));
+			GeneralSpriteVisualFeedback<CarFlyingFeedback>.RegisterSprite(Resources.Load<Sprite>("HUD/m_flying"));
+			GeneralSpriteVisualFeedback<LongFlightFeedback>.RegisterSprite(Resources.Load<Sprite>("HUD/m_longFlight"));
+			GeneralSpriteVisualFeedback<BackflipFeedback>.RegisterSprite(Resources.Load<Sprite>("HUD/m_flip"));
+			Action<int> run = frames => { for (int i = 0; i < frames; i++) { EngineHost.Step(); slot.Update(); } };
+			slot.OnEnable();
+
+			// A high notice is up; a normal, a low and another normal one come half a second apart. Each lasts 2 s.
+			slot.AddFeedback(new FishesFeedback());
+			run(25);
+			slot.AddFeedback(new CarFlyingFeedback());
+			run(25);
+			slot.AddFeedback(new LongFlightFeedback());
+			run(25);
+			slot.AddFeedback(new BackflipFeedback());
+			// The first normal one is up from 2 s to 2.5 s, then the second normal one.
+			run(65);
+			Assert.Equal("m_flip", slot.m_image.sprite.name);
+		}
+
+		[Fact]
 		public void Camera_ChasesThePlayersCar_TakesTheHoodViewFromOptionsAndLooksBackInReverse()
 		{
 			var car = Alone().transform;
@@ -433,6 +457,10 @@ namespace Tests
 			EngineHost.Step();
 			AssertNear(car.position + new Vector3(0f, -0.4f, -2.48f), camera.transform.position);
 			AssertNear(-car.forward, camera.transform.forward);
+
+			// Stepping back from the first camera wraps round to the last, the cockpit view.
+			Options.Camera = -1;
+			Assert.Equal(45f, camera.camera.fieldOfView);
 		}
 
 		[Fact]

@@ -371,9 +371,15 @@ namespace Tests
 			EngineHost.RegisterLevel(1, "Login", () => { });
 			EngineHost.RegisterLevel(MenuLevel, "Menu", () => { });
 			EngineHost.RegisterLevel(3, "Race", () => new GameObject("LevelMusic").AddComponent<LevelMusic>().wrapped = race);
+			EngineHost.RegisterLevel(4, "Arena", () => { });
 
-			// The menu music starts at login and carries on into the menu.
+			// The menu music starts at login and carries on into the menu; paused (a video ad) during the intro, its loop waits.
 			Load(1);
+			Assert.Same(intro, Playing(go).clip);
+			music.Pause();
+			EngineHost.Step(100);
+			Assert.DoesNotContain(go.GetComponents<AudioSource>(), s => s.isPlaying);
+			music.Unpause();
 			Assert.Same(intro, Playing(go).clip);
 			EngineHost.Step(30);
 			Load(MenuLevel);
@@ -403,6 +409,15 @@ namespace Tests
 			EngineHost.Step(38);
 			Assert.Same(menuAgain, Playing(go).clip);
 			Assert.Equal(0.3f, Playing(go).volume);
+
+			// A level without music of its own plays the playlist; paused mid-clip, no next clip fades in.
+			Load(4);
+			EngineHost.Step(60);
+			music.Pause();
+			EngineHost.Step(10);
+			Assert.DoesNotContain(go.GetComponents<AudioSource>(), s => s.isPlaying);
+			music.Unpause();
+			Assert.Same(race, Playing(go).clip);
 
 			Options.MusicMute = true;
 			Assert.All(go.GetComponents<AudioSource>(), s => Assert.True(s.mute));
