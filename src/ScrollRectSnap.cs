@@ -114,7 +114,7 @@ namespace MELDENEX
 				return;
 
 			// Animate to target page
-			normalizedPosition = Mathf.Lerp(normalizedPosition, m_page * m_pageSize / m_scrollableRange, Time.deltaTime / Time.timeScale * m_animationSpeed);
+			normalizedPosition = Mathf.Lerp(normalizedPosition, m_page * m_pageSize / m_scrollableRange, Time.unscaledDeltaTime * m_animationSpeed);
 		}
 
 		private void UpdateDimensions()
@@ -173,7 +173,7 @@ namespace MELDENEX
 
 			// Scrolling is done by hand here, converting the pointer delta into normalized units
 			// for the content scroll range.
-			normalizedPosition -= delta / (m_scrollableRange + m_padding) * (m_contentSize / m_pageSize);
+			normalizedPosition -= delta / m_scrollableRange;
 		}
 		#endregion
 

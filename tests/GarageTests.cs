@@ -357,6 +357,32 @@ namespace Tests
 			Assert.Equal(Color.yellow, m_color1.color);
 		}
 
+		// A sample cell that the scene left under the colour list makes way for one lasting cell per colour.
+		[Fact]
+		public void ColourListLeftWithASampleCellShowsACellPerColour()
+		{
+			OpenGarage();
+			((ColorItem)Object.Instantiate(m_picker.m_itemPrefab)).transform.SetParent(m_picker.transform, false);
+			m_garage.OpenColor1();
+			EngineHost.Step(2);
+			Assert.Equal(3, m_picker.GetComponentsInChildren<ColorItem>().Length);
+		}
+
+		// A list set to several picks but never none keeps its last pick when that pick is pressed again.
+		[Fact]
+		public void ListOfSeveralPicksKeepsItsLastPick()
+		{
+			OpenGarage();
+			m_skins.allowNoSelection = false;
+			m_skins.selectionMode = Collection.SelectionMode.Multiple;
+			var cells = m_skins.GetComponentsInChildren<CollectionItem>();
+			Click(cells[1]);
+			Assert.Equal(new[] { 0, 1 }, m_skins.selectedIndices);
+			Click(cells[0]);
+			Click(cells[1]);
+			Assert.Equal(new[] { 1 }, m_skins.selectedIndices);
+		}
+
 		// C8: the preview spins; a drag turns it by hand, and spinning resumes 5 s after the last drag ends.
 		[Fact]
 		public void DraggedPreviewTurnsByHandAndSpinsAgainFiveSecondsAfterTheDrag()

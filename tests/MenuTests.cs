@@ -470,6 +470,30 @@ namespace Tests
 			Assert.Equal(0f, scroll.horizontalNormalizedPosition, 2);
 		}
 
+		// A snapping list follows the pointer while dragged, and still snaps to its page while the game is paused.
+		[Fact]
+		public void SnappingList_FollowsTheDrag_AndSnapsWhilePaused()
+		{
+			var view = new GameObject("List", typeof(RectTransform), typeof(ScrollRect));
+			((RectTransform)view.transform).sizeDelta = new Vector2(300f, 200f);
+			var scroll = view.GetComponent<ScrollRect>();
+			scroll.content = (RectTransform)Child(view, new GameObject("Content", typeof(RectTransform))).transform;
+			scroll.content.sizeDelta = new Vector2(1000f, 200f);
+			var snap = view.AddComponent<ScrollRectSnap>();
+			scroll.horizontalNormalizedPosition = 0f;
+			EngineHost.Step();
+			float x = scroll.content.localPosition.x;
+			var drag = new PointerEventData(null) { delta = new Vector2(-70f, 0f) };
+			snap.OnBeginDrag(drag);
+			snap.OnDrag(drag);
+			Assert.Equal(x - 70f, scroll.content.localPosition.x, 2);
+			snap.OnEndDrag(drag);
+			// Released short of a quarter page, it goes back to the first page, even at a time scale of zero.
+			Time.timeScale = 0f;
+			EngineHost.Step(100);
+			Assert.Equal(0f, scroll.horizontalNormalizedPosition, 2);
+		}
+
 		// What boot and login leave behind: the store, a signed-in player and the persistent objects.
 		void StartGame()
 		{

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using MELDENEX;
 using MELDENEX.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -114,6 +115,68 @@ namespace Tests
 			ui.m_back.onClick.Invoke();
 			Assert.Equal(1, menuBack);
 			Assert.Equal(2, optionsBack);
+		}
+
+		// The input carousel, not animated, follows a drag across its methods and settles on the nearest one when released.
+		[Fact]
+		public void InputCarousel_FollowsTheDrag_ThenSettlesOnTheNearestMethod()
+		{
+			var ui = BuildOptions();
+			var carousel = ui.m_inputCollection;
+			var scroll = Sized(carousel, 900f);
+			EngineHost.Step();
+			// Its datasource was set before Start; after Start it has one item per method.
+			Assert.Equal(3, carousel.GetComponentsInChildren<CollectionItem>().Length);
+			Assert.Equal(0.5f, scroll.horizontalNormalizedPosition, 3);
+			// Each step of 60 is a tenth of the range of 600.
+			var drag = new PointerEventData(null) { delta = new Vector2(-60f, 0f) };
+			carousel.OnBeginDrag(drag);
+			carousel.OnDrag(drag);
+			Assert.Equal(0.6f, scroll.horizontalNormalizedPosition, 3);
+			carousel.OnDrag(drag);
+			carousel.OnDrag(drag);
+			Assert.Equal(0.8f, scroll.horizontalNormalizedPosition, 3);
+			Assert.Equal(2, carousel.selectedIndex);
+			carousel.OnEndDrag(drag);
+			Assert.Equal(1f, scroll.horizontalNormalizedPosition, 3);
+		}
+
+		// With a single control method the carousel stays in place, dragged or not; animated, it reaches a chosen method while the game is paused.
+		[Fact]
+		public void InputCarousel_WithOneMethod_AndWhilePaused_KeepsAPosition()
+		{
+			var ui = BuildOptions();
+			var carousel = ui.m_inputCollection;
+			((InputMethodDefDatasource)carousel.datasource).m_items = new[] { new InputMethodDef { m_type = MobileCarInput.Type.TurnWheelPedals } };
+			var scroll = Sized(carousel, 300f);
+			EngineHost.Step();
+			Assert.Equal(0, carousel.selectedIndex);
+			Assert.Equal(0f, scroll.content.localPosition.x);
+			var drag = new PointerEventData(null) { delta = new Vector2(-60f, 0f) };
+			carousel.OnBeginDrag(drag);
+			carousel.OnDrag(drag);
+			carousel.OnEndDrag(drag);
+			Assert.Equal(0f, scroll.content.localPosition.x);
+
+			EngineHost.Reset();
+			ui = BuildOptions();
+			carousel = ui.m_inputCollection;
+			carousel.m_animate = true;
+			scroll = Sized(carousel, 900f);
+			EngineHost.Step();
+			Time.timeScale = 0f;
+			carousel.OnItemPressed(2);
+			EngineHost.Step(100);
+			Assert.Equal(1f, scroll.horizontalNormalizedPosition, 2);
+		}
+
+		// The carousel's view 300 wide, its content as wide as given.
+		static ScrollRect Sized(CollectionSingle carousel, float contentWidth)
+		{
+			var scroll = carousel.GetComponentInParent<ScrollRect>();
+			((RectTransform)scroll.transform).sizeDelta = new Vector2(300f, 100f);
+			scroll.content.sizeDelta = new Vector2(contentWidth, 100f);
+			return scroll;
 		}
 
 		// The options screen as the menu scene holds it: every reference set, the input carousel

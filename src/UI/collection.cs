@@ -164,10 +164,12 @@ namespace MELDENEX.UI
 		protected override void Start()
 		{
 			base.Start();
-			// Children present in the scene are destroyed so the item count matches the
-			// datasource, with m_previousItemCount starting at zero.
-			for (int i = 0; i < transform.childCount; i++)
-				UnityEngine.Object.Destroy(transform.GetChild(i).gameObject);
+			// Children present in the scene, or made by a datasource set before Start, are
+			// destroyed at once and m_previousItemCount starts again at zero, so the rebuild
+			// below makes one item per datasource entry.
+			for (int i = transform.childCount - 1; i >= 0; i--)
+				UnityEngine.Object.DestroyImmediate(transform.GetChild(i).gameObject);
+			m_previousItemCount = 0;
 			CheckAndRebuildItems();
 		}
 
@@ -222,8 +224,8 @@ namespace MELDENEX.UI
 			if (m_selectionMode == SelectionMode.None || preventSelectionChange)
 				return;
 			bool changed = false;
-			// Pressing an already selected item toggles it off, unless it is the only allowed
-			// selection in Single mode without allowNoSelection.
+			// Pressing an already selected item toggles it off, unless it is the only selected
+			// item and allowNoSelection is off.
 			int selectionIndex = Array.IndexOf(m_selectedIndices, index);
 			if (selectionIndex == -1)
 			{
@@ -241,7 +243,7 @@ namespace MELDENEX.UI
 				changed = true;
 				m_selectedIndices = new int[0];
 			}
-			else if (m_selectionMode == SelectionMode.Multiple)
+			else if (m_selectionMode == SelectionMode.Multiple && (m_allowNoSelection || m_selectedIndices.Length > 1))
 			{
 				changed = true;
 				// Remaining indices are shifted down to close the gap, so selection order (press

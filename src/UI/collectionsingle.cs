@@ -81,9 +81,8 @@ namespace MELDENEX.UI
 			// selected entry.
 			if (!m_animate || m_dragging || Mathf.Abs(scrollRectNormalizedPosition - m_wantedPosition) < float.Epsilon)
 				return;
-			// Dividing by timeScale keeps the scroll speed independent of game speed; with
-			// timeScale 0 the step becomes infinite or NaN.
-			scrollRectNormalizedPosition = Mathf.Lerp(scrollRectNormalizedPosition, m_wantedPosition, (Time.deltaTime / Time.timeScale) * m_speed);
+			// Unscaled time keeps the scroll speed independent of game speed, even while paused.
+			scrollRectNormalizedPosition = Mathf.Lerp(scrollRectNormalizedPosition, m_wantedPosition, Time.unscaledDeltaTime * m_speed);
 		}
 		
 		private void Previous()
@@ -102,9 +101,10 @@ namespace MELDENEX.UI
 		{
 			base.OnSelectionUpdate();
 			// Maps index to a 0..1 scroll position: with 5 entries, index 2 gives 2/4 = 0.5. A
-			// single entry divides by zero.
-			m_wantedPosition = selectedIndex / (float)(count - 1);
-			if (!m_animate)
+			// single entry sits at 0.
+			m_wantedPosition = count > 1 ? selectedIndex / (float)(count - 1) : 0.0f;
+			// While dragging, the content stays under the pointer; it is placed on release.
+			if (!m_animate && !m_dragging)
 				scrollRectNormalizedPosition = m_wantedPosition;
 			if (m_previous != null)
 				m_previous.interactable = (m_loop || selectedIndex > 0);
@@ -134,8 +134,10 @@ namespace MELDENEX.UI
 				break;
 			}
 			// A drag of one pixel moves the normalized position by 1/(content size minus viewport
-			// size), so the content follows the pointer.
-			scrollRectNormalizedPosition -= eventDelta / (contentSize - transformSize);
+			// size), so the content follows the pointer; content that fits the viewport (a single
+			// entry) has nothing to scroll.
+			if (contentSize > transformSize)
+				scrollRectNormalizedPosition -= eventDelta / (contentSize - transformSize);
 			// The nearest entry to the current scroll position becomes selected during the drag,
 			// clamped to the valid index range.
 			selectedIndex = Mathf.RoundToInt(Mathf.Clamp(scrollRectNormalizedPosition * (count - 1), 0.0f, count - 1));
@@ -144,6 +146,8 @@ namespace MELDENEX.UI
 		public void OnEndDrag(PointerEventData eventData)
 		{
 			m_dragging = false;
+			if (!m_animate)
+				scrollRectNormalizedPosition = m_wantedPosition;
 		}
 	}
 }

@@ -39,6 +39,7 @@ namespace UnityEngine
 
 		// Destroy takes effect at the end of the frame; until then the object still compares as alive.
 		public static void Destroy(Object obj) { Scene.DestroyLater(obj); }
+		public static void DestroyImmediate(Object obj) { Scene.DestroyNow(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
