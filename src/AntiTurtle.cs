@@ -20,7 +20,7 @@ namespace MELDENEX
       // degrees, e.g. 135 degrees gives half.
       if (Mathf.Abs(angle) > Mathf.PI / 2f)
       {
-        var upVelocityAxis = -Mathf.Sign(transform.InverseTransformVector(rigidbody.angularVelocity).z);
+        float upVelocityAxis = -System.Math.Sign(transform.InverseTransformVector(rigidbody.angularVelocity).z);
         if (Mathf.Abs(upVelocityAxis) < 0.1f)
         {
           // If the angular velocity has no sign, the roll direction picks the side.

@@ -32,16 +32,10 @@ namespace MELDENEX
             // Only colliders whose rigidbody is tagged "Car" are tracked.
             if (other.attachedRigidbody.tag != "Car") return;
 
-            // Enter and exit both toggle membership, so the list stays consistent even when events
-            // arrive out of the expected order.
-            if (!m_colliders.Contains(other))
-            {
-                m_colliders.Add(other);
-            }
-            else
-            {
-                m_colliders.Remove(other);
-            }
+            // Reactivating the fire object raises the enter again for a collider still inside, which
+            // OnEnable has already applied the fire to.
+            if (m_colliders.Contains(other)) return;
+            m_colliders.Add(other);
 
             // Membership is still updated while disabled so OnEnable can apply fire to whatever is
             // inside at that moment.
@@ -54,7 +48,8 @@ namespace MELDENEX
         {
             // Created on first contact; the car must also carry PlayerCarController,
             // CarCollisionController and CarDamage, which its Awake reads.
-            FireDamage fireDamage = other.attachedRigidbody.GetComponent<FireDamage>() ?? other.attachedRigidbody.gameObject.AddComponent<FireDamage>();
+            FireDamage fireDamage = other.attachedRigidbody.GetComponent<FireDamage>();
+            if (fireDamage == null) fireDamage = other.attachedRigidbody.gameObject.AddComponent<FireDamage>();
             fireDamage.FireEnter(other, m_fireDamage, m_burningDamage);
         }
 
@@ -63,14 +58,7 @@ namespace MELDENEX
             if (other.attachedRigidbody == null) return;
             if (other.attachedRigidbody.tag != "Car") return;
 
-            if (!m_colliders.Contains(other))
-            {
-                m_colliders.Add(other);
-            }
-            else
-            {
-                m_colliders.Remove(other);
-            }
+            if (!m_colliders.Remove(other)) return;
 
             if (!enabled) return;
 

@@ -614,9 +614,9 @@ namespace MELDENEX
 			subject.OnNext(0);
 			startTime = Time.time; ///< must set before releasing brakes or the cars will be considered spectators
 
-			// This releases the brakes of every player in allPlayerInfo. GetCar returns null for a
-			// player with no car, and ForceBrakes reads a component from it.
-			allPlayerInfo.ForEach(pi => ForceBrakes(GetCar(pi.m_Id), false));
+			// This releases the brakes of every car. A player with no car yet (still queued at a
+			// spawn point) is not braked when it arrives, since startTime is set.
+			allCars.ForEach(car => ForceBrakes(car, false));
 			StartGiven();
 		}
 		

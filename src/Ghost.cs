@@ -59,7 +59,7 @@ namespace MELDENEX
       if (duration > float.Epsilon)
         m_end = Time.time + duration;
       else
-        m_end = 0f;
+        m_end = float.PositiveInfinity;
 
       // Before Start the colliders are not collected yet; Start then applies the mode.
       if (m_colliders != null)
@@ -82,6 +82,9 @@ namespace MELDENEX
 
     void OnDisable()
     {
+      // Disabled or destroyed before Start has collected the renderers.
+      if (m_renderers == null) return;
+
       // Renderers destroyed while ghosted are removed from the list first.
       if (Array.Exists(m_renderers, r => r == null))
       {

@@ -26,9 +26,10 @@ public class NotWrecked : AchievementLogic
     public override int OnGameFinished ( PlayerInfo[] classification )
     {
         // Looks up the local player by id, not by classification position.
-        var p = Array.Find( classification, i => i.m_Id == m_playerId );
-        // Unlocks only with zero wrecks; a single wreck in the game gives 0.
-        return p.m_timesWrecked == 0 ? 1 : 0;
+        var p = classification == null ? null : Array.Find( classification, i => i.m_Id == m_playerId );
+        // Unlocks only with zero wrecks; a single wreck in the game gives 0, and so does a
+        // classification without the local player.
+        return p != null && p.m_timesWrecked == 0 ? 1 : 0;
     }
 
     public override void OnGameDestroy ()

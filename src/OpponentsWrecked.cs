@@ -27,10 +27,10 @@ public class OpponentsWrecked : AchievementLogic
     {
         // We make the PlayerInfo info complete enough so you don't need any spooky stuff here. Just consult existing
         // data.
-        var p = Array.Find( classification, i => i.m_Id == m_playerId );
+        var p = classification == null ? null : Array.Find( classification, i => i.m_Id == m_playerId );
         // Returns the raw count as progress rather than 1 or 0, e.g. three wrecked opponents
-        // report 3.
-        return p.m_opponentsWrecked;
+        // report 3; no progress without the local player in the classification.
+        return p != null ? p.m_opponentsWrecked : 0;
     }
 
     public override void OnGameDestroy ()

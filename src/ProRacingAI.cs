@@ -191,6 +191,7 @@ public class ProRacingAI
 
     protected Collider[] ownColliders = new Collider[0];      //!< Array of child colliders attached to the vehicle.
     protected List<Collider> detectedObstacles = new List<Collider>();   //!< Array of obstacle colliders for collision avoidance.
+    protected List<GameObject> racingLineFileObjects = new List<GameObject>();   //!< Objects holding the racing lines loaded from racingLineFiles.
 
     protected List<RacingLineNode> nodes {
         get {
@@ -388,9 +389,9 @@ public class ProRacingAI
     }
 
     protected float _CalculateTrackPercentage(Vector3 position) {
-        // With zero velocity and zero dt, a jump caught by the shortcut check resolves to the
-        // previous percentage unchanged.
-        return CalculateTrackPercentage(position, Vector3.zero, 0.0f);
+        // Any position (another vehicle, an obstacle) maps to its nearest node: the shortcut check
+        // compares against this vehicle's own previous progress, so it applies to its moves only.
+        return nodeTree.FindNearest(position) * step;
     }
 
     protected virtual float _CalculateTrackPercentage(Vector3 position, Vector3 velocity, float dt) {
@@ -772,11 +773,14 @@ public class ProRacingAI
             // Assigned files replace any lines already added in code. Scene lines are used only
             // when no files are given and the list is empty.
             ClearRacingLines();
+            // The objects of the lines an earlier Init (Restart) loaded go first.
+            racingLineFileObjects.ForEach(UnityEngine.Object.Destroy);
+            racingLineFileObjects.Clear();
 
             foreach (var rf in racingLineFiles) {
-                // A new GameObject named after the file is created for every line loaded. Calling
-                // Init again (Restart does) creates another set.
+                // A new GameObject named after the file is created for every line loaded.
                 var rr = BaseRacingLine.FromJson(rf.text, new GameObject(rf.name));
+                racingLineFileObjects.Add(rr.gameObject);
 
                 racingLineInformation.Add(new RacingLineInformation(rr, sizeAdjustment));
             }
@@ -1128,7 +1132,7 @@ public class ProRacingAI
                                         // A positive defense first moves over as the chaser enters
                                         // the outer tenth of the window, then slides back to -0.5×
                                         // as the gap closes.
-                                        if (deltaTrackPercentage > reactionDistance / 2.0f) {
+                                        if (deltaTrackPercentage > reactionDistance * 0.9f) {
                                             fd = Mathf.Lerp(0.0f, defendingDisplacement, Mathf.InverseLerp(reactionDistance, reactionDistance * 0.9f, deltaTrackPercentage));
                                         } else {
                                             fd = Mathf.Lerp(defendingDisplacement, -0.5f * defendingDisplacement, Mathf.InverseLerp(reactionDistance * 0.9f, 0.0f, deltaTrackPercentage));

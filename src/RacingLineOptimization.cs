@@ -392,9 +392,8 @@ public class RacingLineOptimization {
             SortedList<float, RacingLineNode> sortedList = new SortedList<float, RacingLineNode>();
             RacingLineNode[] nodes = r.GetNodes();
             for (int i = 0; i < nodes.Length; i++) {
-                // Throws ArgumentException if two nodes share a percentage, and that is not the
-                // caught exception type.
-                sortedList.Add(r.GetNodeTrackPercentage(i), nodes[i]);
+                // Nodes sharing a percentage sit at the same place on the line; the last one is kept.
+                sortedList[r.GetNodeTrackPercentage(i)] = nodes[i];
             }
             int num = 4 * numberOfNodes - sortedList.Count;
             for (int j = 0; j < num; j++) {

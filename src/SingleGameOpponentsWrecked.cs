@@ -28,9 +28,10 @@ public class SingleGameOpponentsWrecked : AchievementLogic
     /// <returns></returns>
     public override int OnGameFinished ( PlayerInfo[] classification )
     {
-        var p = Array.Find( classification, i => i.m_Id == m_playerId );
-        // Reaching the count exactly is enough, e.g. 3 required and 3 wrecked gives 1.
-        return p.m_opponentsWrecked >= m_number ? 1 : 0;
+        var p = classification == null ? null : Array.Find( classification, i => i.m_Id == m_playerId );
+        // Reaching the count exactly is enough, e.g. 3 required and 3 wrecked gives 1. Without
+        // the local player in the classification it gives 0.
+        return p != null && p.m_opponentsWrecked >= m_number ? 1 : 0;
     }
 
     public override void OnGameDestroy ()
