@@ -16,8 +16,15 @@ namespace MELDENEX
 
 		private void OnEnable()
 		{
-			// Awake has already set m_button; every enable pushes one more entry.
-			EscapeStack.instance.PushAction(m_button.onClick.Invoke);
+			// Awake has already set m_button; every enable pushes one more entry. An entry left behind
+			// when the panel is closed another way clicks nothing.
+			EscapeStack.instance.PushAction(Escape);
+		}
+
+		private void Escape()
+		{
+			if (enabled && gameObject.activeInHierarchy)
+				m_button.onClick.Invoke();
 		}
 
 		public void OnPointerClick(PointerEventData eventData)

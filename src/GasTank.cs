@@ -88,15 +88,16 @@ namespace MELDENEX {
 
         /// <summary>
         /// Catches up on all the refill owed since lastFillDate. Expired bonuses are walked in
-        /// order and each covers its own time slice. The first bonus still running ends the walk,
-        /// and the remaining time is counted at the base rate of 1.
+        /// order and each covers its own time slice. The first bonus still running covers the time
+        /// up to now and ends the walk; with none running, the rest is counted at the base rate of 1.
         /// </summary>
         void Fill() {
             DateTime now = DateTime.UtcNow;
             int amount = 0;
             DateTime lastDate = lastFillDate;
             bool removed = false;
-            for (LinkedListNode<Bonus> it = m_bonuses.First; it != null; it = it.Next) {
+            // Each pass removes the first bonus or ends the walk, so the next one is the new first.
+            for (LinkedListNode<Bonus> it = m_bonuses.First; it != null; it = m_bonuses.First) {
                 var bonus = it.Value;
                 DateTime bonusEnd = bonus.m_end < now ? bonus.m_end : now;
                 if (bonus.m_type == Bonus.Type.Rate) {
@@ -115,9 +116,8 @@ namespace MELDENEX {
                     break;
                 }
             }
-            // The tail after the last expired bonus is counted at the base rate, even while a Rate
-            // bonus is active. That bonus's time is only credited at the faster rate once it has
-            // expired.
+            // The tail after the last expired bonus is counted at the base rate; it is empty while a
+            // bonus is running, as the walk has counted up to now at that bonus's rate.
             amount += GetFillAmount(1, lastDate, now);
             Fill(amount);
             if (removed) {

@@ -185,7 +185,7 @@ namespace MELDENEX
 		public void ParticlesDown()
 		{
 			// Relies on the Down button being disabled at SelfOnly, which keeps the enum within
-			// SelfOnly..All.
+			// SelfOnly..AllCars.
 			--Options.CrashParticles;
 			m_particlesText.text = Options.CrashParticles.GetDescription().ToUpper();
 			m_particlesDown.interactable = Options.CrashParticles > Options.CarScope.SelfOnly;
@@ -194,7 +194,7 @@ namespace MELDENEX
 
 		public void ParticlesUp()
 		{
-			// Relies on the Up button being disabled at All.
+			// Relies on the Up button being disabled at AllCars.
 			++Options.CrashParticles;
 			m_particlesText.text = Options.CrashParticles.GetDescription().ToUpper();
 			m_particlesDown.interactable = true;

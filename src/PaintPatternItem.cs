@@ -15,6 +15,7 @@ public class PaintPatternItem : CustomizationItem<SkinPattern> {
 
 	Image m_image;
 	static Material s_material;
+	static int s_items;
 	IDisposable[] m_events;
 
 	protected override void Awake() {
@@ -24,6 +25,7 @@ public class PaintPatternItem : CustomizationItem<SkinPattern> {
 		// The first item to wake copies the image's material; later items reuse that copy instead
 		// of making their own.
 		s_material = s_material ?? new Material(m_image.material);
+		++s_items;
 		m_image.material = s_material;
 
 		m_events = new[] {
@@ -52,9 +54,9 @@ public class PaintPatternItem : CustomizationItem<SkinPattern> {
 
 		m_image.material = null;
 		
-		// The first item destroyed frees the shared material and clears it, and the next item to
+		// The last item destroyed frees the shared material and clears it, and the next item to
 		// wake builds a new one.
-		if (s_material != null) {
+		if (--s_items == 0 && s_material != null) {
 			Destroy(s_material);
 			s_material = null;
 		}

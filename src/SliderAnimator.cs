@@ -33,9 +33,9 @@ namespace MELDENEX
 		{
 			// The flag stops this component's own change from being echoed back as a new target.
 			m_changedByThis = true;
-			// Dividing by timeScale keeps the easing speed independent of game time when
-			// m_ignoreTimeScale is set.
-			m_slider.value = Mathf.Lerp(m_slider.value, value, Time.deltaTime * m_speed / (m_ignoreTimeScale ? Time.timeScale : 1.0f));
+			// The unscaled delta keeps the easing speed independent of game time when
+			// m_ignoreTimeScale is set, even while the game is paused.
+			m_slider.value = Mathf.Lerp(m_slider.value, value, (m_ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime) * m_speed);
 			m_changedByThis = false;
 		}
 

@@ -219,8 +219,9 @@ namespace MELDENEX
 
       if (outline)
       {
-        var outline_comp = rect.gameObject.GetComponent<UnityEngine.UI.Outline>()
-          ?? rect.gameObject.AddComponent<UnityEngine.UI.Outline>();
+        var outline_comp = rect.gameObject.GetComponent<UnityEngine.UI.Outline>();
+        if (outline_comp == null)
+          outline_comp = rect.gameObject.AddComponent<UnityEngine.UI.Outline>();
         outline_comp.enabled = true;
         outline_comp.effectColor = outlineColor;
         // Outline thickness scales with font size, e.g. size 32 gives an offset of (2, -2).

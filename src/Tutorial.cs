@@ -125,7 +125,10 @@ namespace MELDENEX
 			
 			Array.ForEach(step.m_toBlink, g =>
 			{
-                (g.GetComponent<Blinker>() ?? g.gameObject.AddComponent<Blinker>()).enabled = true;
+				var blinker = g.GetComponent<Blinker>();
+				if (blinker == null)
+					blinker = g.gameObject.AddComponent<Blinker>();
+				blinker.enabled = true;
 			});
 			
 			Array.ForEach(step.m_toDisable, s =>

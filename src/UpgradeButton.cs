@@ -87,7 +87,7 @@ namespace MELDENEX
 
 		private void Purchased(PurchasableVirtualItem pvi, string payload)
 		{
-			if(pvi.ItemId == m_car.id)
+			if(m_car != null && pvi.ItemId == m_car.id)
 				m_allowUpgrade = true;
 		}
 

@@ -44,8 +44,9 @@ namespace Tests
 			typeof(Collection).GetField("m_datasource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, datasource);
 		}
 
-		/// <summary>The garage screen: cars A and B free, C free but level 5, D 1000 credits at level 3; the player has A.</summary>
-		void OpenGarage()
+		/// <summary>The garage screen: cars A and B free, C free but level 5, D 1000 credits at level 3; the player has A.
+		/// opening runs once the screen is shown, before its first frame.</summary>
+		void OpenGarage(System.Action opening = null)
 		{
 			var engine = new CarSetup.Engine { m_lifeBaseLevel = 1, m_performanceBaseLevel = 2, m_speedBaseLevel = 3 };
 			m_db.m_setups = new[] { new CarSetup { m_id = s_setup, m_engine = engine, m_frontSuspension = new CarSetup.Suspension { m_lifeBaseLevel = 2 },
@@ -151,6 +152,8 @@ namespace Tests
 
 			Popups();
 			root.SetActive(true);
+			if (opening != null)
+				opening();
 			EngineHost.Step(2);
 		}
 
@@ -391,6 +394,60 @@ namespace Tests
 			Assert.Equal(0f, turned(), 2);
 			EngineHost.Step(30);
 			Assert.True(turned() > 5f);
+		}
+
+		// C9: the garage screen wakes with the scene but is hidden before it shows a car (the menu opens on
+		// another screen); a purchase meanwhile reaches its buttons without a fault.
+		[Fact]
+		public void PurchaseBeforeTheGarageShowsACarIsHeardWithoutAFault()
+		{
+			OpenGarage(() => m_garage.gameObject.SetActive(false));
+			var faults = new System.Collections.Generic.List<string>();
+			System.Action<string, string> logged = (kind, text) => { if (kind == "Exception") faults.Add(text); };
+			EngineHost.Logged += logged;
+			PlayerLeveling.AwardLevel(2);
+			Wallet(1000, 0);
+			StoreInventory.BuyItem("car.d", 0, "");
+			EngineHost.Step(2);
+			EngineHost.Logged -= logged;
+			Assert.Equal(1, Balance("car.d"));
+			Assert.Empty(faults);
+		}
+
+		// C10: the pattern previews share one paint material; one going (a cell left in the scene, which the list drops) leaves it to the rest.
+		[Fact]
+		public void PatternPreviewsKeepFollowingThePaintWhenOneGoes()
+		{
+			OpenGarage(() =>
+			{
+				var cell = EngineHost.Prefab(new GameObject("PatternCell", typeof(Image)));
+				Ui<Button>(cell, "Unlock");
+				m_skins.m_itemPrefab = cell.AddComponent<PaintPatternItem>();
+				((GameObject)Object.Instantiate(cell)).transform.SetParent(m_skins.transform, false);
+			});
+			m_garage.OpenColor1();
+			EngineHost.Step(2);
+			Click(m_picker.GetComponentsInChildren<ColorItem>()[1]);
+			var previews = Object.FindObjectsOfType<PaintPatternItem>();
+			Assert.NotEmpty(previews);
+			Assert.All(previews, p => Assert.Equal(Color.green, p.GetComponent<Image>().material.GetColor("_Color1")));
+		}
+
+		// C11: a bar set to ignore the time scale still moves to its level while the game is paused.
+		[Fact]
+		public void BarIgnoringTheTimeScaleMovesWhilePaused()
+		{
+			SliderAnimator bar = null;
+			OpenGarage(() =>
+			{
+				bar = m_garage.m_speedSlider;
+				bar.GetComponent<Slider>().maxValue = 10f;
+				bar.m_speed = 5f;
+				bar.m_ignoreTimeScale = true;
+				Time.timeScale = 0f;
+			});
+			EngineHost.Step(100);
+			Assert.Equal(3f, bar.GetComponent<Slider>().value, 2);
 		}
 	}
 }

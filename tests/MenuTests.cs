@@ -209,6 +209,30 @@ namespace Tests
 			Assert.True(menu.m_loading.activeSelf);
 		}
 
+		// A screen closed another way than by its back button (here by the loading screen): the back key leaves that button alone.
+		[Fact]
+		public void BackKey_LeavesTheBackButtonOfAScreenClosedAnotherWay()
+		{
+			MenuController menu = null;
+			GameObject screen = null;
+			int backs = 0;
+			Visit(() =>
+			{
+				new GameObject("EscapeStack", typeof(EscapeStack));
+				menu = new GameObject("Menu").AddComponent<MenuController>();
+				menu.m_background = Child(menu.gameObject, new GameObject("Background", typeof(Image)));
+				menu.m_loading = Child(menu.gameObject, new GameObject("Loading"));
+				screen = Child(menu.gameObject, new GameObject("Shop"));
+				screen.SetActive(false);
+				var back = Child(screen, new GameObject("Back", typeof(Button), typeof(ClickOnEscape)));
+				back.GetComponent<Button>().onClick.AddListener(() => backs++);
+			});
+			screen.SetActive(true);
+			menu.ShowLoadingScreen();
+			Escape();
+			Assert.Equal(0, backs);
+		}
+
 		[Fact]
 		public void Leaderboard_OpensOnlyOnceSignedIn()
 		{

@@ -367,6 +367,32 @@ namespace Tests
 			Assert.Equal(5, tank.quantity);
 		}
 
+		// D5: bonuses that ran out while the game was closed each count at their own rate, and so does the one running now.
+		[Fact]
+		public void GasBonusesCountEachAtItsOwnRate()
+		{
+			var now = DateTime.UtcNow;
+			// One unit in 10 min: in 5 min at rate 2, in 3 min 20 s at rate 3.
+			Func<int, DateTime, IDictionary<string, object>> rate = (r, end) => new GasTank.Bonus { m_type = GasTank.Bonus.Type.Rate, m_rate = r, m_end = end }.AsDict();
+			// Closed 25 min ago: 11 min at rate 2 (2 units), 11 min at rate 3 (3 units), 3 min at the base rate.
+			KeyValueStorageCache.Set("gastank.fill.last", now.AddMinutes(-25));
+			GasTank.RestoreBonuses(new[] { rate(2, now.AddMinutes(-14)), rate(3, now.AddMinutes(-3)) });
+			var tank = Tank();
+			EngineHost.Step();
+			Assert.Equal(5, tank.quantity);
+			Assert.Null(tank.currentBonus);
+
+			// Closed 22 min ago: 11 min at rate 2, then 11 min of a rate 3 bonus still running.
+			StoreInventory.TakeItem("gas", 5);
+			EngineHost.Reset();
+			KeyValueStorageCache.Set("gastank.fill.last", now.AddMinutes(-22));
+			GasTank.RestoreBonuses(new[] { rate(2, now.AddMinutes(-11)), rate(3, now.AddHours(1)) });
+			tank = Tank();
+			EngineHost.Step();
+			Assert.Equal(5, tank.quantity);
+			Assert.Equal(3, tank.currentBonus.m_rate);
+		}
+
 		// D5: bought gas items: a refill tops the tank up, a lock bonus makes matches free, more capacity raises the cap.
 		[Fact]
 		public void BoughtGasItemsRefillLockAndEnlargeTheTank()

@@ -16,6 +16,7 @@ namespace UnityEngine
 
 		public static float time { get { return (float)Now; } }
 		public static float deltaTime { get { return s_inFixed ? s_fixedDeltaTime : (float)s_deltaTime; } }
+		public static float unscaledDeltaTime { get { return (float)FrameTime; } }
 		public static float fixedTime { get { return (float)s_fixedTime; } }
 		public static float fixedDeltaTime { get { return s_fixedDeltaTime; } set { s_fixedDeltaTime = Math.Max(value, 0.0001f); } }
 		public static float timeScale { get { return s_timeScale; } set { s_timeScale = Math.Max(value, 0f); } }
