@@ -29,8 +29,9 @@ public class LevelScore : AchievementLogic
         {
             return 0;
         }
-        var p = Array.Find( classification, i => i.m_Id == m_playerId );
-        return p.m_score >= m_targetScore ? 1 : 0;
+        // Without the local player in the classification it gives 0.
+        var p = classification == null ? null : Array.Find( classification, i => i.m_Id == m_playerId );
+        return p != null && p.m_score >= m_targetScore ? 1 : 0;
     }
 
     public override void OnGameDestroy ()

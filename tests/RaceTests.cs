@@ -465,12 +465,15 @@ namespace Tests
 			notWrecked.OnGameStart("Oval", 1, false, null);
 			wrecked.OnGameStart("Oval", 1, false, null);
 			wreckedInOneGame.OnGameStart("Oval", 1, false, new[] { "0" });
+			var levelScore = ScriptableObject.CreateInstance<LevelScore>();
+			levelScore.OnGameStart("Oval", 1, false, new[] { "Oval", "0" });
 
 			foreach (var classification in new[] { null, new[] { new PlayerInfo(-1) } })
 			{
 				Assert.Equal(0, notWrecked.OnGameFinished(classification));
 				Assert.Equal(0, wrecked.OnGameFinished(classification));
 				Assert.Equal(0, wreckedInOneGame.OnGameFinished(classification));
+				Assert.Equal(0, levelScore.OnGameFinished(classification));
 			}
 		}
 
