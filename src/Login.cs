@@ -322,7 +322,7 @@ namespace MELDENEX
 		/// Auto-logins are ignored here, so only an explicit login through this screen reaches
 		/// DoFacebookLogin.
 		/// </summary>
-		private void FacebookLoginSuccess(UserProfile provider, bool autologin, string payload)
+		private void FacebookLoginSuccess(UserProfile profile, bool autologin, string payload)
 		{
 			if (!autologin)
 				DoFacebookLogin();
