@@ -364,26 +364,24 @@ namespace MELDENEX
             
             // 10% of the time the pick is limited to locked arenas (zero balance or level too
             // high); otherwise it is limited to unlocked ones.
-            var polar = UnityEngine.Random.value < 0.1f;
-            var all = new List<LevelDefinition>();
+            var pickLocked = UnityEngine.Random.value < 0.1f;
+            var candidates = new List<LevelDefinition>();
 
             foreach (LevelDefinition level in m_levels)
             {
-                var antiPolar = VirtualEconomy.GetBalance(level) == 0 || level.levelRequired > PlayerLeveling.level;
+                var locked = VirtualEconomy.GetBalance(level) == 0 || level.levelRequired > PlayerLeveling.level;
 
-                if (polar ^ antiPolar)
+                if (pickLocked ^ locked)
                     continue;
 
-                all.Add(level);
+                candidates.Add(level);
             }
 
             // If the chosen group is empty, every arena becomes eligible.
-            if (all.Count == 0)
-                all.AddRange(m_levels.m_items);
+            if (candidates.Count == 0)
+                candidates.AddRange(m_levels.m_items);
 
-            var index = UnityEngine.Random.Range(0, all.Count);
-
-            m_selectedLevel = all[index];            
+            m_selectedLevel = candidates[UnityEngine.Random.Range(0, candidates.Count)];
         }
 
         protected override void Update()
