@@ -44,8 +44,8 @@ namespace MELDENEX
 			string content = Get (key);
 			if (string.IsNullOrEmpty (content))
 				return new DateTime ();
-			long ticks = Convert.ToInt64 (content);
-			TimeSpan span = TimeSpan.FromMilliseconds (ticks);
+			long milliseconds = Convert.ToInt64 (content);
+			TimeSpan span = TimeSpan.FromMilliseconds (milliseconds);
 			return new DateTime (span.Ticks);
 		}
 
@@ -67,7 +67,7 @@ namespace MELDENEX
 		{
 			// Stored as milliseconds: 10,000 ticks each, so 123450000 ticks is stored as "12345",
 			// and sub-millisecond precision and Kind are lost.
-			Set (key, (value.Ticks / 10000).ToString ());
+			Set (key, (value.Ticks / TimeSpan.TicksPerMillisecond).ToString ());
 		}
 		
 		public static string Get (string key)
