@@ -54,13 +54,13 @@ namespace MELDENEX
 			// until the count drops to zero.
 			if (s_resources.ContainsKey(path) == false)
 			{
-				T tmp = Resources.Load<T>(path) ;
+				T resource = Resources.Load<T>(path) ;
 				// A failed load is not cached, so the next call for that path tries Resources.Load
 				// again.
-				if (tmp == null) return null ;
-				s_resources.Add(path, new ResourceInfo(tmp)) ;
-				s_resToPath.Add(tmp, path) ;
-				return tmp ;
+				if (resource == null) return null ;
+				s_resources.Add(path, new ResourceInfo(resource)) ;
+				s_resToPath.Add(resource, path) ;
+				return resource ;
 			}
 			ResourceInfo info = s_resources[path] ;
 			info.m_loadCount ++ ;
