@@ -56,12 +56,12 @@ namespace MELDENEX
                             return ParseUser.Query
                                 .WhereExists("score")
                                 .CountAsync()
-                                .ContinueWith(count =>
+                                .ContinueWith(countTask =>
                                     {
-                                        if (count.IsFaulted || count.IsCanceled)
-                                            throw count.Exception.InnerExceptions[0];
+                                        if (countTask.IsFaulted || countTask.IsCanceled)
+                                            throw countTask.Exception.InnerExceptions[0];
 
-                                        RunInMainThread(() => { m_WDL.playerRanking = count.Result; });
+                                        RunInMainThread(() => { m_WDL.playerRanking = countTask.Result; });
                                         return -1;
                                     });
                     })
@@ -113,15 +113,15 @@ namespace MELDENEX
 
             // Positive means the player moved up. For example, rank 50 at midnight and 0-based
             // rank 44 now gives +6. Without a midnight value the change shows as 0.
-            int ranking = User.CurrentUser.rankingAtMidnight == null ? 0 : User.CurrentUser.rankingAtMidnight.Value - (newRanking - 1);
+            int change = User.CurrentUser.rankingAtMidnight == null ? 0 : User.CurrentUser.rankingAtMidnight.Value - (newRanking - 1);
 
-            m_progression.text = ranking.ToString("+0;-0");
-            m_progression.color = ranking > 0 ? Color.green : ranking < 0 ? Color.red : Color.grey;
+            m_progression.text = change.ToString("+0;-0");
+            m_progression.color = change > 0 ? Color.green : change < 0 ? Color.red : Color.grey;
 
-            m_progressionArrow.gameObject.SetActive(ranking != 0);
+            m_progressionArrow.gameObject.SetActive(change != 0);
             // Flips the arrow upside down for a gain and keeps it upright for a loss. It is hidden
             // when the change is 0.
-            m_progressionArrow.transform.localScale = new Vector3(1f, -Mathf.Sign(ranking), 1f);
+            m_progressionArrow.transform.localScale = new Vector3(1f, -Mathf.Sign(change), 1f);
             m_progressionArrow.color = m_progression.color;
 
             m_animating = true;
