@@ -66,26 +66,25 @@ namespace MELDENEX
         {
             // Prefabs are matched by instance ID; a prefab without a configuration gets one
             // created on demand with a single preallocated instance.
-            PoolConfiguration pool = Instance.m_configurations.Find(c => (c.prefab.GetInstanceID() == prefab.GetInstanceID()));
-            if (pool == null)
+            PoolConfiguration config = Instance.m_configurations.Find(c => (c.prefab.GetInstanceID() == prefab.GetInstanceID()));
+            if (config == null)
             {
-                PoolConfiguration poolConfig = new PoolConfiguration();
-                poolConfig.prefab = prefab;
-                poolConfig.startPoolSize = 1;
+                config = new PoolConfiguration();
+                config.prefab = prefab;
+                config.startPoolSize = 1;
                 
-                pool = poolConfig;
-                Instance.m_configurations.Add(pool);
+                Instance.m_configurations.Add(config);
 
-                Instance.InitializePool(pool);
+                Instance.InitializePool(config);
             }
 
             // First passive instance wins; the scan is linear in pool size.
-            for (int i = 0; i < pool.states.Count; i++)
+            for (int i = 0; i < config.states.Count; i++)
             {
-                if (pool.states[i] == State.Passive)
+                if (config.states[i] == State.Passive)
                 {
-                    GameObject go = pool.pool[i];
-                    pool.states[i] = State.Active;
+                    GameObject go = config.pool[i];
+                    config.states[i] = State.Active;
                     go.transform.position = position;
                     go.transform.rotation = rotation;
                     go.SetActive(true);
@@ -96,11 +95,11 @@ namespace MELDENEX
 
             // When the pool is exhausted it grows by one. This new instance stays parented under
             // the pool transform and does not receive OnGet.
-            GameObject pooledGo = Instance.InstantiatePooledObject(pool);
+            GameObject pooledGo = Instance.InstantiatePooledObject(config);
             pooledGo.transform.position = position;
             pooledGo.transform.rotation = rotation;
-            pool.pool.Add(pooledGo);
-            pool.states.Add(State.Active);
+            config.pool.Add(pooledGo);
+            config.states.Add(State.Active);
 
             return pooledGo;
         }
