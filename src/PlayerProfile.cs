@@ -76,18 +76,18 @@ namespace MELDENEX
 
         public ParseObject StatsForLevel(string levelName)
         {
-            ParseObject aStats = null;
+            ParseObject levelStats = null;
             if (!details.ContainsKey(levelName))
             {
-                aStats = new ParseObject("StatisticsDetails");
-                aStats.ACL = new ParseACL(User.CurrentUser); 
-                details.Add(levelName, aStats);
+                levelStats = new ParseObject("StatisticsDetails");
+                levelStats.ACL = new ParseACL(User.CurrentUser); 
+                details.Add(levelName, levelStats);
             }
             else
             {
-                aStats = details[levelName];
+                levelStats = details[levelName];
             }
-            return aStats;
+            return levelStats;
         }
 
         [ParseFieldName("details")]
@@ -551,7 +551,7 @@ namespace MELDENEX
             {
                 var bonuses = LoadBonuses();
 
-                return bonuses.First == null ? (Bonus)null : bonuses.First.Value;
+                return bonuses.First == null ? null : bonuses.First.Value;
             }
         }
 
@@ -560,10 +560,10 @@ namespace MELDENEX
             get
             {
                 var bonuses = LoadBonuses();
-                var prev = bonuses.First;
-                return prev == null ? null :
-                    prev.Next == null ? null :
-                    prev.Next.Value;
+                var first = bonuses.First;
+                return first == null ? null :
+                    first.Next == null ? null :
+                    first.Next.Value;
             }
         }
 
@@ -585,8 +585,7 @@ namespace MELDENEX
             if (bonuses.Count == 0)
                 return 1;
             
-            var node = bonuses.First;
-            return node.Value.m_rate;
+            return bonuses.First.Value.m_rate;
         }
 
         /// <summary>
@@ -707,13 +706,13 @@ namespace MELDENEX
         {
             KeyValueStorageCache.Set(keyLevelingBonusCount(), bonuses.Count);
 
-            var node = 0;
+            var index = 0;
             foreach (var bonus in bonuses)
             {
-                KeyValueStorageCache.Set(keyLevelingBonusEnd(node), bonus.m_end);
-                KeyValueStorageCache.Set(keyLevelingBonusRate(node), bonus.m_rate);
+                KeyValueStorageCache.Set(keyLevelingBonusEnd(index), bonus.m_end);
+                KeyValueStorageCache.Set(keyLevelingBonusRate(index), bonus.m_rate);
 
-                node++;
+                index++;
             }
 
             // also save a copy for future backups
@@ -732,13 +731,13 @@ namespace MELDENEX
             
             KeyValueStorageCache.Set(keyLevelingBonusCount(), bonuses.Count);
 
-            var node = 0;
+            var index = 0;
             foreach(var bonus in bonuses)
             {
-                KeyValueStorageCache.Set(keyLevelingBonusEnd(node), Convert.ToDateTime(bonus["end"]));
-                KeyValueStorageCache.Set(keyLevelingBonusRate(node), Convert.ToInt32(bonus["rate"]));
+                KeyValueStorageCache.Set(keyLevelingBonusEnd(index), Convert.ToDateTime(bonus["end"]));
+                KeyValueStorageCache.Set(keyLevelingBonusRate(index), Convert.ToInt32(bonus["rate"]));
                 
-                node++;
+                index++;
             }
         }
 
