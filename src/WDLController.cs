@@ -186,9 +186,9 @@ namespace MELDENEX
 
             // Min and max over the four world corners give the vertical extent, whatever the
             // corner order.
-            top = MathfX.Min(corners).y;
-            bottom = MathfX.Max(corners).y;
-            viewHeight = bottom - top;
+            bottom = MathfX.Min(corners).y;
+            top = MathfX.Max(corners).y;
+            viewHeight = top - bottom;
 
             m_scroll.content.GetWorldCorners(corners);
             bottomCurrent = MathfX.Min(corners).y;
@@ -200,8 +200,8 @@ namespace MELDENEX
             {
                 // Re-arms loading only when the content edge comes back within one world unit of
                 // the view edge.
-                if ((bottomCurrent < top && Mathf.Abs(bottom - topCurrent) < 1f) ||
-                    (topCurrent > bottom && Mathf.Abs(top - bottomCurrent) < 1f)) // 1 is the leeway preventing more than one page load per scroll.
+                if ((bottomCurrent < bottom && Mathf.Abs(top - topCurrent) < 1f) ||
+                    (topCurrent > top && Mathf.Abs(bottom - bottomCurrent) < 1f)) // 1 is the leeway preventing more than one page load per scroll.
                     m_hasLoaded = false;
 
                 return;
@@ -209,8 +209,8 @@ namespace MELDENEX
 
             // Both directions can be true for short content. The second assignment then replaces
             // m_task, so only the next-page load is tracked as running.
-            bool loadAbove = !loading && ((bottom - topCurrent) > m_distanceToLoad);
-            bool loadBelow = !loading && ((bottomCurrent - top) > m_distanceToLoad);
+            bool loadAbove = !loading && ((top - topCurrent) > m_distanceToLoad);
+            bool loadBelow = !loading && ((bottomCurrent - bottom) > m_distanceToLoad);
 
             if (loadAbove) // We've scrolled up and are too low, let's get those lower players.
             {
