@@ -29,9 +29,9 @@ namespace MELDENEX
 
 			// One routine per sprite, played strictly in order; with no sprites the level loads
 			// straight away.
-			List<IEnumerator> routine = new List<IEnumerator>(m_splashes.ConvertAll (s => SplashRoutine (s)));
-			routine.Add (Cx.Call (this, () => Application.LoadLevel (m_toLoad)));
-			StartCoroutine (Cx.Sequence(this, routine.ToArray()));
+			List<IEnumerator> routines = new List<IEnumerator>(m_splashes.ConvertAll (s => SplashRoutine (s)));
+			routines.Add (Cx.Call (this, () => Application.LoadLevel (m_toLoad)));
+			StartCoroutine (Cx.Sequence(this, routines.ToArray()));
 		}
 
 		/// <summary>
