@@ -70,28 +70,28 @@ namespace Frankfort.Threading.Internal
 
 
             //Optimize threshold if max threads not even
-            int topOutmaxThread = 1;
+            int packagesPerThread = 1;
             // With more than one thread, twice as many packages as threads are made, so faster
             // threads can pick up extra packages.
             if (maxThreads > 1)
-                topOutmaxThread = 2;
+                packagesPerThread = 2;
 
 
             // Example: maxThreads 3 gives 6 packages, 100 items gives 17 per package, and the last
             // package gets 15. The count is capped at the workload length.
-            int validmaxThreads = Mathf.Min(maxThreads * topOutmaxThread, workLoad.Length);
+            int packageCount = Mathf.Min(maxThreads * packagesPerThread, workLoad.Length);
 
-            int unitPerThread = (int)Mathf.Ceil((float)workLoad.Length / validmaxThreads);
+            int unitPerThread = (int)Mathf.Ceil((float)workLoad.Length / packageCount);
 
-            var packages = new ThreadWorkDistribution<T>[validmaxThreads];
+            var packages = new ThreadWorkDistribution<T>[packageCount];
 
 
-            var test = typeof(D);
+            var executorType = typeof(D);
 
             int cur = 0;
 
             #region Setup Distribution with all arguemnts
-            for (int i = 0; i < validmaxThreads; i++)
+            for (int i = 0; i < packageCount; i++)
             {
                 //Calc from where to where to process
                 int slicesize = Mathf.Min(workLoad.Length - cur, unitPerThread);
@@ -99,16 +99,16 @@ namespace Frankfort.Threading.Internal
 
                 // The executor must be exactly one of the four delegate types above, or
                 // packages[i] stays null.
-                if (test == typeof(ThreadWorkloadExecutor<T>))
+                if (executorType == typeof(ThreadWorkloadExecutor<T>))
                     packages[i] = new ThreadWorkDistribution<T>(executor as ThreadWorkloadExecutor<T>, workLoad, cur, cur + slicesize);
 
-                else if (test == typeof(ThreadWorkloadExecutorIndexed<T>))
+                else if (executorType == typeof(ThreadWorkloadExecutorIndexed<T>))
                     packages[i] = new ThreadWorkDistribution<T>(executor as ThreadWorkloadExecutorIndexed<T>, workLoad, cur, cur + slicesize);
 
-                else if (test == typeof(ThreadWorkloadExecutorArg<T>))
+                else if (executorType == typeof(ThreadWorkloadExecutorArg<T>))
                     packages[i] = new ThreadWorkDistribution<T>(executor as ThreadWorkloadExecutorArg<T>, workLoad, extraArgument, cur, cur + slicesize);
 
-                else if (test == typeof(ThreadWorkloadExecutorArgIndexed<T>))
+                else if (executorType == typeof(ThreadWorkloadExecutorArgIndexed<T>))
                     packages[i] = new ThreadWorkDistribution<T>(executor as ThreadWorkloadExecutorArgIndexed<T>, workLoad, extraArgument, cur, cur + slicesize);
                 
 
