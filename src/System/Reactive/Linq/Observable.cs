@@ -122,15 +122,15 @@ namespace System.Reactive.Linq
 		class SelectSubject<TSource, TResult> : Observable<TResult>, IObserver<TSource>
 		{
 			Func<TSource, int, TResult> selector;
-			Func<TSource, TResult> selector2;
+			Func<TSource, TResult> simpleSelector;
 			/// <summary>
 			/// Starts at -1 so the pre-increment hands the first value index 0.
 			/// </summary>
 			int count = -1;
-			public SelectSubject (Func<TSource, int, TResult> selector, Func<TSource, TResult> selector2)
+			public SelectSubject (Func<TSource, int, TResult> selector, Func<TSource, TResult> simpleSelector)
 			{
 				this.selector = selector;
-				this.selector2 = selector2;
+				this.simpleSelector = simpleSelector;
 			}
 			public void OnCompleted ()
 			{
@@ -151,7 +151,7 @@ namespace System.Reactive.Linq
 				if(selector != null)
 					newValue = selector (value, ++count);
 				else
-					newValue = selector2(value);
+					newValue = simpleSelector(value);
 				foreach(var observer in Observers.ToArray())
 					observer.OnNext(newValue);
 			}
@@ -169,22 +169,22 @@ namespace System.Reactive.Linq
 		}
 		public static IObservable<TSource> Merge<TSource> (this IObservable<TSource> source, IObservable<TSource> other)
 		{
-			MergeSubject<TSource> agg = new MergeSubject<TSource> (other);
-			source.Subscribe (agg);
-			return agg;
+			MergeSubject<TSource> subject = new MergeSubject<TSource> (other);
+			source.Subscribe (subject);
+			return subject;
 		}
 		public static IObservable<TResult> Select<TSource, TResult> (this IObservable<TSource> source, Func<TSource, int, TResult> selector)
 		{
-			SelectSubject<TSource, TResult> agg = new SelectSubject<TSource, TResult> (selector, null);
-			source.Subscribe (agg);
-			return agg;
+			SelectSubject<TSource, TResult> subject = new SelectSubject<TSource, TResult> (selector, null);
+			source.Subscribe (subject);
+			return subject;
 		}
 
 		public static IObservable<TResult> Select<TSource, TResult> (this IObservable<TSource> source, Func<TSource, TResult> selector)
 		{
-			SelectSubject<TSource, TResult> agg = new SelectSubject<TSource, TResult> (null, selector);
-			source.Subscribe (agg);
-			return agg;
+			SelectSubject<TSource, TResult> subject = new SelectSubject<TSource, TResult> (null, selector);
+			source.Subscribe (subject);
+			return subject;
 		}
 		/// <summary>
 		/// Each new source value disposes the previous inner subscription, so only the latest inner
@@ -246,9 +246,9 @@ namespace System.Reactive.Linq
 		}
 		public static IObservable<TResult> SelectMany<TSource, TCollection, TResult> (this IObservable<TSource> source, Func<TSource, IObservable<TCollection>> collectionSelector, Func<TSource, TCollection, TResult> resultSelector)
 		{
-			SelectManySubject<TSource, TCollection, TResult> agg = new SelectManySubject<TSource, TCollection, TResult> (collectionSelector, resultSelector);
-			source.Subscribe (agg);
-			return agg;
+			SelectManySubject<TSource, TCollection, TResult> subject = new SelectManySubject<TSource, TCollection, TResult> (collectionSelector, resultSelector);
+			source.Subscribe (subject);
+			return subject;
 		}
 
 		public static IObservable<TOther> SelectMany<TSource, TOther> (this IObservable<TSource> source, IObservable<TOther> other)
@@ -286,9 +286,9 @@ namespace System.Reactive.Linq
 		
 		public static IObservable<TSource> Take<TSource> (this IObservable<TSource> source, int count)
 		{
-			TakeSubject<TSource> agg = new TakeSubject<TSource> (count);
-			source.Subscribe (agg);
-			return agg;
+			TakeSubject<TSource> subject = new TakeSubject<TSource> (count);
+			source.Subscribe (subject);
+			return subject;
 		}
 		class TakeUntilObservable<TSource,TOther> : Subject<TSource>
 		{
@@ -305,9 +305,9 @@ namespace System.Reactive.Linq
 		}
 		public static IObservable<TSource> TakeUntil<TSource, TOther> (this IObservable<TSource> source, IObservable<TOther> other)
 		{
-			TakeUntilObservable<TSource, TOther> agg = new TakeUntilObservable<TSource,TOther> (source, other);
-			source.Subscribe (agg);
-			return agg;
+			TakeUntilObservable<TSource, TOther> subject = new TakeUntilObservable<TSource,TOther> (source, other);
+			source.Subscribe (subject);
+			return subject;
 		}
 		class TakeWhileObservable<TSource> : Subject<TSource>
 		{
@@ -332,52 +332,52 @@ namespace System.Reactive.Linq
 		}
 		public static IObservable<TSource> TakeWhile<TSource> (this IObservable<TSource> source, Func<TSource, bool> predicate)
 		{
-			TakeWhileObservable<TSource> agg = new TakeWhileObservable<TSource> (source, (s, i) => predicate (s));
-			source.Subscribe (agg);
-			return agg;
+			TakeWhileObservable<TSource> subject = new TakeWhileObservable<TSource> (source, (s, i) => predicate (s));
+			source.Subscribe (subject);
+			return subject;
 		}
 
 		public static IObservable<TSource> TakeWhile<TSource> (this IObservable<TSource> source, Func<TSource, int, bool> predicate)
 		{
-			TakeWhileObservable<TSource> agg = new TakeWhileObservable<TSource> (source, predicate);
-			source.Subscribe (agg);
-			return agg;
+			TakeWhileObservable<TSource> subject = new TakeWhileObservable<TSource> (source, predicate);
+			source.Subscribe (subject);
+			return subject;
 		}
 
 		class WhereSubject<TSource> : Subject<TSource>
 		{
 			Func<TSource, int, bool> predicate;
-			Func<TSource, bool> predicate2;
+			Func<TSource, bool> simplePredicate;
 			/// <summary>
 			/// Advances only on the indexed path, where every value, kept or not, consumes an index
 			/// starting from 0.
 			/// </summary>
 			int count = -1;
-			public WhereSubject (Func<TSource, int, bool> predicate, Func<TSource, bool> predicate2)
+			public WhereSubject (Func<TSource, int, bool> predicate, Func<TSource, bool> simplePredicate)
 			{
 				this.predicate = predicate;
-				this.predicate2 = predicate2;
+				this.simplePredicate = simplePredicate;
 			}
 
 			public override void OnNext (TSource value)
 			{
 				if ((predicate != null && predicate (value, ++count)) ||
-				    (predicate2 != null && predicate2 (value)))
+				    (simplePredicate != null && simplePredicate (value)))
 				    base.OnNext (value);
 			}
 		}
 		public static IObservable<TSource> Where<TSource> (this IObservable<TSource> source, Func<TSource, int, bool> predicate)
 		{
-			WhereSubject<TSource> agg = new WhereSubject<TSource> (predicate, null);
-			source.Subscribe (agg);
-			return agg;
+			WhereSubject<TSource> subject = new WhereSubject<TSource> (predicate, null);
+			source.Subscribe (subject);
+			return subject;
 		}
 
 		public static IObservable<TSource> Where<TSource> (this IObservable<TSource> source, Func<TSource, bool> predicate)
 		{
-			WhereSubject<TSource> agg =new WhereSubject<TSource>(null, predicate);
-			source.Subscribe(agg);
-			return agg;
+			WhereSubject<TSource> subject =new WhereSubject<TSource>(null, predicate);
+			source.Subscribe(subject);
+			return subject;
 		}
 	}
 }
