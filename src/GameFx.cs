@@ -52,10 +52,10 @@ namespace MELDENEX
         private void StartFx(GameObject source, Collision collision, List<Effect> effects)
         {
             Camera camera = Camera.main;
-            Transform camera_tr = camera.transform;
+            Transform cameraTransform = camera.transform;
             // Skips collisions whose first contact lies outside a cone of half the vertical FOV
             // times the aspect ratio around the camera's forward direction.
-            if (Vector3.Angle(camera_tr.forward, collision.contacts[0].point - camera_tr.position) > camera.fieldOfView * camera.aspect * 0.5F)
+            if (Vector3.Angle(cameraTransform.forward, collision.contacts[0].point - cameraTransform.position) > camera.fieldOfView * camera.aspect * 0.5F)
                 return;
 
             // The car's own velocity is added to the relative velocity before it is compared with
@@ -77,23 +77,23 @@ namespace MELDENEX
                         }
                         else if (g.tag == "metalbits")
                         {
-                            var cch = source.GetComponent<CustomizationHandler>();
-                            var pss = g.GetComponentsInChildren<ParticleSystem>();
+                            var customization = source.GetComponent<CustomizationHandler>();
+                            var particleSystems = g.GetComponentsInChildren<ParticleSystem>();
                             // Largest systems come first, so colors[0] tints the system with the
                             // most particles.
-                            Array.Sort(pss, CompareParticleSystems);
-                            for (int p = 0; p < Mathf.Min(pss.Length, cch.colors.Length); p++)
-                                pss[p].startColor = cch.colors[p];
+                            Array.Sort(particleSystems, CompareParticleSystems);
+                            for (int p = 0; p < Mathf.Min(particleSystems.Length, customization.colors.Length); p++)
+                                particleSystems[p].startColor = customization.colors[p];
 
                             // Debris follows ((v-8)*0.2)^2*6. For example, v=18 gives 4*6=24
                             // particles, and the square is also taken for v below 8.
                             int particlesToEmit = (int)Mathf.Pow((collision.relativeVelocity.magnitude - 8F) * 0.2F, 2F) * 6;
                             int totalMaxParticles = 0;
-                            Array.ForEach(pss, ps => { totalMaxParticles += ps.maxParticles; });
-                            foreach (var ps in pss)
+                            Array.ForEach(particleSystems, ps => { totalMaxParticles += ps.maxParticles; });
+                            foreach (var ps in particleSystems)
                             {
                                 // Each system gets a share in proportion to its maxParticles.
-                                float fraction = (float)ps.maxParticles / (float)totalMaxParticles;
+                                float fraction = (float)ps.maxParticles / totalMaxParticles;
                                 ps.renderer.useLightProbes = true;
                                 ps.Emit((int)(fraction * particlesToEmit));
                             }
