@@ -17,24 +17,24 @@ public class RaceResultRow : UI.CollectionItem {
 	public Color m_otherColor = Color.white;
 
 	void Update() {
-		var r = (PlayerRaceInfo)item;
+		var info = (PlayerRaceInfo)item;
 		// Rank comes from the row's place among its siblings, so rows must be sorted before
 		// display.
-		var i = transform.GetSiblingIndex() + 1;
+		var position = transform.GetSiblingIndex() + 1;
 
-		m_position.text = i.ToString();
-		m_name.text = r.m_name.ToUpper();
-		m_bestLap.text = FormatTime(r.m_bestLap);
-		m_totalTime.text = FormatTime(r.totalTime);
-		m_kills.text = r.m_opponentsWrecked > 0 ? r.m_opponentsWrecked.ToString() : string.Empty;
+		m_position.text = position.ToString();
+		m_name.text = info.m_name.ToUpper();
+		m_bestLap.text = FormatTime(info.m_bestLap);
+		m_totalTime.text = FormatTime(info.totalTime);
+		m_kills.text = info.m_opponentsWrecked > 0 ? info.m_opponentsWrecked.ToString() : string.Empty;
 
 		var color = m_otherColor;
 
-		if (r.m_forfeited) {
+		if (info.m_forfeited) {
 			color = m_forfeitColor;
 			m_totalTime.text = "FORFEIT";
 		}
-		else if (r.m_Id == 1) {
+		else if (info.m_Id == 1) {
 			color = m_playerColor;
 		}
 
@@ -49,10 +49,10 @@ public class RaceResultRow : UI.CollectionItem {
 			return string.Empty;
 		}
 
-		var s = time % 60f;
-		var m = (int)time / 60;
+		var seconds = time % 60f;
+		var minutes = (int)time / 60;
 
-		return "{0:00}:{1:00.00}".Format(m, s);
+		return "{0:00}:{1:00.00}".Format(minutes, seconds);
 	}
 
 }
