@@ -23,8 +23,8 @@ namespace MELDENEX {
             // Tracks cars by sender ID as they spawn and despawn. The subscriptions are disposed
             // in OnDestroy.
             m_events = new IDisposable[] {
-                ((IObservable<PlayerCarController.Message>)Event.Get<PlayerCarController.Message> (PlayerCarController.MessageType.Instantiate)).Subscribe (CarInstantiated),
-                ((IObservable<PlayerCarController.Message>)Event.Get<PlayerCarController.Message> (PlayerCarController.MessageType.Destroy)).Subscribe (CarDestroyed),
+                Event.Get<PlayerCarController.Message> (PlayerCarController.MessageType.Instantiate).Subscribe (CarInstantiated),
+                Event.Get<PlayerCarController.Message> (PlayerCarController.MessageType.Destroy).Subscribe (CarDestroyed),
             };
         }
 
@@ -45,17 +45,16 @@ namespace MELDENEX {
 
         private void Update ()
         {
-            foreach (KeyValuePair<int, Transform> i in m_cars) {
+            foreach (KeyValuePair<int, Transform> car in m_cars) {
                 // A destroyed car whose Destroy message has not removed it compares equal to null
                 // and is skipped.
-                if (i.Value == null) {
+                if (car.Value == null) {
                     continue;
                 }
 
                 // Fires on every frame the condition holds, not once per crossing.
-                if (i.Value.position.y < transform.position.y && i.Key == GameType.current.GetLocalPlayerInfo ().m_Id) {
-                    object feedback = m_feedbackCtor.Invoke (new object[0]);
-                    m_dispatcher.DispatchFeedback ((VisualFeedback)feedback);
+                if (car.Value.position.y < transform.position.y && car.Key == GameType.current.GetLocalPlayerInfo ().m_Id) {
+                    m_dispatcher.DispatchFeedback ((VisualFeedback)m_feedbackCtor.Invoke (new object[0]));
                 }
             }
         }
