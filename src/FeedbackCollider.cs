@@ -27,8 +27,7 @@ namespace MELDENEX {
             }
 
             // A fresh instance comes from the parameterless constructor on every entry.
-            object feedback = m_feedbackCtor.Invoke (new object[0]);
-            m_dispatcher.DispatchFeedback ((VisualFeedback)feedback);
+            m_dispatcher.DispatchFeedback ((VisualFeedback)m_feedbackCtor.Invoke (new object[0]));
         }
     }
 }
