@@ -66,11 +66,11 @@ namespace MELDENEX {
                 m_configSwitch = false;
             }
             else {
-                Matrix4x4 CameraTransform = Matrix4x4.TRS (targetPosition, targetRotation, Vector3.one);
+                Matrix4x4 cameraTransform = Matrix4x4.TRS (targetPosition, targetRotation, Vector3.one);
 
                 // Casting to Vector4 leaves w at 0, so the matrix applies only the rotation. The
                 // result is an offset, comparable with currPosition.
-                Vector3 configPosition = CameraTransform * (Vector4)(!rear ? cameraConfigPosition : Vector3.Scale (cameraConfigPosition, new Vector3 (1, 1, -1)));
+                Vector3 configPosition = cameraTransform * (Vector4)(!rear ? cameraConfigPosition : Vector3.Scale (cameraConfigPosition, new Vector3 (1, 1, -1)));
 
                 Vector3 currPosition = cameraPosition - targetPosition;
 
