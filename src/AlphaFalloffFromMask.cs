@@ -57,10 +57,10 @@ namespace MELDENEX
         protected override void Awake()
         {
             base.Awake();
-            _lastPos = graphic.rectTransform.position;
+            m_lastPosition = graphic.rectTransform.position;
         }
 
-        private Vector3 _lastPos;
+        private Vector3 m_lastPosition;
         /// <summary>
         /// Fading is computed from world positions, so moving the element changes the result even
         /// when its mesh does not. Marking the vertices dirty makes ModifyVertices run again.
@@ -69,10 +69,10 @@ namespace MELDENEX
         {
             if (graphic == null)
                 return;
-            if (graphic.rectTransform.position != _lastPos)
+            if (graphic.rectTransform.position != m_lastPosition)
             {
                 graphic.SetVerticesDirty();
-                _lastPos = graphic.rectTransform.position;
+                m_lastPosition = graphic.rectTransform.position;
             }
         }
 
@@ -180,11 +180,11 @@ namespace MELDENEX
             // written and no strips.
             if (lLerp < float.Epsilon && rLerp < float.Epsilon && tLerp < float.Epsilon && bLerp < float.Epsilon)
                 return;
-            // From here on, lines holds the outer corners of the strips and vs holds the core
+            // From here on, lines holds the outer corners of the strips and coreVerts holds the core
             // corners.
             Array.Copy(vertices, lines, 4);
 
-            var vs = verts.ToArray();
+            var coreVerts = verts.ToArray();
             // A band wider than the quad leaves no core, so only the strips are emitted.
             if (lLerp > 1 || rLerp > 1 || tLerp > 1 || bLerp > 1)
                 verts.Clear();
@@ -233,17 +233,17 @@ namespace MELDENEX
                 lerp = (max.x - maskRect.xMin) / m_effectSize.left;
                 if(lerp < 1)
                 {
-                    var uiVertex = vs[0];
+                    var uiVertex = coreVerts[0];
                     var color = uiVertex.color;
                     color.a = (byte)(color.a * lerp);
                     uiVertex.color = color;
-                    vs[0] = uiVertex;
+                    coreVerts[0] = uiVertex;
 
-                    uiVertex = vs[1];
+                    uiVertex = coreVerts[1];
                     color = uiVertex.color;
                     color.a = (byte)(color.a * lerp);
                     uiVertex.color = color;
-                    vs[1] = uiVertex;
+                    coreVerts[1] = uiVertex;
                 }
             }
             if(rLerp > 0)
@@ -281,17 +281,17 @@ namespace MELDENEX
                 lerp = (maskRect.xMax - min.x) / m_effectSize.right;
                 if(lerp < 1)
                 {
-                    var uiVertex = vs[2];
+                    var uiVertex = coreVerts[2];
                     var color = uiVertex.color;
                     color.a = (byte)(color.a * lerp);
                     uiVertex.color = color;
-                    vs[2] = uiVertex;
+                    coreVerts[2] = uiVertex;
 
-                    uiVertex = vs[3];
+                    uiVertex = coreVerts[3];
                     color = uiVertex.color;
                     color.a = (byte)(color.a * lerp);
                     uiVertex.color = color;
-                    vs[3] = uiVertex;
+                    coreVerts[3] = uiVertex;
                 }
             }
             // This pass reads the corner vertices after the left and right passes have moved or
@@ -331,17 +331,17 @@ namespace MELDENEX
                 lerp = (maskRect.yMax - min.y) / m_effectSize.top;
                 if(lerp < 1)
                 {
-                    var uiVertex = vs[1];
+                    var uiVertex = coreVerts[1];
                     var color = uiVertex.color;
                     color.a = (byte)(color.a * lerp);
                     uiVertex.color = color;
-                    vs[1] = uiVertex;
+                    coreVerts[1] = uiVertex;
 
-                    uiVertex = vs[2];
+                    uiVertex = coreVerts[2];
                     color = uiVertex.color;
                     color.a = (byte)(color.a * lerp);
                     uiVertex.color = color;
-                    vs[2] = uiVertex;
+                    coreVerts[2] = uiVertex;
                 }
             }
             if(bLerp>0)
@@ -379,17 +379,17 @@ namespace MELDENEX
                 lerp = (max.y - maskRect.yMin) / m_effectSize.bottom;
                 if(lerp < 1)
                 {
-                    var uiVertex = vs[0];
+                    var uiVertex = coreVerts[0];
                     var color = uiVertex.color;
                     color.a = (byte)(color.a * lerp);
                     uiVertex.color = color;
-                    vs[0] = uiVertex;
+                    coreVerts[0] = uiVertex;
 
-                    uiVertex = vs[3];
+                    uiVertex = coreVerts[3];
                     color = uiVertex.color;
                     color.a = (byte)(color.a * lerp);
                     uiVertex.color = color;
-                    vs[3] = uiVertex;
+                    coreVerts[3] = uiVertex;
                 }
             }
 
@@ -401,15 +401,15 @@ namespace MELDENEX
                 // left vertices
                 verts.Add(lines[0]);
                 verts.Add(lines[1]);
-                verts.Add(vs[1]);
-                verts.Add(vs[0]);
+                verts.Add(coreVerts[1]);
+                verts.Add(coreVerts[0]);
             }
 
             if(rLerp > 0)
             {
                 // right vertices
-                verts.Add(vs[3]);
-                verts.Add(vs[2]);
+                verts.Add(coreVerts[3]);
+                verts.Add(coreVerts[2]);
                 verts.Add(lines[2]);
                 verts.Add(lines[3]);
             }
@@ -417,18 +417,18 @@ namespace MELDENEX
             if (tLerp > 0)
             {
                 // top vertices
-                verts.Add(vs[1]);
+                verts.Add(coreVerts[1]);
                 verts.Add(lines[1]);
                 verts.Add(lines[2]);
-                verts.Add(vs[2]);
+                verts.Add(coreVerts[2]);
             }
 
             if (bLerp > 0)
             {
                 // bottom vertices
                 verts.Add(lines[0]);
-                verts.Add(vs[0]);
-                verts.Add(vs[3]);
+                verts.Add(coreVerts[0]);
+                verts.Add(coreVerts[3]);
                 verts.Add(lines[3]);
             }
         }
