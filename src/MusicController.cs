@@ -43,16 +43,16 @@ namespace MELDENEX {
 			public bool isPlaying { get { return m_audio.isPlaying || m_paused; } }
 			public float remainingPlayTime { get { return isPlaying ? m_audio.clip.length - m_audio.time : 0f; } }
 
-			readonly MonoBehaviour m_source;
+			readonly MonoBehaviour m_owner;
 			readonly AudioSource m_audio;
 			IEnumerator m_fadeRoutine;
 			float m_fadeEnd;
 			bool m_paused;
 			IDisposable[] m_events;
 
-			public Source(MonoBehaviour source) {
-				m_source = source;
-				m_audio = m_source.gameObject.AddComponent<AudioSource>();
+			public Source(MonoBehaviour owner) {
+				m_owner = owner;
+				m_audio = m_owner.gameObject.AddComponent<AudioSource>();
 				// Music keeps playing when the listener is paused and ignores the global listener
 				// volume.
 				m_audio.ignoreListenerPause = true;
@@ -68,7 +68,7 @@ namespace MELDENEX {
 				Array.ForEach(m_events, d => d.Dispose());
 				m_events = null;
 				if (m_fadeRoutine != null) {
-					m_source.StopCoroutine(m_fadeRoutine);
+					m_owner.StopCoroutine(m_fadeRoutine);
 				}
 				m_audio.Stop();
 				UnityEngine.Object.Destroy(m_audio);
@@ -76,7 +76,7 @@ namespace MELDENEX {
 
 			public void FadeIn(AudioClip clip, float duration, bool loop = false) {
 				if (m_fadeRoutine != null) {
-					m_source.StopCoroutine(m_fadeRoutine);
+					m_owner.StopCoroutine(m_fadeRoutine);
 					// A fade interrupted midway continues from the current volume at the whole fade's
 					// rate, so only the remaining share of the duration is used: at 0.45 of 0.9, half
 					// the duration.
@@ -87,7 +87,7 @@ namespace MELDENEX {
 				}
 				Play(clip, loop);
 				m_fadeRoutine = FadeIn();
-				m_source.StartCoroutine(m_fadeRoutine);
+				m_owner.StartCoroutine(m_fadeRoutine);
 			}
 
 			public void FadeOut(float duration) {
@@ -95,14 +95,14 @@ namespace MELDENEX {
 					return;
 				}
 				if (m_fadeRoutine != null) {
-					m_source.StopCoroutine(m_fadeRoutine);
+					m_owner.StopCoroutine(m_fadeRoutine);
 					// Fading out from a partial volume takes the matching share of the duration.
 					m_fadeEnd = Time.realtimeSinceStartup + duration * (m_audio.volume / Options.MusicVolume);
 				} else {
 					m_fadeEnd = Time.realtimeSinceStartup + duration;
 				}
 				m_fadeRoutine = FadeOut();
-				m_source.StartCoroutine(m_fadeRoutine);
+				m_owner.StartCoroutine(m_fadeRoutine);
 			}
 
 			public void Play(AudioClip clip, bool loop = false) {
