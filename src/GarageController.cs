@@ -337,14 +337,14 @@ namespace MELDENEX
             var car = m_db.m_models[m_selectionIndex];
             // True when the car is level-locked or not owned; the same value both shows the
             // overlay and tells callers not to select the car.
-            bool bought = PlayerLeveling.level < car.m_levelRequired || VirtualEconomy.GetBalance(car) == 0;
+            bool locked = PlayerLeveling.level < car.m_levelRequired || VirtualEconomy.GetBalance(car) == 0;
             bool levelLocked = PlayerLeveling.level < car.m_levelRequired;
             m_lockBG.sprite = levelLocked ? m_lockedLevelBGSprite : m_lockedNotOwnedBGSprite;
             m_lockText.text = levelLocked ? string.Format("LEVEL {0} REQUIRED", car.m_levelRequired) : "TAP TO UNLOCK";
             m_lockText.color = levelLocked ? m_lockedLevelColor : m_lockedNotOwnedColor;
             m_lockImage.sprite = levelLocked ? m_lockedLevelSprite : m_lockedNotOwnedSprite;
-            m_lock.SetActive(bought);
-            return bought;
+            m_lock.SetActive(locked);
+            return locked;
         }
 
         void SelectCar(CarDefinition car)
@@ -434,8 +434,7 @@ namespace MELDENEX
 
         void PickerColorChanged(object o)
         {
-            var w = (CustomizationElementWrapper<Color>)o;
-            m_selectedColor = w.m_item;
+            m_selectedColor = ((CustomizationElementWrapper<Color>)o).m_item;
         }
 
         public void CloseColorPicker()
@@ -478,8 +477,7 @@ namespace MELDENEX
 
         void ChangeColor1(object o)
         {
-            var w = (CustomizationElementWrapper<Color>)o;
-            var c = w.m_item;
+            var c = ((CustomizationElementWrapper<Color>)o).m_item;
             m_color1.color = c;
             m_customization.m_color1 = c;
             User.CurrentUser.SaveCustomization();
@@ -495,8 +493,7 @@ namespace MELDENEX
 
         void ChangeColor2(object o)
         {
-            var w = (CustomizationElementWrapper<Color>)o;
-            var c = w.m_item;
+            var c = ((CustomizationElementWrapper<Color>)o).m_item;
             m_color2.color = c;
             m_customization.m_color2 = c;
             User.CurrentUser.SaveCustomization();
@@ -510,8 +507,7 @@ namespace MELDENEX
 
         void ChangeColor3(object o)
         {
-            var w = (CustomizationElementWrapper<Color>)o;
-            var c = w.m_item;
+            var c = ((CustomizationElementWrapper<Color>)o).m_item;
             m_color3.color = c;
             m_customization.m_color3 = c;
             User.CurrentUser.SaveCustomization();
