@@ -40,7 +40,7 @@ namespace MELDENEX
                 user.car = pick.m_carId;
                 user.carCustomization = pick.m_cutomization;
                 // Sums the base levels of engine life, performance, speed and wheel life.
-                user.CTS =  + setup.m_engine.m_lifeBaseLevel + setup.m_engine.m_performanceBaseLevel + setup.m_engine.m_speedBaseLevel + setup.m_wheels.m_lifeBaseLevel;
+                user.CTS = setup.m_engine.m_lifeBaseLevel + setup.m_engine.m_performanceBaseLevel + setup.m_engine.m_speedBaseLevel + setup.m_wheels.m_lifeBaseLevel;
                 user.SaveAsync();
             }
 	    }
