@@ -65,9 +65,9 @@ public class PaintPatternItem : CustomizationItem<SkinPattern> {
 	protected override void Update() {
 		base.Update();
 
-		var i = (CustomizationElementWrapper<SkinPattern>)item;
+		var wrapper = (CustomizationElementWrapper<SkinPattern>)item;
 
-		m_image.sprite = i.m_item.m_preview;
+		m_image.sprite = wrapper.m_item.m_preview;
 	
 		var c = m_image.color;
 		c.a = selected ? m_selectedAlpha : m_normalAlpha;

@@ -40,9 +40,9 @@ public class ShopGoodItem : MELDENEX.UI.CollectionItem {
 	protected override void OnClick() {
 		base.OnClick();
 
-		var i = (ShopGood)item;
+		var good = (ShopGood)item;
 		// The popup opens with this same price preselected when it is affordable.
-		BuyPopup.ShowBuyPopup(i.m_purchasable, i.m_priceIndex);
+		BuyPopup.ShowBuyPopup(good.m_purchasable, good.m_priceIndex);
 	}
 
 }

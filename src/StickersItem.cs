@@ -23,9 +23,9 @@ public class StickersItem : CustomizationItem<Stickers> {
 	protected override void Update() {
 		base.Update();
 
-		var i = (CustomizationElementWrapper<Stickers>)item;
+		var wrapper = (CustomizationElementWrapper<Stickers>)item;
 		
-		m_image.sprite = i.m_item.m_preview;
+		m_image.sprite = wrapper.m_item.m_preview;
 		
 		var c = m_image.color;
 		c.a = selected ? m_selectedAlpha : m_normalAlpha;
