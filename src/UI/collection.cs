@@ -186,8 +186,8 @@ namespace MELDENEX.UI
 			// count can reactivate them instead of instantiating again.
 			for (int i = count; i < m_previousItemCount; i++)
 			{
-				Transform go = transform.GetChild(i);
-				go.gameObject.SetActive(false);
+				Transform child = transform.GetChild(i);
+				child.gameObject.SetActive(false);
 			}
 			for (int i = m_previousItemCount; i < count; i++)
 			{
