@@ -216,7 +216,7 @@ public class BuyPopup : Popup, System.Collections.IEnumerable, UI.IDatasource {
 			return new object[0].GetEnumerator();
 		}
 		// In upgrade mode the one entry is the upgrade with that index.
-		return m_upgradeId != -1 ? new object[] { m_purchasable.upgrades[m_upgradeId] }.GetEnumerator() : (System.Collections.IEnumerator)m_purchasable.prices.GetEnumerator();
+		return m_upgradeId != -1 ? new object[] { m_purchasable.upgrades[m_upgradeId] }.GetEnumerator() : m_purchasable.prices.GetEnumerator();
 	}
 
 	public int Count {
