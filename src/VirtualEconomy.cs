@@ -58,15 +58,15 @@ namespace MELDENEX
 		{
 			// One purchase type per price, in the same order. The ShopGood price index therefore
 			// also selects the matching purchase type.
-			PurchaseType[] purchasType = BuildPurchaseTypes( purchasable );
+			PurchaseType[] purchaseTypes = BuildPurchaseTypes( purchasable );
 			VirtualGood virtualGood;
 			if( lifetime )
 			{
-				virtualGood = new LifetimeVG( purchasable.displayName, string.Empty, purchasable.id, purchasType );
+				virtualGood = new LifetimeVG( purchasable.displayName, string.Empty, purchasable.id, purchaseTypes );
 			}
 			else
 			{
-				virtualGood = new SingleUseVG( purchasable.displayName, string.Empty, purchasable.id, purchasType );
+				virtualGood = new SingleUseVG( purchasable.displayName, string.Empty, purchasable.id, purchaseTypes );
 			}
 
 			return virtualGood;
@@ -74,7 +74,7 @@ namespace MELDENEX
 
 		private static VirtualCurrencyPack AsVirtualCurrencyPack( CurrencyPack pack )
 		{
-			PurchaseType[] purchasType = BuildPurchaseTypes( pack );
+			PurchaseType[] purchaseTypes = BuildPurchaseTypes( pack );
 
 			string currencyItemId = string.Empty;
 			// Only Credits and Gold packs map to a currency id.
@@ -84,7 +84,7 @@ namespace MELDENEX
 			case CurrencyPack.Currency.Gold: currencyItemId = CURRENCY_GOLD; break;
 			}
 
-			return new VirtualCurrencyPack( pack.displayName, pack.displayName, pack.id, pack.m_amount, currencyItemId, purchasType );
+			return new VirtualCurrencyPack( pack.displayName, pack.displayName, pack.id, pack.m_amount, currencyItemId, purchaseTypes );
 		}
 
 		private static PurchaseType[] BuildPurchaseTypes( IPurchasable purchasable )
@@ -94,14 +94,14 @@ namespace MELDENEX
 				return new PurchaseType[0];
 			}
 
-			PurchaseType[] purchaseType = new PurchaseType[purchasable.prices.Length];
+			PurchaseType[] purchaseTypes = new PurchaseType[purchasable.prices.Length];
 			for( int i=0; i<purchasable.prices.Length; i++ )
 			{
 				Price price = purchasable.prices[i];
-				purchaseType[i] = PriceToPurchasType( price );
+				purchaseTypes[i] = PriceToPurchasType( price );
 			}
 
-			return purchaseType;
+			return purchaseTypes;
 		}
 
 		private static PurchaseType PriceToPurchasType( Price price )
@@ -267,16 +267,16 @@ namespace MELDENEX
 		/// </summary>
 		public VirtualCurrencyPack[] GetCurrencyPacks()
 		{
-			List<VirtualCurrencyPack> pack = new List<VirtualCurrencyPack>();
+			List<VirtualCurrencyPack> packs = new List<VirtualCurrencyPack>();
 			foreach( var purchasableList in m_currencyPacks )
 			{
 				// Every pack is converted. Packs skip the qualifying check that goods go through.
 				foreach( CurrencyPack purchasable in purchasableList )
 				{
-					pack.Add( AsVirtualCurrencyPack( purchasable ) );
+					packs.Add( AsVirtualCurrencyPack( purchasable ) );
 				}
 			}
-			return pack.ToArray();
+			return packs.ToArray();
 		}
 
 		/// <summary>
