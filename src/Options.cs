@@ -37,7 +37,7 @@ namespace MELDENEX {
 
 		public static int InputType {
 			// Scheme 3 (TurnWheelPedals) is the default.
-			get { return PlayerPrefs.GetInt("InputType", 3); }
+			get { return PlayerPrefs.GetInt("InputType", (int)MobileCarInput.Type.TurnWheelPedals); }
 			set { Set("InputType", value); }
 		}
 
@@ -99,7 +99,7 @@ namespace MELDENEX {
 		}
 
 		public static int Camera {
-			get { return PlayerPrefs.GetInt("Camera", 0); }
+			get { return PlayerPrefs.GetInt("Camera", CameraType.Pursuit); }
 			set { Set("Camera", value); }
 		}
 
