@@ -49,24 +49,24 @@ public class DailyRewardPopup : Popup {
 	}
 
 	public override bool WantsToBeShown() {
-		var t = DateTime.UtcNow;
+		var now = DateTime.UtcNow;
 		var last = KeyValueStorageCache.GetDate(keyLastRun);
 		var streak = KeyValueStorageCache.GetInt(keyStreak);
 		// Days are counted by UTC calendar date, so a login just after midnight counts as a new
 		// day; with no saved run, day 1 is assumed.
-		var day = last != default( DateTime ) ? (int)(t.Date - last.Date).TotalDays : 1;
+		var daysSinceLastRun = last != default( DateTime ) ? (int)(now.Date - last.Date).TotalDays : 1;
 
 		// Missing more than one day restarts the streak at the first reward.
-		if (day > 1) {
+		if (daysSinceLastRun > 1) {
 			streak = 0;
 		}
 
 		// A second run on the same day gives nothing.
-		if (day > 0) {
+		if (daysSinceLastRun > 0) {
 			m_awardIndex = streak;
 		}
 
-		return day > 0;
+		return daysSinceLastRun > 0;
 	}
 
 	void Start() {
@@ -74,14 +74,14 @@ public class DailyRewardPopup : Popup {
 
 		// The streak wraps after the last reward, e.g. with 7 rewards, after index 6 comes 0.
 		var nextIndex = (m_awardIndex + 1) % m_rewards.Length;
-		var t = DateTime.UtcNow;
+		var now = DateTime.UtcNow;
 
 		KeyValueStorageCache.Set(keyStreak, nextIndex);
-		KeyValueStorageCache.Set(keyLastRun, t);
+		KeyValueStorageCache.Set(keyLastRun, now);
 
 		// The streak is also saved to the user's remote storage so it can be restored later.
 		User.CurrentUser.miscStorage["dailyStreak"] = nextIndex;
-		User.CurrentUser.miscStorage["dailyLast"] = t;
+		User.CurrentUser.miscStorage["dailyLast"] = now;
 		User.CurrentUser.miscStorage.SaveAsync();
 		
 		m_awardIndex = -1;
