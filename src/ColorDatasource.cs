@@ -67,14 +67,14 @@ namespace MELDENEX
 		{
 			var packs  = m_source.m_packs;
 			var purchs = m_source.GetPacksAsPurchasables();
-			var elems  = new List<Color>();
+			var colors = new List<Color>();
 
 			for(int i=0; i < packs.Length; i++)
 				if(VirtualEconomy.GetBalance(purchs[i]) > 0)
-					elems.AddRange(Array.ConvertAll(packs[i].m_items, c => c.m_color));
+					colors.AddRange(Array.ConvertAll(packs[i].m_items, c => c.m_color));
 			
 			// Throws when no pack is owned, since Range(0, 0) returns 0 on an empty list.
-			return elems[UnityEngine.Random.Range(0, elems.Count)];
+			return colors[UnityEngine.Random.Range(0, colors.Count)];
 		}
 
 		private class Element
