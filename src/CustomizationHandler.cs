@@ -110,12 +110,12 @@ namespace MELDENEX
 		{
 			foreach (ObjectMaterialType objectMaterial in m_definition.m_objectMaterials)
 			{
-				var transform = m_target.transform.Find(objectMaterial.m_path);
+				var objectTransform = m_target.transform.Find(objectMaterial.m_path);
 
-				if (transform == null)
+				if (objectTransform == null)
 					continue;
 
-				var renderer = transform.renderer;
+				var renderer = objectTransform.renderer;
 
 				if (renderer == null)
 					continue;
