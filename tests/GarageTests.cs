@@ -162,7 +162,7 @@ namespace Tests
 			return m_garage.m_carDisplay.GetComponentInChildren<MeshRenderer>().sharedMaterials[0];
 		}
 
-		// C1: browsing shows each car; only an owned car of the player's level becomes the current car.
+		// Browsing shows each car; only an owned car of the player's level becomes the current car.
 		[Fact]
 		public void BrowsingSelectsOnlyOwnedCarsOfThePlayersLevel()
 		{
@@ -195,7 +195,7 @@ namespace Tests
 			Assert.Equal(m_db.m_models[0].m_id, User.CurrentUser.car);
 		}
 
-		// C2: a car is bought once the player has its level and its price; it comes with its upgrade lines and is selected.
+		// A car is bought once the player has its level and its price; it comes with its upgrade lines and is selected.
 		[Fact]
 		public void UnlockingACarNeedsItsLevelAndPriceThenSelectsIt()
 		{
@@ -235,7 +235,7 @@ namespace Tests
 			Assert.True(m_buy.gameObject.activeInHierarchy);
 		}
 
-		// C3: each upgrade level is bought at its price and raises bar and CTS; the chain ends at MAX.
+		// Each upgrade level is bought at its price and raises bar and CTS; the chain ends at MAX.
 		[Fact]
 		public void UpgradesClimbTheChainToMax()
 		{
@@ -284,7 +284,7 @@ namespace Tests
 			Assert.Equal(4, StoreInventory.GetGoodUpgradeLevel("car.a.speed"));
 		}
 
-		// C4: the picker opens on the current colour; a pick paints the car, the button and the saved customization.
+		// The picker opens on the current colour; a pick paints the car, the button and the saved customization.
 		[Fact]
 		public void PickedPaintColourIsShownAndSaved()
 		{
@@ -306,7 +306,7 @@ namespace Tests
 			Assert.False(m_garage.m_colorPicker.activeSelf);
 		}
 
-		// C5: choosing a pattern loads that skin onto the car's paint and saves it.
+		// Choosing a pattern loads that skin onto the car's paint and saves it.
 		[Fact]
 		public void ChosenPatternIsLoadedOntoThePaint()
 		{
@@ -317,7 +317,7 @@ namespace Tests
 			Assert.Contains(GoogleAnalyticsV3.instance.events, e => e.category == "SkinPattern" && e.label == "1");
 		}
 
-		// C6: a typed number is clamped to two digits, saved, and drawn on the decal 2 s after the last keystroke.
+		// A typed number is clamped to two digits, saved, and drawn on the decal 2 s after the last keystroke.
 		[Fact]
 		public void TypedNumberIsClampedAndDrawnAfterTyping()
 		{
@@ -336,7 +336,7 @@ namespace Tests
 			Assert.NotNull(Paint().GetTexture("_Decal"));
 		}
 
-		// C7: a locked colour pack is bought from its cell; its colours then unlock and can be picked.
+		// A locked colour pack is bought from its cell; its colours then unlock and can be picked.
 		[Fact]
 		public void BoughtColourPackUnlocksItsColours()
 		{
@@ -386,7 +386,7 @@ namespace Tests
 			Assert.Equal(new[] { 1 }, m_skins.selectedIndices);
 		}
 
-		// C8: the preview spins; a drag turns it by hand, and spinning resumes 5 s after the last drag ends.
+		// The preview spins; a drag turns it by hand, and spinning resumes 5 s after the last drag ends.
 		[Fact]
 		public void DraggedPreviewTurnsByHandAndSpinsAgainFiveSecondsAfterTheDrag()
 		{
@@ -422,7 +422,7 @@ namespace Tests
 			Assert.True(turned() > 5f);
 		}
 
-		// C9: the garage screen wakes with the scene but is hidden before it shows a car (the menu opens on
+		// The garage screen wakes with the scene but is hidden before it shows a car (the menu opens on
 		// another screen); a purchase meanwhile reaches its buttons without a fault.
 		[Fact]
 		public void PurchaseBeforeTheGarageShowsACarIsHeardWithoutAFault()
@@ -440,7 +440,7 @@ namespace Tests
 			Assert.Empty(faults);
 		}
 
-		// C10: the pattern previews share one paint material; one going (a cell left in the scene, which the list drops) leaves it to the rest.
+		// The pattern previews share one paint material; one going (a cell left in the scene, which the list drops) leaves it to the rest.
 		[Fact]
 		public void PatternPreviewsKeepFollowingThePaintWhenOneGoes()
 		{
@@ -459,7 +459,7 @@ namespace Tests
 			Assert.All(previews, p => Assert.Equal(Color.green, p.GetComponent<Image>().material.GetColor("_Color1")));
 		}
 
-		// C11: a bar set to ignore the time scale still moves to its level while the game is paused.
+		// A bar set to ignore the time scale still moves to its level while the game is paused.
 		[Fact]
 		public void BarIgnoringTheTimeScaleMovesWhilePaused()
 		{

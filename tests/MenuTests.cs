@@ -447,7 +447,7 @@ namespace Tests
 			Assert.All(go.GetComponents<AudioSource>(), s => Assert.True(s.mute));
 		}
 
-		// I: the credits screen builds a row per entry, scrolls them in from above the top and loops once they are past the bottom.
+		// The credits screen builds a row per entry, scrolls them in from above the top and loops once they are past the bottom.
 		[Fact]
 		public void Credits_BuildTheirRows_AndScrollInALoop()
 		{

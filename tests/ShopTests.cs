@@ -134,7 +134,7 @@ namespace Tests
 
 	public class ShopTests : StoreTest
 	{
-		// D1 + D2: a shop cell per price; its click opens the BuyPopup on that price; confirming pays it.
+		// A shop cell per price; its click opens the BuyPopup on that price; confirming pays it.
 		[Fact]
 		public void ShopCellBuysItsPriceThroughTheBuyPopup()
 		{
@@ -198,7 +198,7 @@ namespace Tests
 			Assert.DoesNotContain(cells, c => c.gameObject.activeSelf);
 		}
 
-		// D2 error paths: nothing affordable, the asked price unaffordable, and a two-currency price short in one.
+		// What the BuyPopup refuses: nothing affordable, the asked price unaffordable, and a two-currency price short in one.
 		[Fact]
 		public void BuyPopupRefusesWhatThePlayerCannotPay()
 		{
@@ -237,7 +237,7 @@ namespace Tests
 			return offer;
 		}
 
-		// D2: a real-money purchase answers unpaid: nothing is given and the popup shows the offer again.
+		// A real-money purchase answers unpaid: nothing is given and the popup shows the offer again.
 		[Fact]
 		public void MarketPurchaseAnswersUnpaidAndGivesNothing()
 		{
@@ -257,7 +257,7 @@ namespace Tests
 			Assert.Contains(GoogleAnalyticsV3.instance.events, e => e.category == "Purchase" && e.action == "Error");
 		}
 
-		// D3: a paid no-ads purchase owns no_ads, adds the offer's credits and hides the offer for good.
+		// A paid no-ads purchase owns no_ads, adds the offer's credits and hides the offer for good.
 		[Fact]
 		public void PaidNoAdsGivesCreditsAndHidesTheOffer()
 		{
@@ -280,7 +280,7 @@ namespace Tests
 			Assert.False(again.gameObject.activeSelf);
 		}
 
-		// D4: each full view is counted per placement; the popup offers the next one; the last one pays.
+		// Each full view is counted per placement; the popup offers the next one; the last one pays.
 		[Fact]
 		public void RewardedVideosPayAfterTheViewsNeeded()
 		{
@@ -334,7 +334,7 @@ namespace Tests
 			return tank;
 		}
 
-		// D5: first run fills the tank and gives the starting credits; a match uses one unit; time refills it.
+		// First run fills the tank and gives the starting credits; a match uses one unit; time refills it.
 		[Fact]
 		public void GasTankFillsOnFirstRunAndRefillsOneUnitPerInterval()
 		{
@@ -367,7 +367,7 @@ namespace Tests
 			Assert.Equal(5, tank.quantity);
 		}
 
-		// D5: bonuses that ran out while the game was closed each count at their own rate, and so does the one running now.
+		// Bonuses that ran out while the game was closed each count at their own rate, and so does the one running now.
 		[Fact]
 		public void GasBonusesCountEachAtItsOwnRate()
 		{
@@ -393,7 +393,7 @@ namespace Tests
 			Assert.Equal(3, tank.currentBonus.m_rate);
 		}
 
-		// D5: bought gas items: a refill tops the tank up, a lock bonus makes matches free, more capacity raises the cap.
+		// Bought gas items: a refill tops the tank up, a lock bonus makes matches free, more capacity raises the cap.
 		[Fact]
 		public void BoughtGasItemsRefillLockAndEnlargeTheTank()
 		{
@@ -426,7 +426,7 @@ namespace Tests
 			Assert.Equal(8, tank.quantity);
 		}
 
-		// D6: experience fills the level's bar, levels up with the bar reset; every fifth level gives one gold.
+		// Experience fills the level's bar, levels up with the bar reset; every fifth level gives one gold.
 		[Fact]
 		public void ExperienceLevelsUpAndEveryFifthLevelGivesGold()
 		{
@@ -460,7 +460,7 @@ namespace Tests
 			}
 		}
 
-		// D6: a bought XP-rate bonus multiplies experience while it runs; a bought level-up bonus gives levels.
+		// A bought XP-rate bonus multiplies experience while it runs; a bought level-up bonus gives levels.
 		[Fact]
 		public void BoughtExperienceBonusesApply()
 		{
@@ -492,7 +492,7 @@ namespace Tests
 			Assert.Equal(0, Balance("xp.levelup"));
 		}
 
-		// D7: liking the page and rating the game each pay once; taps in the screen's first half second are ignored.
+		// Liking the page and rating the game each pay once; taps in the screen's first half second are ignored.
 		[Fact]
 		public void SocialRewardsArePaidOnce()
 		{
