@@ -118,7 +118,7 @@ namespace Example
 		Sprite m_sprite;
 		string m_line;
 		int m_trend;
-		float m_lastTime, m_last;
+		float m_lastTime, m_lastBrightness;
 
 		public FadeLog(Image display) { m_display = display; }
 
@@ -128,23 +128,23 @@ namespace Example
 			if (m_display == null || m_display.sprite == null)
 				return true;
 			var sprite = m_display.sprite;
-			float t = Time.time, v = m_display.color.r;
+			float t = Time.time, brightness = m_display.color.r;
 			if (sprite != m_sprite)
 			{
 				Flush();
 				m_sprite = sprite;
-				m_line = string.Format("  {0,-10} shown at {1:0.00} s, brightness {2:0.00};", sprite.name, t, v);
+				m_line = string.Format("  {0,-10} shown at {1:0.00} s, brightness {2:0.00};", sprite.name, t, brightness);
 				m_trend = 2;
 			}
 			else
 			{
-				int trend = Math.Sign(v - m_last);
+				int trend = Math.Sign(brightness - m_lastBrightness);
 				if (m_trend != 2 && trend != m_trend)
 					EndRun();
 				m_trend = trend;
 			}
 			m_lastTime = t;
-			m_last = v;
+			m_lastBrightness = brightness;
 			return true;
 		}
 
@@ -164,7 +164,7 @@ namespace Example
 			if (m_trend == 0)
 				m_line += string.Format(" holds to {0:0.00} s;", m_lastTime);
 			else
-				m_line += string.Format(" {0} to {1:0.00} by {2:0.00} s;", m_trend > 0 ? "up" : "down", m_last, m_lastTime);
+				m_line += string.Format(" {0} to {1:0.00} by {2:0.00} s;", m_trend > 0 ? "up" : "down", m_lastBrightness, m_lastTime);
 		}
 	}
 }
