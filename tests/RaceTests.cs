@@ -531,10 +531,10 @@ namespace Tests
 
 		static int[] Sorted(ICollection<int> ids)
 		{
-			var array = new int[ids.Count];
-			ids.CopyTo(array, 0);
-			Array.Sort(array);
-			return array;
+			var sorted = new int[ids.Count];
+			ids.CopyTo(sorted, 0);
+			Array.Sort(sorted);
+			return sorted;
 		}
 
 		/// <summary>
