@@ -189,107 +189,107 @@ public class RacingLineOptimization {
     //
     protected void _GenerateSectors(BaseRacingLine r) {
         try {
-            List<TrackSector> list = new List<TrackSector>();
-            float magnitude = Physics.gravity.magnitude;
-            bool? flag = null;
-            bool? flag2 = null;
-            float? num = null;
-            bool flag3 = true;
-            bool flag4 = true;
+            List<TrackSector> sectors = new List<TrackSector>();
+            float gravity = Physics.gravity.magnitude;
+            bool? wasStraight = null;
+            bool? isStraight = null;
+            float? angle = null;
+            bool nextIsCyan = true;
+            bool firstChange = true;
             RacingLineNode node = r.GetNode(0f);
-            float num2 = r.averageTrackWidth / 2f;
+            float halfWidth = r.averageTrackWidth / 2f;
             // Step as a fraction of the lap: a half width of 5 on a track of 1000 gives 0.005.
-            float num3 = num2 / r.trackLength;
-            for (float num4 = num3; num4 <= 1f; num4 += num3) {
-                flag = flag2;
-                RacingLineNode node2 = node;
-                node = r.GetNode(num4);
-                num = new float?(MathHelper.GetAngle(node2.rotation * Vector3.forward, node.position - node2.position, node2.rotation * Vector3.up));
-                flag2 = new bool?((Mathf.Abs(num.Value) < num2 / 4f));
+            float step = halfWidth / r.trackLength;
+            for (float percentage = step; percentage <= 1f; percentage += step) {
+                wasStraight = isStraight;
+                RacingLineNode previousNode = node;
+                node = r.GetNode(percentage);
+                angle = MathHelper.GetAngle(previousNode.rotation * Vector3.forward, node.position - previousNode.position, previousNode.rotation * Vector3.up);
+                isStraight = Mathf.Abs(angle.Value) < halfWidth / 4f;
                 // Same straight-or-turn class as the last step, so the current sector goes on.
-                if (((flag.HasValue)) && (flag2.GetValueOrDefault() == flag.GetValueOrDefault()) && (flag2.HasValue == flag.HasValue)) {
+                if (wasStraight.HasValue && isStraight == wasStraight) {
                     continue;
                 }
-                if (flag4) {
-                    flag4 = false;
-                    list.Add(new TrackSector());
+                if (firstChange) {
+                    firstChange = false;
+                    sectors.Add(new TrackSector());
                 } else {
                     // The sector boundary sits half a step back, between the two sampled nodes.
-                    list[list.Count - 1].percentageEndOfSector = num4 - num3 / 2f;
-                    TrackSector item = new TrackSector();
-                    if (!flag3) {
-                        item.color = Color.blue;
+                    sectors[sectors.Count - 1].percentageEndOfSector = percentage - step / 2f;
+                    TrackSector sector = new TrackSector();
+                    if (!nextIsCyan) {
+                        sector.color = Color.blue;
                     }
-                    list.Add(item);
+                    sectors.Add(sector);
                 }
                 // Alternates the colours of neighbouring sectors.
-                flag3 = !flag3;
+                nextIsCyan = !nextIsCyan;
             }
             // Adds half-way sectors at both ends with mixed colours; an empty list throws here,
             // and that is not the caught exception type, so it leaves the method.
             TrackSector firstSector = new TrackSector();
-            firstSector.percentageEndOfSector = list[0].percentageEndOfSector / 2f;
-            firstSector.color = (list[list.Count - 1].color + list[0].color) / 2f;
-            list.Insert(0, firstSector);
+            firstSector.percentageEndOfSector = sectors[0].percentageEndOfSector / 2f;
+            firstSector.color = (sectors[sectors.Count - 1].color + sectors[0].color) / 2f;
+            sectors.Insert(0, firstSector);
             TrackSector lastSector = new TrackSector();
-            lastSector.percentageEndOfSector = (list[list.Count - 2].percentageEndOfSector + 1f) / 2f;
-            lastSector.color = (list[list.Count - 1].color + list[list.Count - 2].color) / 2f;
-            list.Insert(list.Count - 1, lastSector);
-            for (int i = 0; i < list.Count; i++) {
-                float num5 = 0f;
-                float percentageEndOfSector = list[i].percentageEndOfSector;
+            lastSector.percentageEndOfSector = (sectors[sectors.Count - 2].percentageEndOfSector + 1f) / 2f;
+            lastSector.color = (sectors[sectors.Count - 1].color + sectors[sectors.Count - 2].color) / 2f;
+            sectors.Insert(sectors.Count - 1, lastSector);
+            for (int i = 0; i < sectors.Count; i++) {
+                float sectorStart = 0f;
+                float sectorEnd = sectors[i].percentageEndOfSector;
                 if (i > 0) {
-                    num5 = list[i - 1].percentageEndOfSector;
+                    sectorStart = sectors[i - 1].percentageEndOfSector;
                 }
                 // Percentage covered per unit of distance, times 20; a sector of 0.1 over 200
                 // units gets 0.01.
-                list[i].lookAheadDistance = 20f * (percentageEndOfSector - num5) / r.GetDistance(num5, percentageEndOfSector);
+                sectors[i].lookAheadDistance = 20f * (sectorEnd - sectorStart) / r.GetDistance(sectorStart, sectorEnd);
             }
-            for (int j = 0; j < list.Count; j++) {
-                float num6 = 0f;
-                float percentageEndOfSector2 = list[j].percentageEndOfSector;
+            for (int j = 0; j < sectors.Count; j++) {
+                float sectorStart = 0f;
+                float sectorEnd = sectors[j].percentageEndOfSector;
                 if (j > 0) {
-                    num6 = list[j - 1].percentageEndOfSector;
+                    sectorStart = sectors[j - 1].percentageEndOfSector;
                 }
-                float num7 = num6;
-                float num8 = float.PositiveInfinity;
-                float num9 = 0f;
-                float num10 = 0f;
-                int num11 = 0;
-                node = r.GetNode(num7);
-                // Always samples at least once, so num11 is never zero in the averages below.
+                float percentage = sectorStart;
+                float minRadius = float.PositiveInfinity;
+                float meanWidth = 0f;
+                float meanRadius = 0f;
+                int samples = 0;
+                node = r.GetNode(percentage);
+                // Always samples at least once, so samples is never zero in the averages below.
                 do {
-                    num7 += num3;
-                    num11++;
-                    RacingLineNode node3 = node;
-                    node = r.GetNode(num7);
-                    num9 += node.trackWidth;
-                    float circleRadius = MathHelper.GetCircleRadius(node3.position, node3.rotation, node.position);
-                    num10 += circleRadius;
-                    if (circleRadius < num8) {
-                        num8 = circleRadius;
+                    percentage += step;
+                    samples++;
+                    RacingLineNode previousNode = node;
+                    node = r.GetNode(percentage);
+                    meanWidth += node.trackWidth;
+                    float circleRadius = MathHelper.GetCircleRadius(previousNode.position, previousNode.rotation, node.position);
+                    meanRadius += circleRadius;
+                    if (circleRadius < minRadius) {
+                        minRadius = circleRadius;
                     }
-                } while (num7 < percentageEndOfSector2);
-                float distance = r.GetDistance(num6, percentageEndOfSector2);
-                num9 /= num11;
-                num10 /= num11;
-                float num12 = num9 * magnitude;
+                } while (percentage < sectorEnd);
+                float distance = r.GetDistance(sectorStart, sectorEnd);
+                meanWidth /= samples;
+                meanRadius /= samples;
+                float widthGravity = meanWidth * gravity;
                 // Grip grows with mean width times gravity and with the tightest radius, and
                 // shrinks with sector length; an infinite or NaN radius or a zero-length sector
                 // falls back to fixed factors.
-                if (distance > float.Epsilon && ((!float.IsInfinity(num8)) && (!float.IsNaN(num8)))) {
-                    list[j].gripModifier = 0.005f * num12 * num8 / distance;
-                    if (float.IsNaN(num10) || float.IsInfinity(num10)) {
-                        list[j].decelerationModifier = 0.001f * num12;
+                if (distance > float.Epsilon && ((!float.IsInfinity(minRadius)) && (!float.IsNaN(minRadius)))) {
+                    sectors[j].gripModifier = 0.005f * widthGravity * minRadius / distance;
+                    if (float.IsNaN(meanRadius) || float.IsInfinity(meanRadius)) {
+                        sectors[j].decelerationModifier = 0.001f * widthGravity;
                     } else {
-                        list[j].decelerationModifier = 0.05f * num12 * (num10 - num8) / (num10 * distance);
+                        sectors[j].decelerationModifier = 0.05f * widthGravity * (meanRadius - minRadius) / (meanRadius * distance);
                     }
                 } else {
-                    list[j].gripModifier = 0.05f * num12;
-                    list[j].decelerationModifier = 0.001f * num12;
+                    sectors[j].gripModifier = 0.05f * widthGravity;
+                    sectors[j].decelerationModifier = 0.001f * widthGravity;
                 }
             }
-            r.SetSectors(list);
+            r.SetSectors(sectors);
         } catch (NullReferenceException) {
         }
     }
