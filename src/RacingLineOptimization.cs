@@ -328,57 +328,57 @@ public class RacingLineOptimization {
     protected void DoOptimization(BaseRacingLine racingLine, RacingLineOptimization.Technique technique) {
         // The second argument is a 25th of the track width, handed to RacingLineInformation.
         RacingLineInformation info = new RacingLineInformation(racingLine, racingLine.averageTrackWidth / 25f);
-        List<RacingLineNode> list = new List<RacingLineNode>(info.racingLine.GetNodes());
-        List<RacingLineOptimization.Mass> list2 = new List<RacingLineOptimization.Mass>();
-        RacingLineNode current;
-        using (List<RacingLineNode>.Enumerator enumerator = list.GetEnumerator()) {
+        List<RacingLineNode> nodes = new List<RacingLineNode>(info.racingLine.GetNodes());
+        List<RacingLineOptimization.Mass> masses = new List<RacingLineOptimization.Mass>();
+        RacingLineNode node;
+        using (List<RacingLineNode>.Enumerator enumerator = nodes.GetEnumerator()) {
             while (enumerator.MoveNext()) {
-                current = enumerator.Current;
-                list2.Add(new RacingLineOptimization.Mass(1f, current.position));
+                node = enumerator.Current;
+                masses.Add(new RacingLineOptimization.Mass(1f, node.position));
             }
         }
-        List<RacingLineOptimization.Spring> list3 = new List<RacingLineOptimization.Spring>();
-        for (int i = 0; i < list2.Count - 1; i++) {
-            list3.Insert(i, new RacingLineOptimization.Spring(list2[i], list2[i + 1], 1f));
+        List<RacingLineOptimization.Spring> springs = new List<RacingLineOptimization.Spring>();
+        for (int i = 0; i < masses.Count - 1; i++) {
+            springs.Insert(i, new RacingLineOptimization.Spring(masses[i], masses[i + 1], 1f));
         }
         if (info.racingLine.closedPath) {
-            list3.Add(new RacingLineOptimization.Spring(list2[list2.Count - 1], list2[0], 1f));
+            springs.Add(new RacingLineOptimization.Spring(masses[masses.Count - 1], masses[0], 1f));
         }
         for (int j = 0; !stopThread && j < _maxIterations; j++) {
-            _progress = ((float)j + 1f) / ((float)_maxIterations + 1f);
-            ProcessForces(info, list3, list2, technique);
-            ProcessVelocities(list2);
-            ProcessPositions(info, list2);
+            _progress = (j + 1f) / (_maxIterations + 1f);
+            ProcessForces(info, springs, masses, technique);
+            ProcessVelocities(masses);
+            ProcessPositions(info, masses);
             // Every 100 iterations, merges masses that have come too close and yields the thread.
             if (j % 100 == 0) {
-                WeldNodes(info, list3, list2);
+                WeldNodes(info, springs, masses);
                 Thread.Sleep(0);
             }
         }
         if (!stopThread) {
-            for (int k = 0; k < list2.Count; k++) {
-                int index = info.nodeTree.FindNearest(list2[k].position);
-                RacingLineNode racingLineNode = info.nodes[index];
+            for (int k = 0; k < masses.Count; k++) {
+                int index = info.nodeTree.FindNearest(masses[k].position);
+                RacingLineNode nearestNode = info.nodes[index];
                 // Keeps how far the wall lies beyond the border on each side, so the walls move
                 // with the borders.
-                float num = list[k].leftWallDistance - list[k].leftBorderDistance;
-                float num2 = list[k].rightWallDistance - list[k].rightBorderDistance;
+                float leftWallGap = nodes[k].leftWallDistance - nodes[k].leftBorderDistance;
+                float rightWallGap = nodes[k].rightWallDistance - nodes[k].rightBorderDistance;
                 // Sideways shift of the node, taken against the nearest node of the original line;
                 // left and right borders move by the same amount in opposite directions.
-                float num3 = racingLineNode.leftBorderDistance - (racingLineNode.leftBorderPosition - list2[k].position).magnitude;
-                list[k].position = list2[k].position;
-                list[k].leftBorderDistance -= num3;
-                list[k].rightBorderDistance += num3;
-                list[k].leftWallDistance = list[k].leftBorderDistance + num;
-                list[k].rightWallDistance = list[k].rightBorderDistance + num2;
+                float shift = nearestNode.leftBorderDistance - (nearestNode.leftBorderPosition - masses[k].position).magnitude;
+                nodes[k].position = masses[k].position;
+                nodes[k].leftBorderDistance -= shift;
+                nodes[k].rightBorderDistance += shift;
+                nodes[k].leftWallDistance = nodes[k].leftBorderDistance + leftWallGap;
+                nodes[k].rightWallDistance = nodes[k].rightBorderDistance + rightWallGap;
             }
             // Welding removed masses, so the extra trailing nodes are dropped to keep the counts
             // equal.
-            for (int l = list.Count - 1; l >= list2.Count; l--) {
-                list.RemoveAt(l);
+            for (int l = nodes.Count - 1; l >= masses.Count; l--) {
+                nodes.RemoveAt(l);
             }
         }
-        racingLine.SetNodes(list.ToArray());
+        racingLine.SetNodes(nodes.ToArray());
         _progress = 1f;
     }
 
@@ -389,83 +389,83 @@ public class RacingLineOptimization {
     /// </summary>
     protected void DoRedistributeNodes(BaseRacingLine r, int numberOfNodes) {
         try {
-            SortedList<float, RacingLineNode> sortedList = new SortedList<float, RacingLineNode>();
+            SortedList<float, RacingLineNode> byPercentage = new SortedList<float, RacingLineNode>();
             RacingLineNode[] nodes = r.GetNodes();
             for (int i = 0; i < nodes.Length; i++) {
                 // Nodes sharing a percentage sit at the same place on the line; the last one is kept.
-                sortedList[r.GetNodeTrackPercentage(i)] = nodes[i];
+                byPercentage[r.GetNodeTrackPercentage(i)] = nodes[i];
             }
-            int num = 4 * numberOfNodes - sortedList.Count;
-            for (int j = 0; j < num; j++) {
-                _progress = 0.8f * (float)j / ((float)num + 1f);
-                int num2 = -1;
-                float num3 = 0f;
-                float value = 0f;
-                float num4 = 0f;
-                for (int k = 0; k < sortedList.Count; k++) {
-                    float num5 = sortedList.Keys[k];
-                    float num6 = 1f;
-                    if (k < sortedList.Count - 1) {
-                        num6 = sortedList.Keys[k + 1];
+            int count = 4 * numberOfNodes - byPercentage.Count;
+            for (int j = 0; j < count; j++) {
+                _progress = 0.8f * j / (count + 1f);
+                int longestIndex = -1;
+                float longestStart = 0f;
+                float longestEnd = 0f;
+                float longestDistance = 0f;
+                for (int k = 0; k < byPercentage.Count; k++) {
+                    float start = byPercentage.Keys[k];
+                    float end = 1f;
+                    if (k < byPercentage.Count - 1) {
+                        end = byPercentage.Keys[k + 1];
                     }
-                    float distance = r.GetDistance(num5, num6);
-                    if (distance > num4) {
-                        num2 = k;
-                        num3 = num5;
-                        value = num6;
-                        num4 = distance;
+                    float distance = r.GetDistance(start, end);
+                    if (distance > longestDistance) {
+                        longestIndex = k;
+                        longestStart = start;
+                        longestEnd = end;
+                        longestDistance = distance;
                     }
                 }
-                if (num2 >= 0) {
+                if (longestIndex >= 0) {
                     // The midpoint is taken in percentage, not distance; the new node comes from
                     // the line at that point.
-                    float num7 = (num3 + value) / 2f;
-                    sortedList.Add(num7, r.GetNode(num7));
+                    float middle = (longestStart + longestEnd) / 2f;
+                    byPercentage.Add(middle, r.GetNode(middle));
                 }
                 if (j % 10 == 0) {
                     Thread.Sleep(0);
                 }
             }
             _progress = 0.8f;
-            num = sortedList.Count - numberOfNodes;
-            for (int l = 0; l < num; l++) {
-                _progress = 0.8f + 0.2f * (float)l / ((float)num + 1f);
-                int num8 = -1;
-                float num9 = float.PositiveInfinity;
+            count = byPercentage.Count - numberOfNodes;
+            for (int l = 0; l < count; l++) {
+                _progress = 0.8f + 0.2f * l / (count + 1f);
+                int shortestIndex = -1;
+                float shortestDistance = float.PositiveInfinity;
                 // Each span is measured from node m to node m+2; for the last span the end is 1,
                 // the end of the lap.
-                for (int m = 0; m < sortedList.Count - 2; m++) {
-                    float num10 = sortedList.Keys[m];
-                    float num11 = 1f;
-                    if (m < sortedList.Count - 3) {
-                        num11 = sortedList.Keys[m + 2];
+                for (int m = 0; m < byPercentage.Count - 2; m++) {
+                    float start = byPercentage.Keys[m];
+                    float end = 1f;
+                    if (m < byPercentage.Count - 3) {
+                        end = byPercentage.Keys[m + 2];
                     }
-                    float distance2 = r.GetDistance(num10, num11);
-                    if (distance2 < num9) {
-                        num8 = m;
-                        num9 = distance2;
+                    float distance = r.GetDistance(start, end);
+                    if (distance < shortestDistance) {
+                        shortestIndex = m;
+                        shortestDistance = distance;
                     }
                 }
                 if (r.closedPath) {
-                    int num12 = sortedList.Count - 2;
-                    float num13 = sortedList.Keys[num12];
-                    float num14 = 1f;
-                    float distance3 = r.GetDistance(num13, num14);
-                    if (distance3 < num9) {
-                        num8 = num12;
-                        num9 = distance3;
+                    int lastSpanIndex = byPercentage.Count - 2;
+                    float start = byPercentage.Keys[lastSpanIndex];
+                    float end = 1f;
+                    float distance = r.GetDistance(start, end);
+                    if (distance < shortestDistance) {
+                        shortestIndex = lastSpanIndex;
+                        shortestDistance = distance;
                     }
                 }
-                if (num8 >= 0) {
+                if (shortestIndex >= 0) {
                     // Removes the middle node of the shortest span, so node m and node m+2 stay.
-                    sortedList.RemoveAt(num8 + 1);
+                    byPercentage.RemoveAt(shortestIndex + 1);
                 }
                 if (l % 10 == 0) {
                     Thread.Sleep(0);
                 }
             }
-            nodes = new RacingLineNode[sortedList.Values.Count];
-            sortedList.Values.CopyTo(nodes, 0);
+            nodes = new RacingLineNode[byPercentage.Values.Count];
+            byPercentage.Values.CopyTo(nodes, 0);
             r.SetNodes(nodes);
         } catch (NullReferenceException) {
         }
