@@ -473,191 +473,191 @@ public class RacingLineOptimization {
     }
 
     protected float ApplyAsymmetricalAccelerationDeceleration(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0.1f;
-        float num3 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float smoothedAngle = 0.1f;
+        float totalAngle = 0f;
+        float strength = 0f;
         // Goes backwards, so the smoothed corner strength is carried from the corners ahead; the
         // exit side gets the lag.
         for (int i = springs.Count - 1; i >= 0; i--) {
-            int num4 = (i + 1) % springs.Count;
+            int next = (i + 1) % springs.Count;
             // On an open path, skips the wrap from the last spring to the first.
-            if (info.racingLine.closedPath || i < num4) {
-                float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            if (info.racingLine.closedPath || i < next) {
+                float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
                 // Smooths faster after a sharp corner (0.2) than a gentle one (0.1), so the
                 // smoothed value rises fast and falls slowly.
-                if (num > num2) {
-                    num2 = num2 * 0.8f + 0.2f * num;
+                if (lastAngle > smoothedAngle) {
+                    smoothedAngle = smoothedAngle * 0.8f + 0.2f * lastAngle;
                 } else {
-                    num2 = num2 * 0.9f + 0.1f * num;
+                    smoothedAngle = smoothedAngle * 0.9f + 0.1f * lastAngle;
                 }
                 // The force against the bend is weaker after sharp corners; 0.001 keeps the
                 // divisor above zero.
-                result = -2f * angle / (0.001f + num2);
+                strength = -2f * angle / (0.001f + smoothedAngle);
                 // Pushes the shared middle mass sideways against the bend and the outer masses the
                 // other way.
-                Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-                Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
-                springs[i].mass1.force -= result * vector;
-                springs[i].mass2.force += result * vector;
-                springs[num4].mass1.force += result * vector2;
-                springs[num4].mass2.force -= result * vector2;
-                num = Mathf.Abs(angle);
-                num3 += num;
+                Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+                Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+                springs[i].mass1.force -= strength * push;
+                springs[i].mass2.force += strength * push;
+                springs[next].mass1.force += strength * nextPush;
+                springs[next].mass2.force -= strength * nextPush;
+                lastAngle = Mathf.Abs(angle);
+                totalAngle += lastAngle;
             }
         }
-        return num3;
+        return totalAngle;
     }
 
     protected float ApplyAsymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0.1f;
-        float num3 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float smoothedAngle = 0.1f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num4 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num4) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
-            if (num > num2) {
-                num2 = num2 * 0.8f + 0.2f * num;
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            if (lastAngle > smoothedAngle) {
+                smoothedAngle = smoothedAngle * 0.8f + 0.2f * lastAngle;
             } else {
-                num2 = num2 * 0.9f + 0.1f * num;
+                smoothedAngle = smoothedAngle * 0.9f + 0.1f * lastAngle;
             }
             // Cubing the angle leaves gentle bends almost free and acts mostly on tight corners.
-            result = -2f * Mathf.Pow(angle, 3f) / (0.001f + num2);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num4].mass1.force += result * vector2;
-            springs[num4].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num3 += num;
+            strength = -2f * Mathf.Pow(angle, 3f) / (0.001f + smoothedAngle);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num3;
+        return totalAngle;
     }
 
     protected float ApplyMinimumCurvature(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num3 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num3) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num3].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
-            result = -100f * angle;
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num3].rotation * Vector3.right * springs[num3].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num3].mass1.force += result * vector2;
-            springs[num3].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num2 += num;
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            strength = -100f * angle;
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num2;
+        return totalAngle;
     }
 
     protected float ApplyMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num3 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num3) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num3].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
-            result = -100f * Mathf.Pow(angle, 3f);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num3].rotation * Vector3.right * springs[num3].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num3].mass1.force += result * vector2;
-            springs[num3].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num2 += num;
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            strength = -100f * Mathf.Pow(angle, 3f);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num2;
+        return totalAngle;
     }
 
     protected float ApplyShortestPath(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num3 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num3) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num3].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
             // Pushes with the same strength on every bend, whatever its size.
-            result = -Mathf.Sign(angle);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num3].rotation * Vector3.right * springs[num3].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num3].mass1.force += result * vector2;
-            springs[num3].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num2 += num;
+            strength = -Mathf.Sign(angle);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num2;
+        return totalAngle;
     }
 
     protected float ApplySymmetricalAccelerationDeceleration(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0.1f;
-        float num3 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float smoothedAngle = 0.1f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num4 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num4) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
             // Always the slower 0.1 smoothing, with a divisor of at least 0.05.
-            num2 = num2 * 0.9f + 0.1f * num;
-            result = -2f * angle / (0.05f + num2);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num4].mass1.force += result * vector2;
-            springs[num4].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num3 += num;
+            smoothedAngle = smoothedAngle * 0.9f + 0.1f * lastAngle;
+            strength = -2f * angle / (0.05f + smoothedAngle);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num3;
+        return totalAngle;
     }
 
     protected float ApplySymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0.1f;
-        float num3 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float smoothedAngle = 0.1f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num4 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num4) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
-            num2 = num2 * 0.9f + 0.1f * num;
-            result = -2f * Mathf.Pow(angle, 3f) / (0.05f + num2);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num4].mass1.force += result * vector2;
-            springs[num4].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num3 += num;
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            smoothedAngle = smoothedAngle * 0.9f + 0.1f * lastAngle;
+            strength = -2f * Mathf.Pow(angle, 3f) / (0.05f + smoothedAngle);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num3;
+        return totalAngle;
     }
 
     protected void ProcessForces(RacingLineInformation info, List<RacingLineOptimization.Spring> springs, List<RacingLineOptimization.Mass> masses, RacingLineOptimization.Technique technique) {
