@@ -663,21 +663,21 @@ public class RacingLineOptimization {
     protected void ProcessForces(RacingLineInformation info, List<RacingLineOptimization.Spring> springs, List<RacingLineOptimization.Mass> masses, RacingLineOptimization.Technique technique) {
         using (List<RacingLineOptimization.Mass>.Enumerator enumerator = masses.GetEnumerator()) {
             while (enumerator.MoveNext()) {
-                RacingLineOptimization.Mass current = enumerator.Current;
+                RacingLineOptimization.Mass mass = enumerator.Current;
                 // Forces are rebuilt from zero each step, and velocity loses 10% each step as
                 // damping.
-                current.force = Vector3.zero;
-                current.velocity *= 0.9f;
+                mass.force = Vector3.zero;
+                mass.velocity *= 0.9f;
             }
         }
         using (List<RacingLineOptimization.Spring>.Enumerator enumerator2 = springs.GetEnumerator()) {
             while (enumerator2.MoveNext()) {
-                RacingLineOptimization.Spring current2 = enumerator2.Current;
-                Vector3 vector = current2.mass1.position - current2.mass2.position;
-                // Hooke force along the link; the vector is not normalised, so force grows with
+                RacingLineOptimization.Spring spring = enumerator2.Current;
+                Vector3 stretch = spring.mass1.position - spring.mass2.position;
+                // Hooke force along the link; the stretch is not normalised, so force grows with
                 // length squared.
-                current2.mass1.force += vector * current2.stiffness * (vector.magnitude - current2.restLength);
-                current2.mass2.force -= vector * current2.stiffness * (vector.magnitude - current2.restLength);
+                spring.mass1.force += stretch * spring.stiffness * (stretch.magnitude - spring.restLength);
+                spring.mass2.force -= stretch * spring.stiffness * (stretch.magnitude - spring.restLength);
             }
         }
         switch (technique) {
@@ -709,58 +709,58 @@ public class RacingLineOptimization {
 
     protected void ProcessPositions(RacingLineInformation info, List<RacingLineOptimization.Mass> masses) {
         // On an open path the two end masses never move.
-        int num = 1;
-        int num2 = masses.Count - 2;
+        int first = 1;
+        int last = masses.Count - 2;
         if (info.racingLine.closedPath) {
-            num = 0;
-            num2 = masses.Count - 1;
+            first = 0;
+            last = masses.Count - 1;
         }
-        for (int i = num; i <= num2; i++) {
+        for (int i = first; i <= last; i++) {
             RacingLineOptimization.Mass mass = masses[i];
             int index = info.nodeTree.FindNearest(mass.position);
-            RacingLineNode racingLineNode = info.nodes[index];
-            Vector3 vector = mass.position - racingLineNode.position;
-            float magnitude = vector.magnitude;
-            float angle = MathHelper.GetAngle(racingLineNode.rotation * Vector3.forward, vector, racingLineNode.rotation * Vector3.up);
-            float num3 = 0.6f * racingLineNode.leftBorderDistance;
-            float num4 = 0.6f * racingLineNode.rightBorderDistance;
-            Vector3 position = mass.position;
+            RacingLineNode nearest = info.nodes[index];
+            Vector3 offset = mass.position - nearest.position;
+            float distance = offset.magnitude;
+            float angle = MathHelper.GetAngle(nearest.rotation * Vector3.forward, offset, nearest.rotation * Vector3.up);
+            float leftLimit = 0.6f * nearest.leftBorderDistance;
+            float rightLimit = 0.6f * nearest.rightBorderDistance;
+            Vector3 oldPosition = mass.position;
             // Applies the move only while the mass is inside 60% of the border distance on its own
             // side of the nearest node; a move that ends outside is undone and stops the mass.
-            if (Mathf.Approximately(angle, 0f) || (angle > float.Epsilon && magnitude <= num4) || (angle < -1E-45f && magnitude <= num3)) {
+            if (Mathf.Approximately(angle, 0f) || (angle > float.Epsilon && distance <= rightLimit) || (angle < -float.Epsilon && distance <= leftLimit)) {
                 mass.position += mass.velocity;
-                vector = mass.position - racingLineNode.position;
-                magnitude = vector.magnitude;
-                angle = MathHelper.GetAngle(racingLineNode.rotation * Vector3.forward, vector, racingLineNode.rotation * Vector3.up);
+                offset = mass.position - nearest.position;
+                distance = offset.magnitude;
+                angle = MathHelper.GetAngle(nearest.rotation * Vector3.forward, offset, nearest.rotation * Vector3.up);
             }
-            if (angle > float.Epsilon && magnitude > num4) {
-                mass.position = position;
+            if (angle > float.Epsilon && distance > rightLimit) {
+                mass.position = oldPosition;
                 mass.velocity = Vector3.zero;
-            } else if (angle < -1E-45f && magnitude > num3) {
-                mass.position = position;
+            } else if (angle < -float.Epsilon && distance > leftLimit) {
+                mass.position = oldPosition;
                 mass.velocity = Vector3.zero;
             }
         }
     }
 
     protected void ProcessVelocities(List<RacingLineOptimization.Mass> masses) {
-        float num = 0f;
+        float maxForce = 0f;
         using (List<RacingLineOptimization.Mass>.Enumerator enumerator = masses.GetEnumerator()) {
             while (enumerator.MoveNext()) {
-                RacingLineOptimization.Mass current = enumerator.Current;
-                float magnitude = current.force.magnitude;
-                if (magnitude > num) {
-                    num = magnitude;
+                RacingLineOptimization.Mass mass = enumerator.Current;
+                float magnitude = mass.force.magnitude;
+                if (magnitude > maxForce) {
+                    maxForce = magnitude;
                 }
             }
         }
         using (List<RacingLineOptimization.Mass>.Enumerator enumerator2 = masses.GetEnumerator()) {
             while (enumerator2.MoveNext()) {
-                RacingLineOptimization.Mass current2 = enumerator2.Current;
+                RacingLineOptimization.Mass mass = enumerator2.Current;
                 // Scales forces so the strongest mass moves at most 0.1 per step; with every force
                 // zero this divides by zero and gives NaN velocities.
-                float d = -0.1f / (current2.weight * num);
-                current2.velocity += current2.force * d;
+                float scale = -0.1f / (mass.weight * maxForce);
+                mass.velocity += mass.force * scale;
             }
         }
     }
