@@ -82,12 +82,12 @@ namespace MELDENEX
 
 			// This ends up true only when the probe sphere touches nothing, no enabled wheel is
 			// grounded and nothing lies within 1 unit below.
-			bool contact = false;
+			bool airborne = false;
 
 			// Check if car is contact with the ground.
 			if (!Physics.CheckSphere(groundMin, 0.1F, m_layerMask)) {
 				// Still check wheels' contact with ground.
-				contact = !Array.Exists(m_wheels, wc => { return wc.enabled && wc.isGrounded; })
+				airborne = !Array.Exists(m_wheels, wc => { return wc.enabled && wc.isGrounded; })
 					// Still check if it's close to ground.
 					&& !Physics.Raycast(groundMin, Vector3.down, 1F, m_layerMask);
 			}
@@ -95,29 +95,29 @@ namespace MELDENEX
 			// A Flying message and a new timer start only on the step where the state changes from
 			// grounded to airborne.
 			if (!m_flying) {
-				if (contact && m_local) {
+				if (airborne && m_local) {
 					m_startFlyTime = Time.time;
 					Event.Get<Message>(MessageType.Flying).OnNext(new Message() { m_playerId = m_playerId, m_car = gameObject });
 				}
 			}
-			m_flying = contact;
+			m_flying = airborne;
 
-			if (contact && m_local) {
+			if (airborne && m_local) {
 				// Each angle is the signed change since the last step around one local axis. The
 				// sign comes from which side the previous direction lay on.
 				Vector3 previous = Vector3.ProjectOnPlane(m_previousForward, transform.up);
-				float angleP = Vector3.Angle(previous, transform.forward) * Mathf.Sign(Vector3.Dot(previous, transform.right));
+				float angleYaw = Vector3.Angle(previous, transform.forward) * Mathf.Sign(Vector3.Dot(previous, transform.right));
 				
 				previous = Vector3.ProjectOnPlane(m_previousForward, transform.right);
-				float angleY = Vector3.Angle(previous, transform.forward) * Mathf.Sign(Vector3.Dot(previous, transform.up));
+				float anglePitch = Vector3.Angle(previous, transform.forward) * Mathf.Sign(Vector3.Dot(previous, transform.up));
 				
 				previous = Vector3.ProjectOnPlane(m_previousUp, transform.forward);
-				float angleR = Vector3.Angle(previous, transform.up) * Mathf.Sign(Vector3.Dot(previous, transform.right));
+				float angleRoll = Vector3.Angle(previous, transform.up) * Mathf.Sign(Vector3.Dot(previous, transform.right));
 
 				// Positive and negative turns are summed separately, so wobbling back and forth
-				// does not cancel out. x holds angleY, y holds angleP and z holds angleR.
-				m_angleAccumP += new Vector3(angleY > 0 ? angleY : 0, angleP > 0 ? angleP : 0, angleR > 0 ? angleR : 0);
-				m_angleAccumN -= new Vector3(angleY < 0 ? angleY : 0, angleP < 0 ? angleP : 0, angleR < 0 ? angleR : 0);
+				// does not cancel out. x holds anglePitch, y holds angleYaw and z holds angleRoll.
+				m_angleAccumP += new Vector3(anglePitch > 0 ? anglePitch : 0, angleYaw > 0 ? angleYaw : 0, angleRoll > 0 ? angleRoll : 0);
+				m_angleAccumN -= new Vector3(anglePitch < 0 ? anglePitch : 0, angleYaw < 0 ? angleYaw : 0, angleRoll < 0 ? angleRoll : 0);
 
 				// Each flag makes its message fire once per flight. The flags clear only on
 				// landing.
