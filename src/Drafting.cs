@@ -298,8 +298,8 @@ namespace MELDENEX
 
 			// Takes the other car's front corners, shown in the wake's local x,z plane, where
 			// local z is treated as y.
-			var rearLeft = transform.InverseTransformPoint(other.transform.position - other.transform.right * bounds.extents.x + other.transform.forward * bounds.extents.z);
-			var rearRight = transform.InverseTransformPoint(other.transform.position + other.transform.right * bounds.extents.x + other.transform.forward * bounds.extents.z);
+			var frontLeft = transform.InverseTransformPoint(other.transform.position - other.transform.right * bounds.extents.x + other.transform.forward * bounds.extents.z);
+			var frontRight = transform.InverseTransformPoint(other.transform.position + other.transform.right * bounds.extents.x + other.transform.forward * bounds.extents.z);
 
 			var size = (collider as BoxCollider).size;
 			var rectExtents = new Vector2(size.x, size.z) * 0.5f;
@@ -311,13 +311,13 @@ namespace MELDENEX
 			Debug.DrawLine(transform.TransformPoint(new Vector3(rectExtents.x, 0, -rectExtents.y)), transform.TransformPoint(new Vector3(-rectExtents.x, 0, -rectExtents.y)), Color.cyan, 0, false);
 			Debug.DrawLine(transform.TransformPoint(new Vector3(-rectExtents.x, 0, -rectExtents.y)), transform.TransformPoint(new Vector3(-rectExtents.x + additionalWidth, 0, rectExtents.y)), Color.cyan, 0, false);
 			
-			var p0 = new Vector2(rearLeft.x, rearLeft.z);
-			var p1 = new Vector2(rearRight.x, rearRight.z);
+			var p0 = new Vector2(frontLeft.x, frontLeft.z);
+			var p1 = new Vector2(frontRight.x, frontRight.z);
 
 			Debug.DrawLine(transform.TransformPoint(new Vector3(p0.x, 0, p0.y)), transform.TransformPoint(new Vector3(p1.x, 0, p1.y)), Color.blue, 0, false);
 
-			var centerOutCodeRear = ComputeOutCode(rectExtents, additionalWidth, p0);
-			var centerOutCodeFront = ComputeOutCode(rectExtents, additionalWidth, p1);
+			var leftOutCode = ComputeOutCode(rectExtents, additionalWidth, p0);
+			var rightOutCode = ComputeOutCode(rectExtents, additionalWidth, p1);
 
 			var p0p = p0;
 			var p1p = p1;
@@ -328,19 +328,19 @@ namespace MELDENEX
 			// if both ends are inside, rejected if both lie past the same side.
 			while (true)
 			{
-				if ((centerOutCodeRear | centerOutCodeFront) == 0)
+				if ((leftOutCode | rightOutCode) == 0)
 				{
 					crosses = true;
 					break;
 				}
-				else if ((centerOutCodeRear & centerOutCodeFront) != 0)
+				else if ((leftOutCode & rightOutCode) != 0)
 				{ 
 					break;
 				}
 				else
 				{
 					var intersection = Vector2.zero;
-					var outCode = (centerOutCodeRear != 0) ? centerOutCodeRear : centerOutCodeFront;
+					var outCode = (leftOutCode != 0) ? leftOutCode : rightOutCode;
 
 					if ((outCode & OutCode.Top) != 0)
 					{
@@ -363,17 +363,17 @@ namespace MELDENEX
 						var hit = MathfX.Intersects(p0p, p1p, new Vector2(-rectExtents.x + additionalWidth, rectExtents.y), -rectExtents, out intersection);
 					}
 
-					if (outCode == centerOutCodeRear)
+					if (outCode == leftOutCode)
 					{
 						p0p.x = intersection.x;
 						p0p.y = intersection.y;
-						centerOutCodeRear = ComputeOutCode(rectExtents, additionalWidth, p0p);
+						leftOutCode = ComputeOutCode(rectExtents, additionalWidth, p0p);
 					}
 					else
 					{
 						p1p.x = intersection.x;
 						p1p.y = intersection.y;
-						centerOutCodeFront = ComputeOutCode(rectExtents, additionalWidth, p1p);
+						rightOutCode = ComputeOutCode(rectExtents, additionalWidth, p1p);
 					}
 				}
 			}
@@ -386,13 +386,13 @@ namespace MELDENEX
 
 			// Share of the car's front width that falls inside the wake. For example, a clipped
 			// length of 1.2 over a full width of 2 is 0.6.
-			var insideWidthPercentage = (p1p - p0p).magnitude / (rearRight - rearLeft).magnitude > m_requiredWidthPercentage;
+			var wideEnough = (p1p - p0p).magnitude / (frontRight - frontLeft).magnitude > m_requiredWidthPercentage;
 
-			m_canDraftCache.Add(other, insideWidthPercentage);
+			m_canDraftCache.Add(other, wideEnough);
 
 			Debug.DrawLine(transform.TransformPoint(new Vector3(p0p.x, 0, p0p.y)), transform.TransformPoint(new Vector3(p1p.x, 0, p1p.y)), Color.green, 0, false);
 
-			return insideWidthPercentage;
+			return wideEnough;
 		}
 	}
 }
