@@ -439,8 +439,8 @@ namespace MELDENEX
 
 			// Position 0 gets 120 XP, and each position after that gets less. Position 11 and
 			// below, or not found (-1), gets 10.
-			int localScore = classification.IndexOfFirst(pi => pi.m_Id == localPlayerId);
-			switch (localScore) {
+			int localPos = classification.IndexOfFirst(pi => pi.m_Id == localPlayerId);
+			switch (localPos) {
 				case 0: xp = 120; break;
 				case 1: xp = 100; break;
 				case 2: xp = 80; break;
