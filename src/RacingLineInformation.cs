@@ -28,7 +28,7 @@ public class RacingLineInformation {
             // Step is a fraction of the track, not a distance; for example 1 unit on a 500-unit
             // track gives 0.002, about 500 nodes.
             this.step = distanceBetweenNodes / racingLine.trackLength;
-            List<Vector3> list = new List<Vector3>();
+            List<Vector3> positions = new List<Vector3>();
             this.nodes = new List<RacingLineNode>();
 
             // Sampling covers 0 up to but not including 1, so the closing point at 1 is not added
@@ -37,13 +37,13 @@ public class RacingLineInformation {
                 // Nodes and positions are added together, so an index returned by the tree matches
                 // the same index in nodes.
                 RacingLineNode node = racingLine.GetNode(i);
-                list.Add(node.position);
+                positions.Add(node.position);
                 nodes.Add(node);
             }
 
             // The tree is built once from every sampled position, to answer nearest-node lookups
             // quickly.
-            this.nodeTree = KDTree.MakeFromPoints(list.ToArray());
+            this.nodeTree = KDTree.MakeFromPoints(positions.ToArray());
         }
         catch (NullReferenceException) { // racingLine == null
         }
