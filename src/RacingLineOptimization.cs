@@ -189,107 +189,107 @@ public class RacingLineOptimization {
     //
     protected void _GenerateSectors(BaseRacingLine r) {
         try {
-            List<TrackSector> list = new List<TrackSector>();
-            float magnitude = Physics.gravity.magnitude;
-            bool? flag = null;
-            bool? flag2 = null;
-            float? num = null;
-            bool flag3 = true;
-            bool flag4 = true;
+            List<TrackSector> sectors = new List<TrackSector>();
+            float gravity = Physics.gravity.magnitude;
+            bool? wasStraight = null;
+            bool? isStraight = null;
+            float? angle = null;
+            bool nextIsCyan = true;
+            bool firstChange = true;
             RacingLineNode node = r.GetNode(0f);
-            float num2 = r.averageTrackWidth / 2f;
+            float halfWidth = r.averageTrackWidth / 2f;
             // Step as a fraction of the lap: a half width of 5 on a track of 1000 gives 0.005.
-            float num3 = num2 / r.trackLength;
-            for (float num4 = num3; num4 <= 1f; num4 += num3) {
-                flag = flag2;
-                RacingLineNode node2 = node;
-                node = r.GetNode(num4);
-                num = new float?(MathHelper.GetAngle(node2.rotation * Vector3.forward, node.position - node2.position, node2.rotation * Vector3.up));
-                flag2 = new bool?((Mathf.Abs(num.Value) < num2 / 4f));
+            float step = halfWidth / r.trackLength;
+            for (float percentage = step; percentage <= 1f; percentage += step) {
+                wasStraight = isStraight;
+                RacingLineNode previousNode = node;
+                node = r.GetNode(percentage);
+                angle = MathHelper.GetAngle(previousNode.rotation * Vector3.forward, node.position - previousNode.position, previousNode.rotation * Vector3.up);
+                isStraight = Mathf.Abs(angle.Value) < halfWidth / 4f;
                 // Same straight-or-turn class as the last step, so the current sector goes on.
-                if (((flag.HasValue)) && (flag2.GetValueOrDefault() == flag.GetValueOrDefault()) && (flag2.HasValue == flag.HasValue)) {
+                if (wasStraight.HasValue && isStraight == wasStraight) {
                     continue;
                 }
-                if (flag4) {
-                    flag4 = false;
-                    list.Add(new TrackSector());
+                if (firstChange) {
+                    firstChange = false;
+                    sectors.Add(new TrackSector());
                 } else {
                     // The sector boundary sits half a step back, between the two sampled nodes.
-                    list[list.Count - 1].percentageEndOfSector = num4 - num3 / 2f;
-                    TrackSector item = new TrackSector();
-                    if (!flag3) {
-                        item.color = Color.blue;
+                    sectors[sectors.Count - 1].percentageEndOfSector = percentage - step / 2f;
+                    TrackSector sector = new TrackSector();
+                    if (!nextIsCyan) {
+                        sector.color = Color.blue;
                     }
-                    list.Add(item);
+                    sectors.Add(sector);
                 }
                 // Alternates the colours of neighbouring sectors.
-                flag3 = !flag3;
+                nextIsCyan = !nextIsCyan;
             }
             // Adds half-way sectors at both ends with mixed colours; an empty list throws here,
             // and that is not the caught exception type, so it leaves the method.
             TrackSector firstSector = new TrackSector();
-            firstSector.percentageEndOfSector = list[0].percentageEndOfSector / 2f;
-            firstSector.color = (list[list.Count - 1].color + list[0].color) / 2f;
-            list.Insert(0, firstSector);
+            firstSector.percentageEndOfSector = sectors[0].percentageEndOfSector / 2f;
+            firstSector.color = (sectors[sectors.Count - 1].color + sectors[0].color) / 2f;
+            sectors.Insert(0, firstSector);
             TrackSector lastSector = new TrackSector();
-            lastSector.percentageEndOfSector = (list[list.Count - 2].percentageEndOfSector + 1f) / 2f;
-            lastSector.color = (list[list.Count - 1].color + list[list.Count - 2].color) / 2f;
-            list.Insert(list.Count - 1, lastSector);
-            for (int i = 0; i < list.Count; i++) {
-                float num5 = 0f;
-                float percentageEndOfSector = list[i].percentageEndOfSector;
+            lastSector.percentageEndOfSector = (sectors[sectors.Count - 2].percentageEndOfSector + 1f) / 2f;
+            lastSector.color = (sectors[sectors.Count - 1].color + sectors[sectors.Count - 2].color) / 2f;
+            sectors.Insert(sectors.Count - 1, lastSector);
+            for (int i = 0; i < sectors.Count; i++) {
+                float sectorStart = 0f;
+                float sectorEnd = sectors[i].percentageEndOfSector;
                 if (i > 0) {
-                    num5 = list[i - 1].percentageEndOfSector;
+                    sectorStart = sectors[i - 1].percentageEndOfSector;
                 }
                 // Percentage covered per unit of distance, times 20; a sector of 0.1 over 200
                 // units gets 0.01.
-                list[i].lookAheadDistance = 20f * (percentageEndOfSector - num5) / r.GetDistance(num5, percentageEndOfSector);
+                sectors[i].lookAheadDistance = 20f * (sectorEnd - sectorStart) / r.GetDistance(sectorStart, sectorEnd);
             }
-            for (int j = 0; j < list.Count; j++) {
-                float num6 = 0f;
-                float percentageEndOfSector2 = list[j].percentageEndOfSector;
+            for (int j = 0; j < sectors.Count; j++) {
+                float sectorStart = 0f;
+                float sectorEnd = sectors[j].percentageEndOfSector;
                 if (j > 0) {
-                    num6 = list[j - 1].percentageEndOfSector;
+                    sectorStart = sectors[j - 1].percentageEndOfSector;
                 }
-                float num7 = num6;
-                float num8 = float.PositiveInfinity;
-                float num9 = 0f;
-                float num10 = 0f;
-                int num11 = 0;
-                node = r.GetNode(num7);
-                // Always samples at least once, so num11 is never zero in the averages below.
+                float percentage = sectorStart;
+                float minRadius = float.PositiveInfinity;
+                float meanWidth = 0f;
+                float meanRadius = 0f;
+                int samples = 0;
+                node = r.GetNode(percentage);
+                // Always samples at least once, so samples is never zero in the averages below.
                 do {
-                    num7 += num3;
-                    num11++;
-                    RacingLineNode node3 = node;
-                    node = r.GetNode(num7);
-                    num9 += node.trackWidth;
-                    float circleRadius = MathHelper.GetCircleRadius(node3.position, node3.rotation, node.position);
-                    num10 += circleRadius;
-                    if (circleRadius < num8) {
-                        num8 = circleRadius;
+                    percentage += step;
+                    samples++;
+                    RacingLineNode previousNode = node;
+                    node = r.GetNode(percentage);
+                    meanWidth += node.trackWidth;
+                    float circleRadius = MathHelper.GetCircleRadius(previousNode.position, previousNode.rotation, node.position);
+                    meanRadius += circleRadius;
+                    if (circleRadius < minRadius) {
+                        minRadius = circleRadius;
                     }
-                } while (num7 < percentageEndOfSector2);
-                float distance = r.GetDistance(num6, percentageEndOfSector2);
-                num9 /= num11;
-                num10 /= num11;
-                float num12 = num9 * magnitude;
+                } while (percentage < sectorEnd);
+                float distance = r.GetDistance(sectorStart, sectorEnd);
+                meanWidth /= samples;
+                meanRadius /= samples;
+                float widthGravity = meanWidth * gravity;
                 // Grip grows with mean width times gravity and with the tightest radius, and
                 // shrinks with sector length; an infinite or NaN radius or a zero-length sector
                 // falls back to fixed factors.
-                if (distance > float.Epsilon && ((!float.IsInfinity(num8)) && (!float.IsNaN(num8)))) {
-                    list[j].gripModifier = 0.005f * num12 * num8 / distance;
-                    if (float.IsNaN(num10) || float.IsInfinity(num10)) {
-                        list[j].decelerationModifier = 0.001f * num12;
+                if (distance > float.Epsilon && ((!float.IsInfinity(minRadius)) && (!float.IsNaN(minRadius)))) {
+                    sectors[j].gripModifier = 0.005f * widthGravity * minRadius / distance;
+                    if (float.IsNaN(meanRadius) || float.IsInfinity(meanRadius)) {
+                        sectors[j].decelerationModifier = 0.001f * widthGravity;
                     } else {
-                        list[j].decelerationModifier = 0.05f * num12 * (num10 - num8) / (num10 * distance);
+                        sectors[j].decelerationModifier = 0.05f * widthGravity * (meanRadius - minRadius) / (meanRadius * distance);
                     }
                 } else {
-                    list[j].gripModifier = 0.05f * num12;
-                    list[j].decelerationModifier = 0.001f * num12;
+                    sectors[j].gripModifier = 0.05f * widthGravity;
+                    sectors[j].decelerationModifier = 0.001f * widthGravity;
                 }
             }
-            r.SetSectors(list);
+            r.SetSectors(sectors);
         } catch (NullReferenceException) {
         }
     }
@@ -328,57 +328,57 @@ public class RacingLineOptimization {
     protected void DoOptimization(BaseRacingLine racingLine, RacingLineOptimization.Technique technique) {
         // The second argument is a 25th of the track width, handed to RacingLineInformation.
         RacingLineInformation info = new RacingLineInformation(racingLine, racingLine.averageTrackWidth / 25f);
-        List<RacingLineNode> list = new List<RacingLineNode>(info.racingLine.GetNodes());
-        List<RacingLineOptimization.Mass> list2 = new List<RacingLineOptimization.Mass>();
-        RacingLineNode current;
-        using (List<RacingLineNode>.Enumerator enumerator = list.GetEnumerator()) {
+        List<RacingLineNode> nodes = new List<RacingLineNode>(info.racingLine.GetNodes());
+        List<RacingLineOptimization.Mass> masses = new List<RacingLineOptimization.Mass>();
+        RacingLineNode node;
+        using (List<RacingLineNode>.Enumerator enumerator = nodes.GetEnumerator()) {
             while (enumerator.MoveNext()) {
-                current = enumerator.Current;
-                list2.Add(new RacingLineOptimization.Mass(1f, current.position));
+                node = enumerator.Current;
+                masses.Add(new RacingLineOptimization.Mass(1f, node.position));
             }
         }
-        List<RacingLineOptimization.Spring> list3 = new List<RacingLineOptimization.Spring>();
-        for (int i = 0; i < list2.Count - 1; i++) {
-            list3.Insert(i, new RacingLineOptimization.Spring(list2[i], list2[i + 1], 1f));
+        List<RacingLineOptimization.Spring> springs = new List<RacingLineOptimization.Spring>();
+        for (int i = 0; i < masses.Count - 1; i++) {
+            springs.Insert(i, new RacingLineOptimization.Spring(masses[i], masses[i + 1], 1f));
         }
         if (info.racingLine.closedPath) {
-            list3.Add(new RacingLineOptimization.Spring(list2[list2.Count - 1], list2[0], 1f));
+            springs.Add(new RacingLineOptimization.Spring(masses[masses.Count - 1], masses[0], 1f));
         }
         for (int j = 0; !stopThread && j < _maxIterations; j++) {
-            _progress = ((float)j + 1f) / ((float)_maxIterations + 1f);
-            ProcessForces(info, list3, list2, technique);
-            ProcessVelocities(list2);
-            ProcessPositions(info, list2);
+            _progress = (j + 1f) / (_maxIterations + 1f);
+            ProcessForces(info, springs, masses, technique);
+            ProcessVelocities(masses);
+            ProcessPositions(info, masses);
             // Every 100 iterations, merges masses that have come too close and yields the thread.
             if (j % 100 == 0) {
-                WeldNodes(info, list3, list2);
+                WeldNodes(info, springs, masses);
                 Thread.Sleep(0);
             }
         }
         if (!stopThread) {
-            for (int k = 0; k < list2.Count; k++) {
-                int index = info.nodeTree.FindNearest(list2[k].position);
-                RacingLineNode racingLineNode = info.nodes[index];
+            for (int k = 0; k < masses.Count; k++) {
+                int index = info.nodeTree.FindNearest(masses[k].position);
+                RacingLineNode nearestNode = info.nodes[index];
                 // Keeps how far the wall lies beyond the border on each side, so the walls move
                 // with the borders.
-                float num = list[k].leftWallDistance - list[k].leftBorderDistance;
-                float num2 = list[k].rightWallDistance - list[k].rightBorderDistance;
+                float leftWallGap = nodes[k].leftWallDistance - nodes[k].leftBorderDistance;
+                float rightWallGap = nodes[k].rightWallDistance - nodes[k].rightBorderDistance;
                 // Sideways shift of the node, taken against the nearest node of the original line;
                 // left and right borders move by the same amount in opposite directions.
-                float num3 = racingLineNode.leftBorderDistance - (racingLineNode.leftBorderPosition - list2[k].position).magnitude;
-                list[k].position = list2[k].position;
-                list[k].leftBorderDistance -= num3;
-                list[k].rightBorderDistance += num3;
-                list[k].leftWallDistance = list[k].leftBorderDistance + num;
-                list[k].rightWallDistance = list[k].rightBorderDistance + num2;
+                float shift = nearestNode.leftBorderDistance - (nearestNode.leftBorderPosition - masses[k].position).magnitude;
+                nodes[k].position = masses[k].position;
+                nodes[k].leftBorderDistance -= shift;
+                nodes[k].rightBorderDistance += shift;
+                nodes[k].leftWallDistance = nodes[k].leftBorderDistance + leftWallGap;
+                nodes[k].rightWallDistance = nodes[k].rightBorderDistance + rightWallGap;
             }
             // Welding removed masses, so the extra trailing nodes are dropped to keep the counts
             // equal.
-            for (int l = list.Count - 1; l >= list2.Count; l--) {
-                list.RemoveAt(l);
+            for (int l = nodes.Count - 1; l >= masses.Count; l--) {
+                nodes.RemoveAt(l);
             }
         }
-        racingLine.SetNodes(list.ToArray());
+        racingLine.SetNodes(nodes.ToArray());
         _progress = 1f;
     }
 
@@ -389,83 +389,83 @@ public class RacingLineOptimization {
     /// </summary>
     protected void DoRedistributeNodes(BaseRacingLine r, int numberOfNodes) {
         try {
-            SortedList<float, RacingLineNode> sortedList = new SortedList<float, RacingLineNode>();
+            SortedList<float, RacingLineNode> byPercentage = new SortedList<float, RacingLineNode>();
             RacingLineNode[] nodes = r.GetNodes();
             for (int i = 0; i < nodes.Length; i++) {
                 // Nodes sharing a percentage sit at the same place on the line; the last one is kept.
-                sortedList[r.GetNodeTrackPercentage(i)] = nodes[i];
+                byPercentage[r.GetNodeTrackPercentage(i)] = nodes[i];
             }
-            int num = 4 * numberOfNodes - sortedList.Count;
-            for (int j = 0; j < num; j++) {
-                _progress = 0.8f * (float)j / ((float)num + 1f);
-                int num2 = -1;
-                float num3 = 0f;
-                float value = 0f;
-                float num4 = 0f;
-                for (int k = 0; k < sortedList.Count; k++) {
-                    float num5 = sortedList.Keys[k];
-                    float num6 = 1f;
-                    if (k < sortedList.Count - 1) {
-                        num6 = sortedList.Keys[k + 1];
+            int count = 4 * numberOfNodes - byPercentage.Count;
+            for (int j = 0; j < count; j++) {
+                _progress = 0.8f * j / (count + 1f);
+                int longestIndex = -1;
+                float longestStart = 0f;
+                float longestEnd = 0f;
+                float longestDistance = 0f;
+                for (int k = 0; k < byPercentage.Count; k++) {
+                    float start = byPercentage.Keys[k];
+                    float end = 1f;
+                    if (k < byPercentage.Count - 1) {
+                        end = byPercentage.Keys[k + 1];
                     }
-                    float distance = r.GetDistance(num5, num6);
-                    if (distance > num4) {
-                        num2 = k;
-                        num3 = num5;
-                        value = num6;
-                        num4 = distance;
+                    float distance = r.GetDistance(start, end);
+                    if (distance > longestDistance) {
+                        longestIndex = k;
+                        longestStart = start;
+                        longestEnd = end;
+                        longestDistance = distance;
                     }
                 }
-                if (num2 >= 0) {
+                if (longestIndex >= 0) {
                     // The midpoint is taken in percentage, not distance; the new node comes from
                     // the line at that point.
-                    float num7 = (num3 + value) / 2f;
-                    sortedList.Add(num7, r.GetNode(num7));
+                    float middle = (longestStart + longestEnd) / 2f;
+                    byPercentage.Add(middle, r.GetNode(middle));
                 }
                 if (j % 10 == 0) {
                     Thread.Sleep(0);
                 }
             }
             _progress = 0.8f;
-            num = sortedList.Count - numberOfNodes;
-            for (int l = 0; l < num; l++) {
-                _progress = 0.8f + 0.2f * (float)l / ((float)num + 1f);
-                int num8 = -1;
-                float num9 = float.PositiveInfinity;
+            count = byPercentage.Count - numberOfNodes;
+            for (int l = 0; l < count; l++) {
+                _progress = 0.8f + 0.2f * l / (count + 1f);
+                int shortestIndex = -1;
+                float shortestDistance = float.PositiveInfinity;
                 // Each span is measured from node m to node m+2; for the last span the end is 1,
                 // the end of the lap.
-                for (int m = 0; m < sortedList.Count - 2; m++) {
-                    float num10 = sortedList.Keys[m];
-                    float num11 = 1f;
-                    if (m < sortedList.Count - 3) {
-                        num11 = sortedList.Keys[m + 2];
+                for (int m = 0; m < byPercentage.Count - 2; m++) {
+                    float start = byPercentage.Keys[m];
+                    float end = 1f;
+                    if (m < byPercentage.Count - 3) {
+                        end = byPercentage.Keys[m + 2];
                     }
-                    float distance2 = r.GetDistance(num10, num11);
-                    if (distance2 < num9) {
-                        num8 = m;
-                        num9 = distance2;
+                    float distance = r.GetDistance(start, end);
+                    if (distance < shortestDistance) {
+                        shortestIndex = m;
+                        shortestDistance = distance;
                     }
                 }
                 if (r.closedPath) {
-                    int num12 = sortedList.Count - 2;
-                    float num13 = sortedList.Keys[num12];
-                    float num14 = 1f;
-                    float distance3 = r.GetDistance(num13, num14);
-                    if (distance3 < num9) {
-                        num8 = num12;
-                        num9 = distance3;
+                    int lastSpanIndex = byPercentage.Count - 2;
+                    float start = byPercentage.Keys[lastSpanIndex];
+                    float end = 1f;
+                    float distance = r.GetDistance(start, end);
+                    if (distance < shortestDistance) {
+                        shortestIndex = lastSpanIndex;
+                        shortestDistance = distance;
                     }
                 }
-                if (num8 >= 0) {
+                if (shortestIndex >= 0) {
                     // Removes the middle node of the shortest span, so node m and node m+2 stay.
-                    sortedList.RemoveAt(num8 + 1);
+                    byPercentage.RemoveAt(shortestIndex + 1);
                 }
                 if (l % 10 == 0) {
                     Thread.Sleep(0);
                 }
             }
-            nodes = new RacingLineNode[sortedList.Values.Count];
-            sortedList.Values.CopyTo(nodes, 0);
+            nodes = new RacingLineNode[byPercentage.Values.Count];
+            byPercentage.Values.CopyTo(nodes, 0);
             r.SetNodes(nodes);
         } catch (NullReferenceException) {
         }
@@ -473,211 +473,211 @@ public class RacingLineOptimization {
     }
 
     protected float ApplyAsymmetricalAccelerationDeceleration(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0.1f;
-        float num3 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float smoothedAngle = 0.1f;
+        float totalAngle = 0f;
+        float strength = 0f;
         // Goes backwards, so the smoothed corner strength is carried from the corners ahead; the
         // exit side gets the lag.
         for (int i = springs.Count - 1; i >= 0; i--) {
-            int num4 = (i + 1) % springs.Count;
+            int next = (i + 1) % springs.Count;
             // On an open path, skips the wrap from the last spring to the first.
-            if (info.racingLine.closedPath || i < num4) {
-                float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            if (info.racingLine.closedPath || i < next) {
+                float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
                 // Smooths faster after a sharp corner (0.2) than a gentle one (0.1), so the
                 // smoothed value rises fast and falls slowly.
-                if (num > num2) {
-                    num2 = num2 * 0.8f + 0.2f * num;
+                if (lastAngle > smoothedAngle) {
+                    smoothedAngle = smoothedAngle * 0.8f + 0.2f * lastAngle;
                 } else {
-                    num2 = num2 * 0.9f + 0.1f * num;
+                    smoothedAngle = smoothedAngle * 0.9f + 0.1f * lastAngle;
                 }
                 // The force against the bend is weaker after sharp corners; 0.001 keeps the
                 // divisor above zero.
-                result = -2f * angle / (0.001f + num2);
+                strength = -2f * angle / (0.001f + smoothedAngle);
                 // Pushes the shared middle mass sideways against the bend and the outer masses the
                 // other way.
-                Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-                Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
-                springs[i].mass1.force -= result * vector;
-                springs[i].mass2.force += result * vector;
-                springs[num4].mass1.force += result * vector2;
-                springs[num4].mass2.force -= result * vector2;
-                num = Mathf.Abs(angle);
-                num3 += num;
+                Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+                Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+                springs[i].mass1.force -= strength * push;
+                springs[i].mass2.force += strength * push;
+                springs[next].mass1.force += strength * nextPush;
+                springs[next].mass2.force -= strength * nextPush;
+                lastAngle = Mathf.Abs(angle);
+                totalAngle += lastAngle;
             }
         }
-        return num3;
+        return totalAngle;
     }
 
     protected float ApplyAsymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0.1f;
-        float num3 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float smoothedAngle = 0.1f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num4 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num4) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
-            if (num > num2) {
-                num2 = num2 * 0.8f + 0.2f * num;
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            if (lastAngle > smoothedAngle) {
+                smoothedAngle = smoothedAngle * 0.8f + 0.2f * lastAngle;
             } else {
-                num2 = num2 * 0.9f + 0.1f * num;
+                smoothedAngle = smoothedAngle * 0.9f + 0.1f * lastAngle;
             }
             // Cubing the angle leaves gentle bends almost free and acts mostly on tight corners.
-            result = -2f * Mathf.Pow(angle, 3f) / (0.001f + num2);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num4].mass1.force += result * vector2;
-            springs[num4].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num3 += num;
+            strength = -2f * Mathf.Pow(angle, 3f) / (0.001f + smoothedAngle);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num3;
+        return totalAngle;
     }
 
     protected float ApplyMinimumCurvature(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num3 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num3) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num3].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
-            result = -100f * angle;
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num3].rotation * Vector3.right * springs[num3].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num3].mass1.force += result * vector2;
-            springs[num3].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num2 += num;
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            strength = -100f * angle;
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num2;
+        return totalAngle;
     }
 
     protected float ApplyMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num3 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num3) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num3].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
-            result = -100f * Mathf.Pow(angle, 3f);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num3].rotation * Vector3.right * springs[num3].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num3].mass1.force += result * vector2;
-            springs[num3].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num2 += num;
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            strength = -100f * Mathf.Pow(angle, 3f);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num2;
+        return totalAngle;
     }
 
     protected float ApplyShortestPath(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num3 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num3) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num3].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
             // Pushes with the same strength on every bend, whatever its size.
-            result = -Mathf.Sign(angle);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num3].rotation * Vector3.right * springs[num3].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num3].mass1.force += result * vector2;
-            springs[num3].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num2 += num;
+            strength = -Mathf.Sign(angle);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num2;
+        return totalAngle;
     }
 
     protected float ApplySymmetricalAccelerationDeceleration(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0.1f;
-        float num3 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float smoothedAngle = 0.1f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num4 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num4) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
             // Always the slower 0.1 smoothing, with a divisor of at least 0.05.
-            num2 = num2 * 0.9f + 0.1f * num;
-            result = -2f * angle / (0.05f + num2);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num4].mass1.force += result * vector2;
-            springs[num4].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num3 += num;
+            smoothedAngle = smoothedAngle * 0.9f + 0.1f * lastAngle;
+            strength = -2f * angle / (0.05f + smoothedAngle);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num3;
+        return totalAngle;
     }
 
     protected float ApplySymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
-        float num = 0f;
-        float num2 = 0.1f;
-        float num3 = 0f;
-        float result = 0f;
+        float lastAngle = 0f;
+        float smoothedAngle = 0.1f;
+        float totalAngle = 0f;
+        float strength = 0f;
         for (int i = 0; i < springs.Count; i++) {
-            int num4 = (i + 1) % springs.Count;
-            if (!info.racingLine.closedPath && i >= num4) {
+            int next = (i + 1) % springs.Count;
+            if (!info.racingLine.closedPath && i >= next) {
                 break;
             }
-            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[num4].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
-            num2 = num2 * 0.9f + 0.1f * num;
-            result = -2f * Mathf.Pow(angle, 3f) / (0.05f + num2);
-            Vector3 vector = springs[i].rotation * Vector3.right * springs[i].length;
-            Vector3 vector2 = springs[num4].rotation * Vector3.right * springs[num4].length;
-            springs[i].mass1.force -= result * vector;
-            springs[i].mass2.force += result * vector;
-            springs[num4].mass1.force += result * vector2;
-            springs[num4].mass2.force -= result * vector2;
-            num = Mathf.Abs(angle);
-            num3 += num;
+            float angle = MathHelper.GetAngle(springs[i].rotation * Vector3.forward, springs[next].rotation * Vector3.forward, springs[i].rotation * Vector3.up);
+            smoothedAngle = smoothedAngle * 0.9f + 0.1f * lastAngle;
+            strength = -2f * Mathf.Pow(angle, 3f) / (0.05f + smoothedAngle);
+            Vector3 push = springs[i].rotation * Vector3.right * springs[i].length;
+            Vector3 nextPush = springs[next].rotation * Vector3.right * springs[next].length;
+            springs[i].mass1.force -= strength * push;
+            springs[i].mass2.force += strength * push;
+            springs[next].mass1.force += strength * nextPush;
+            springs[next].mass2.force -= strength * nextPush;
+            lastAngle = Mathf.Abs(angle);
+            totalAngle += lastAngle;
         }
-        return num3;
+        return totalAngle;
     }
 
     protected void ProcessForces(RacingLineInformation info, List<RacingLineOptimization.Spring> springs, List<RacingLineOptimization.Mass> masses, RacingLineOptimization.Technique technique) {
         using (List<RacingLineOptimization.Mass>.Enumerator enumerator = masses.GetEnumerator()) {
             while (enumerator.MoveNext()) {
-                RacingLineOptimization.Mass current = enumerator.Current;
+                RacingLineOptimization.Mass mass = enumerator.Current;
                 // Forces are rebuilt from zero each step, and velocity loses 10% each step as
                 // damping.
-                current.force = Vector3.zero;
-                current.velocity *= 0.9f;
+                mass.force = Vector3.zero;
+                mass.velocity *= 0.9f;
             }
         }
         using (List<RacingLineOptimization.Spring>.Enumerator enumerator2 = springs.GetEnumerator()) {
             while (enumerator2.MoveNext()) {
-                RacingLineOptimization.Spring current2 = enumerator2.Current;
-                Vector3 vector = current2.mass1.position - current2.mass2.position;
-                // Hooke force along the link; the vector is not normalised, so force grows with
+                RacingLineOptimization.Spring spring = enumerator2.Current;
+                Vector3 stretch = spring.mass1.position - spring.mass2.position;
+                // Hooke force along the link; the stretch is not normalised, so force grows with
                 // length squared.
-                current2.mass1.force += vector * current2.stiffness * (vector.magnitude - current2.restLength);
-                current2.mass2.force -= vector * current2.stiffness * (vector.magnitude - current2.restLength);
+                spring.mass1.force += stretch * spring.stiffness * (stretch.magnitude - spring.restLength);
+                spring.mass2.force -= stretch * spring.stiffness * (stretch.magnitude - spring.restLength);
             }
         }
         switch (technique) {
@@ -709,58 +709,58 @@ public class RacingLineOptimization {
 
     protected void ProcessPositions(RacingLineInformation info, List<RacingLineOptimization.Mass> masses) {
         // On an open path the two end masses never move.
-        int num = 1;
-        int num2 = masses.Count - 2;
+        int first = 1;
+        int last = masses.Count - 2;
         if (info.racingLine.closedPath) {
-            num = 0;
-            num2 = masses.Count - 1;
+            first = 0;
+            last = masses.Count - 1;
         }
-        for (int i = num; i <= num2; i++) {
+        for (int i = first; i <= last; i++) {
             RacingLineOptimization.Mass mass = masses[i];
             int index = info.nodeTree.FindNearest(mass.position);
-            RacingLineNode racingLineNode = info.nodes[index];
-            Vector3 vector = mass.position - racingLineNode.position;
-            float magnitude = vector.magnitude;
-            float angle = MathHelper.GetAngle(racingLineNode.rotation * Vector3.forward, vector, racingLineNode.rotation * Vector3.up);
-            float num3 = 0.6f * racingLineNode.leftBorderDistance;
-            float num4 = 0.6f * racingLineNode.rightBorderDistance;
-            Vector3 position = mass.position;
+            RacingLineNode nearest = info.nodes[index];
+            Vector3 offset = mass.position - nearest.position;
+            float distance = offset.magnitude;
+            float angle = MathHelper.GetAngle(nearest.rotation * Vector3.forward, offset, nearest.rotation * Vector3.up);
+            float leftLimit = 0.6f * nearest.leftBorderDistance;
+            float rightLimit = 0.6f * nearest.rightBorderDistance;
+            Vector3 oldPosition = mass.position;
             // Applies the move only while the mass is inside 60% of the border distance on its own
             // side of the nearest node; a move that ends outside is undone and stops the mass.
-            if (Mathf.Approximately(angle, 0f) || (angle > float.Epsilon && magnitude <= num4) || (angle < -1E-45f && magnitude <= num3)) {
+            if (Mathf.Approximately(angle, 0f) || (angle > float.Epsilon && distance <= rightLimit) || (angle < -float.Epsilon && distance <= leftLimit)) {
                 mass.position += mass.velocity;
-                vector = mass.position - racingLineNode.position;
-                magnitude = vector.magnitude;
-                angle = MathHelper.GetAngle(racingLineNode.rotation * Vector3.forward, vector, racingLineNode.rotation * Vector3.up);
+                offset = mass.position - nearest.position;
+                distance = offset.magnitude;
+                angle = MathHelper.GetAngle(nearest.rotation * Vector3.forward, offset, nearest.rotation * Vector3.up);
             }
-            if (angle > float.Epsilon && magnitude > num4) {
-                mass.position = position;
+            if (angle > float.Epsilon && distance > rightLimit) {
+                mass.position = oldPosition;
                 mass.velocity = Vector3.zero;
-            } else if (angle < -1E-45f && magnitude > num3) {
-                mass.position = position;
+            } else if (angle < -float.Epsilon && distance > leftLimit) {
+                mass.position = oldPosition;
                 mass.velocity = Vector3.zero;
             }
         }
     }
 
     protected void ProcessVelocities(List<RacingLineOptimization.Mass> masses) {
-        float num = 0f;
+        float maxForce = 0f;
         using (List<RacingLineOptimization.Mass>.Enumerator enumerator = masses.GetEnumerator()) {
             while (enumerator.MoveNext()) {
-                RacingLineOptimization.Mass current = enumerator.Current;
-                float magnitude = current.force.magnitude;
-                if (magnitude > num) {
-                    num = magnitude;
+                RacingLineOptimization.Mass mass = enumerator.Current;
+                float magnitude = mass.force.magnitude;
+                if (magnitude > maxForce) {
+                    maxForce = magnitude;
                 }
             }
         }
         using (List<RacingLineOptimization.Mass>.Enumerator enumerator2 = masses.GetEnumerator()) {
             while (enumerator2.MoveNext()) {
-                RacingLineOptimization.Mass current2 = enumerator2.Current;
+                RacingLineOptimization.Mass mass = enumerator2.Current;
                 // Scales forces so the strongest mass moves at most 0.1 per step; with every force
                 // zero this divides by zero and gives NaN velocities.
-                float d = -0.1f / (current2.weight * num);
-                current2.velocity += current2.force * d;
+                float scale = -0.1f / (mass.weight * maxForce);
+                mass.velocity += mass.force * scale;
             }
         }
     }
