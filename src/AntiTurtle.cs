@@ -20,13 +20,13 @@ namespace MELDENEX
       // degrees, e.g. 135 degrees gives half.
       if (Mathf.Abs(angle) > Mathf.PI / 2f)
       {
-        float upVelocityAxis = -System.Math.Sign(transform.InverseTransformVector(rigidbody.angularVelocity).z);
-        if (Mathf.Abs(upVelocityAxis) < 0.1f)
+        float side = -System.Math.Sign(transform.InverseTransformVector(rigidbody.angularVelocity).z);
+        if (Mathf.Abs(side) < 0.1f)
         {
           // If the angular velocity has no sign, the roll direction picks the side.
-          upVelocityAxis = Mathf.Sign(angle);
+          side = Mathf.Sign(angle);
         }
-        center.x -= Mathf.InverseLerp(Mathf.PI / 2f, Mathf.PI, Mathf.Abs(angle)) * upVelocityAxis * m_strength;
+        center.x -= Mathf.InverseLerp(Mathf.PI / 2f, Mathf.PI, Mathf.Abs(angle)) * side * m_strength;
       }
 
       // Lowers the centre most on the side and least upright or upside down, e.g. 90 degrees
