@@ -16,13 +16,13 @@ public class BackflipAchievement : AchievementLogic
     private IDisposable m_event;
     // We need to count all flips. Whether the race is won or lost doesn't matter. OnGameFinished can't give us that info,
     // so we set it ourselves.
-    private bool m_ok;
+    private bool m_backflipped;
 
     public override void OnGameStart ( string levelName, int localPlayerId, bool multiplayer, string[] args )
     {
         m_playerId = localPlayerId;
         // Each game starts with no backflip, and an earlier game's subscription is dropped.
-        m_ok = false;
+        m_backflipped = false;
         if ( m_event != null )
             m_event.Dispose();
         m_event = Event.Get<FlyCheck.Message>( FlyCheck.MessageType.BackFlip ).Subscribe( FlipDone );
@@ -37,7 +37,7 @@ public class BackflipAchievement : AchievementLogic
     public override int OnGameFinished ( PlayerInfo[] classification )
     {
         // Returns 1 if the local player backflipped at least once this game, win or lose.
-        return m_ok ? 1 : 0;
+        return m_backflipped ? 1 : 0;
     }
 
     /// <summary>
@@ -61,7 +61,7 @@ public class BackflipAchievement : AchievementLogic
         // Backflips by other players are ignored.
         if ( m.m_playerId == m_playerId )
         {
-            m_ok = true;
+            m_backflipped = true;
             // We don't dispose here, just mark our status; the subscription is disposed in OnGameDestroy.
         }
     }
