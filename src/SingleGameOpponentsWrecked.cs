@@ -11,13 +11,13 @@ namespace MELDENEX
 public class SingleGameOpponentsWrecked : AchievementLogic
 {
     private int m_playerId;
-    private int m_number;
+    private int m_requiredWrecks;
 
     public override void OnGameStart ( string levelName, int localPlayerId, bool multiplayer, string[] args )
     {
         m_playerId = localPlayerId;
         // args[0] is the required count and must parse as an integer.
-        m_number = Convert.ToInt32( args[0] );
+        m_requiredWrecks = Convert.ToInt32( args[0] );
     }
 
     /// <summary>
@@ -31,7 +31,7 @@ public class SingleGameOpponentsWrecked : AchievementLogic
         var p = classification == null ? null : Array.Find( classification, i => i.m_Id == m_playerId );
         // Reaching the count exactly is enough, e.g. 3 required and 3 wrecked gives 1. Without
         // the local player in the classification it gives 0.
-        return p != null && p.m_opponentsWrecked >= m_number ? 1 : 0;
+        return p != null && p.m_opponentsWrecked >= m_requiredWrecks ? 1 : 0;
     }
 
     public override void OnGameDestroy ()
