@@ -454,8 +454,8 @@ namespace MELDENEX {
                 m_engineSmoke.Play();
                 // Smoke lifetime grows from 0.2s at 80% engine health to 1.0s when the engine is
                 // fully destroyed.
-                float sizeDelta = Mathf.Lerp(0.1f, 0.5f, Mathf.Clamp01((0.8f - m_engine.percentage) / 0.8f));
-                m_engineSmoke.startLifetime = sizeDelta * 2.0f;
+                float halfLifetime = Mathf.Lerp(0.1f, 0.5f, Mathf.Clamp01((0.8f - m_engine.percentage) / 0.8f));
+                m_engineSmoke.startLifetime = halfLifetime * 2.0f;
             }
 
             // The smoke above updates every step; everything below runs only after damage has been
@@ -565,12 +565,12 @@ namespace MELDENEX {
 
         private int WheelsAlive()
         {
-            int res = 0;
-            res += m_frontLeftWheel.dead ?      0 : 1;
-            res += m_frontRightWheel.dead ?     0 : 1;
-            res += m_rearLeftWheel.dead ?       0 : 1;
-            res += m_rearRightWheel.dead ?      0 : 1;
-            return res;
+            int alive = 0;
+            alive += m_frontLeftWheel.dead ?      0 : 1;
+            alive += m_frontRightWheel.dead ?     0 : 1;
+            alive += m_rearLeftWheel.dead ?       0 : 1;
+            alive += m_rearRightWheel.dead ?      0 : 1;
+            return alive;
         }
 
         private static void UpdateSuspension(CarWheel wheel, Life life, CarSetup.Suspension setup)
