@@ -26,18 +26,18 @@ namespace MELDENEX
 		{
 			get
 			{
-				List<Collider> l = new List<Collider>();
-				foreach (Collider[] arr in new Collider[][] { 
+				List<Collider> colliders = new List<Collider>();
+				foreach (Collider[] zone in new Collider[][] { 
 					m_frontLeft, m_frontRight, m_frontLeftWing, m_frontRightWing, m_centerLeft,
 					m_centerRight, m_rearLeftWing, m_rearRightWing, m_rearLeft, m_rearRight }) {
 
-					foreach (Collider c in arr) {
-						if (!l.Contains(c))
-							l.Add(c);
+					foreach (Collider c in zone) {
+						if (!colliders.Contains(c))
+							colliders.Add(c);
 					}
 				}
 
-				return l.ToArray();
+				return colliders.ToArray();
 			}
 		}
 	}
