@@ -319,8 +319,8 @@ namespace MELDENEX
 			var leftOutCode = ComputeOutCode(rectExtents, additionalWidth, p0);
 			var rightOutCode = ComputeOutCode(rectExtents, additionalWidth, p1);
 
-			var p0p = p0;
-			var p1p = p1;
+			var clippedLeft = p0;
+			var clippedRight = p1;
 
 			bool crosses = false;
 
@@ -344,36 +344,36 @@ namespace MELDENEX
 
 					if ((outCode & OutCode.Top) != 0)
 					{
-						intersection.x = p0p.x + (p1p.x - p0p.x) * (rectExtents.y - p0p.y) / (p1p.y - p0p.y);
+						intersection.x = clippedLeft.x + (clippedRight.x - clippedLeft.x) * (rectExtents.y - clippedLeft.y) / (clippedRight.y - clippedLeft.y);
 						intersection.y = rectExtents.y;
 					}
 					else if ((outCode & OutCode.Bottom) != 0)
 					{
-						intersection.x = p0p.x + (p1p.x - p0p.x) * (-rectExtents.y - p0p.y) / (p1p.y - p0p.y);
+						intersection.x = clippedLeft.x + (clippedRight.x - clippedLeft.x) * (-rectExtents.y - clippedLeft.y) / (clippedRight.y - clippedLeft.y);
 						intersection.y = -rectExtents.y;
 					}
 					else if ((outCode & OutCode.Right) != 0)
 					{
 						// The sides are slanted, so the clip uses a line intersection instead of a
 						// fixed x.
-						var hit = MathfX.Intersects(p0p, p1p, new Vector2(rectExtents.x - additionalWidth, rectExtents.y), new Vector2(rectExtents.x, -rectExtents.y), out intersection);
+						MathfX.Intersects(clippedLeft, clippedRight, new Vector2(rectExtents.x - additionalWidth, rectExtents.y), new Vector2(rectExtents.x, -rectExtents.y), out intersection);
 					}
 					else if ((outCode & OutCode.Left) != 0)
 					{
-						var hit = MathfX.Intersects(p0p, p1p, new Vector2(-rectExtents.x + additionalWidth, rectExtents.y), -rectExtents, out intersection);
+						MathfX.Intersects(clippedLeft, clippedRight, new Vector2(-rectExtents.x + additionalWidth, rectExtents.y), -rectExtents, out intersection);
 					}
 
 					if (outCode == leftOutCode)
 					{
-						p0p.x = intersection.x;
-						p0p.y = intersection.y;
-						leftOutCode = ComputeOutCode(rectExtents, additionalWidth, p0p);
+						clippedLeft.x = intersection.x;
+						clippedLeft.y = intersection.y;
+						leftOutCode = ComputeOutCode(rectExtents, additionalWidth, clippedLeft);
 					}
 					else
 					{
-						p1p.x = intersection.x;
-						p1p.y = intersection.y;
-						rightOutCode = ComputeOutCode(rectExtents, additionalWidth, p1p);
+						clippedRight.x = intersection.x;
+						clippedRight.y = intersection.y;
+						rightOutCode = ComputeOutCode(rectExtents, additionalWidth, clippedRight);
 					}
 				}
 			}
@@ -386,11 +386,11 @@ namespace MELDENEX
 
 			// Share of the car's front width that falls inside the wake. For example, a clipped
 			// length of 1.2 over a full width of 2 is 0.6.
-			var wideEnough = (p1p - p0p).magnitude / (frontRight - frontLeft).magnitude > m_requiredWidthPercentage;
+			var wideEnough = (clippedRight - clippedLeft).magnitude / (frontRight - frontLeft).magnitude > m_requiredWidthPercentage;
 
 			m_canDraftCache.Add(other, wideEnough);
 
-			Debug.DrawLine(transform.TransformPoint(new Vector3(p0p.x, 0, p0p.y)), transform.TransformPoint(new Vector3(p1p.x, 0, p1p.y)), Color.green, 0, false);
+			Debug.DrawLine(transform.TransformPoint(new Vector3(clippedLeft.x, 0, clippedLeft.y)), transform.TransformPoint(new Vector3(clippedRight.x, 0, clippedRight.y)), Color.green, 0, false);
 
 			return wideEnough;
 		}
