@@ -45,7 +45,7 @@ namespace MELDENEX
 
 		bool isAI
 		{
-			get { return (object)ai != null && ai != Guid.Empty; }
+			get { return ai != Guid.Empty; }
 		}
 
 		void Awake()
