@@ -13,10 +13,10 @@ namespace MELDENEX {
         /// True only when there are no errors; a null prefab yields one error, so it returns false.
         /// </summary>
         public static bool ValidLogic(GameObject logic) {
-            String[] messages;
-            GetLogicValidationMessages(logic, out messages);
+            String[] errors;
+            GetLogicValidationMessages(logic, out errors);
 
-            return messages.Length == 0;
+            return errors.Length == 0;
         }
 
         /// <summary>
@@ -105,14 +105,14 @@ namespace MELDENEX {
             // forward is +Z.
             if (modelBounds.size.z < modelBounds.size.x) warns.Add("The model should be oriented along the Z axis");
 
-            var components = model.GetComponentsInChildren<MeshRenderer>(true);
+            var renderers = model.GetComponentsInChildren<MeshRenderer>(true);
 
             // These names must match the strings passed to SetLifeVisuals, or a damage part gets a
             // null mesh filter.
             var mandatoryParts = new String[] { "bumperFront", "frontgrill", "hood", "wingFrontLeft", "wingFrontRight", "wingBackLeft", "wingBackRight", "boot", "bumperBack" };
             foreach(var part in mandatoryParts) {
                 // note: loop variable capture
-                if (!Array.Exists(components, r => r.name == part)) warns.Add(String.Format("No '{0}' game object with a mesh found", part));
+                if (!Array.Exists(renderers, r => r.name == part)) warns.Add(String.Format("No '{0}' game object with a mesh found", part));
 
             }
 
@@ -134,10 +134,10 @@ namespace MELDENEX {
         }
 
         public static bool ValidModel(GameObject model) {
-            String[] messages, warnings, infos;
-            GetModelValidationMessages(model, out messages, out warnings, out infos);
+            String[] errors, warnings, infos;
+            GetModelValidationMessages(model, out errors, out warnings, out infos);
 
-            return messages.Length == 0;
+            return errors.Length == 0;
         }
 
         /// <summary>
@@ -224,8 +224,8 @@ namespace MELDENEX {
             colliders.transform.parent = target.transform;
             colliders.name = "Colliders";
 
-            var control = target.GetComponent<CarCollisionController>();
-            control.SetColliders(colliders.wrapped);
+            var collisionController = target.GetComponent<CarCollisionController>();
+            collisionController.SetColliders(colliders.wrapped);
 
             var visuals = target.GetComponent<CarVisuals>();
             // Visuals ignore the car's own colliders, presumably so wheel raycasts do not hit the
