@@ -45,7 +45,7 @@ namespace MELDENEX
 
 		bool isAI
 		{
-			get { return ai != Guid.Empty; }
+			get { return (object)ai != null && ai != Guid.Empty; }
 		}
 
 		void Awake()
