@@ -124,15 +124,15 @@ namespace MELDENEX
             var leftVerts = Array.FindAll(verts, v => v.position.x < max.x);
             var rightVerts = Array.FindAll(verts, v => v.position.x > min.x);
             var ltVert = leftVerts[0].position.y > leftVerts[1].position.y ? leftVerts[0] : leftVerts[1];
-            var rbVert = rightVerts[0].position.y > rightVerts[1].position.y ? rightVerts[0] : rightVerts[1];
+            var rtVert = rightVerts[0].position.y > rightVerts[1].position.y ? rightVerts[0] : rightVerts[1];
             var lbVert = leftVerts[0].position.y < leftVerts[1].position.y ? leftVerts[0] : leftVerts[1];
-            var rtVert = rightVerts[0].position.y < rightVerts[1].position.y ? rightVerts[0] : rightVerts[1];
+            var rbVert = rightVerts[0].position.y < rightVerts[1].position.y ? rightVerts[0] : rightVerts[1];
             return new UIVertex[]
             {
                 lbVert,
                 ltVert,
-                rbVert,
                 rtVert,
+                rbVert,
             };
         }
 
