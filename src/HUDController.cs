@@ -231,7 +231,7 @@ namespace MELDENEX {
             for (int i = 0; i < m_parts.Length; ++i) {
                 // Each part takes 3 bits, since statuses are 0..4. With 14 parts that uses 42 bits
                 // of the long.
-                newStatus |= ((long)PartStatus(m_parts[i].percentage)) << ((3*i) % 64);
+                newStatus |= (long)PartStatus(m_parts[i].percentage) << (3*i);
             }
 
             byte engineStatus = (byte)PartStatus(m_damage.m_engine.percentage);
@@ -288,13 +288,13 @@ namespace MELDENEX {
             GameType.current.SoftRespawn(GameType.current.GetLocalPlayerInfo().m_Id);
         }
 
-        void EnableCarPartsIndicators(bool en) {
+        void EnableCarPartsIndicators(bool enable) {
             foreach (var indicator in m_damageIndicators) {
-                indicator.gameObject.SetActive(en);
+                indicator.gameObject.SetActive(enable);
             }
-            m_engine.gameObject.SetActive(en);
-            m_transmission.gameObject.SetActive(en);
-            m_suspension.gameObject.SetActive(en);
+            m_engine.gameObject.SetActive(enable);
+            m_transmission.gameObject.SetActive(enable);
+            m_suspension.gameObject.SetActive(enable);
         }
 
         /// <summary>
