@@ -74,8 +74,8 @@ namespace MELDENEX {
 			m_events = null;
 		}
 
-		void SensitivityChanged(float v) {
-			m_gyroSensi = 1f / v;
+		void SensitivityChanged(float sensitivity) {
+			m_gyroSensi = 1f / sensitivity;
 		}
 
 		void TypeChanged(int type) {
