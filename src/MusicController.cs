@@ -259,7 +259,7 @@ namespace MELDENEX {
 				m_routine = StartLoopableMusic(levelMusic.wrapped);
 			} else if (level <= m_mainMenuSceneIndex) {
 				// Coming back from a scene after the main menu skips the intro.
-				m_routine = ((m_previousScene > m_mainMenuSceneIndex) ? StartLoopableMusic(m_mainMenuMusicWithoutIntro) : StartLoopableMusic(m_mainMenuMusic));
+				m_routine = (m_previousScene > m_mainMenuSceneIndex) ? StartLoopableMusic(m_mainMenuMusicWithoutIntro) : StartLoopableMusic(m_mainMenuMusic);
 			} else if (level == m_editorSceneIndex) {
 				m_routine = StartRandomMusic(m_editorMusics);
 			} else {
