@@ -25,34 +25,34 @@ public class RaceGame : GameType
     // Comparison method for ordering players during the race
     int ClassificationCompare ( PlayerInfo a, PlayerInfo b )
     {
-        PlayerRaceInfo aa = (PlayerRaceInfo)a;
-        PlayerRaceInfo bb = (PlayerRaceInfo)b;
+        PlayerRaceInfo infoA = (PlayerRaceInfo)a;
+        PlayerRaceInfo infoB = (PlayerRaceInfo)b;
         // Forfeited players always sort after those still active.
-        if ( aa.m_forfeited && !bb.m_forfeited )
+        if ( infoA.m_forfeited && !infoB.m_forfeited )
         {
             return 1;
         }
-        if ( !aa.m_forfeited && bb.m_forfeited )
+        if ( !infoA.m_forfeited && infoB.m_forfeited )
         {
             return -1;
         }
         // Both forfeited: the later forfeit ranks higher, e.g. forfeits at 120 s and 90 s put the
         // 120 s player first.
-        if ( aa.m_forfeited )
+        if ( infoA.m_forfeited )
         {
-            return bb.m_finishTime.CompareTo( aa.m_finishTime );
+            return infoB.m_finishTime.CompareTo( infoA.m_finishTime );
         }
         // A finish time above zero marks a finished player; finishers rank by earliest time and
         // ahead of anyone still racing.
-        if ( aa.m_finishTime > 0.0f && bb.m_finishTime > 0.0f )
+        if ( infoA.m_finishTime > 0.0f && infoB.m_finishTime > 0.0f )
         {
-            return aa.m_finishTime.CompareTo( bb.m_finishTime );
+            return infoA.m_finishTime.CompareTo( infoB.m_finishTime );
         }
-        if ( aa.m_finishTime > 0.0f )
+        if ( infoA.m_finishTime > 0.0f )
         {
             return -1;
         }
-        if ( bb.m_finishTime > 0.0f )
+        if ( infoB.m_finishTime > 0.0f )
         {
             return 1;
         }
@@ -62,8 +62,8 @@ public class RaceGame : GameType
             return 0;
         }
         int nsectors = m_checkpoints.checkpoints.Count;
-        GameObject carA = GetCar( aa.m_Id );
-        GameObject carB = GetCar( bb.m_Id );
+        GameObject carA = GetCar( infoA.m_Id );
+        GameObject carB = GetCar( infoB.m_Id );
         VehicleInterface viA = ProRacingAI.GetVehicleInterface( carA.rigidbody );
         VehicleInterface viB = ProRacingAI.GetVehicleInterface( carB.rigidbody );
         int lapA = m_checkpoints.GetCurrentLap( viA );
@@ -218,14 +218,14 @@ public class RaceGame : GameType
         base.AllCarsSpawned();
         // Checkpoint events are delivered by method name to this object, so the names below must
         // match its handlers.
-        GameObject raceEventHandler = new GameObject( "Race event handler" );
-        var rev = raceEventHandler.AddComponent<RaceEventHandler>();
-        rev.m_game = this;
+        GameObject handlerObject = new GameObject( "Race event handler" );
+        var eventHandler = handlerObject.AddComponent<RaceEventHandler>();
+        eventHandler.m_game = this;
         m_checkpoints = m_checkpoints ?? BaseCheckpointManager.instance;
         m_checkpoints.laps = numLaps;
-        m_checkpoints.raceStartEvent = new EventCallback( rev.gameObject, "RaceStarted" );
-        m_checkpoints.lapCompletedEvent = new EventCallback( rev.gameObject, "LapCompleted" );
-        m_checkpoints.raceCompletedEvent = new EventCallback( rev.gameObject, "RaceCompleted" );
+        m_checkpoints.raceStartEvent = new EventCallback( eventHandler.gameObject, "RaceStarted" );
+        m_checkpoints.lapCompletedEvent = new EventCallback( eventHandler.gameObject, "LapCompleted" );
+        m_checkpoints.raceCompletedEvent = new EventCallback( eventHandler.gameObject, "RaceCompleted" );
         // From here on AllowBecomeActive rejects new players.
         m_raceStarted = true;
     }
