@@ -631,8 +631,7 @@ namespace MELDENEX
 
 		protected void ForceBrakes(GameObject car, bool force)
 		{
-			PlayerCarController pc = car.GetComponent<PlayerCarController>();
-			pc.ForceBrakes(force);
+			car.GetComponent<PlayerCarController>().ForceBrakes(force);
 		}
 
 		/// <summary>
@@ -798,11 +797,11 @@ namespace MELDENEX
 			int idx = 0;
 			foreach (Hit hit in chain) {
 				float airCrashMultiplier = 1;
-				GameObject cNudgee = GetCar(hit.m_secondId);
-				GameObject cNudger = GetCar(hit.m_firstId);
+				GameObject nudgeeCar = GetCar(hit.m_secondId);
+				GameObject nudgerCar = GetCar(hit.m_firstId);
 				// This counts as an air crash only when both cars of this hit are airborne. It
 				// raises an AirCrash event for every such hit in the chain.
-				if (FlyCheck.Flying(cNudgee) && FlyCheck.Flying(cNudger)) {
+				if (FlyCheck.Flying(nudgeeCar) && FlyCheck.Flying(nudgerCar)) {
 					airCrashMultiplier = 1.3f;
 					Event.Get<CrashEvent>(MessageType.AirCrash).OnNext(new CrashEvent() { m_idA = hit.m_firstId, m_idB = hit.m_secondId} );
 				}
@@ -1121,10 +1120,10 @@ namespace MELDENEX
 				// This wraps to the first car after the last one. The loop below moves the
 				// enumerator forward idx more times, so it stops on the key at that position.
 				idx = (idx + 1) % carIds.Count;
-				var enumr = carIds.GetEnumerator();
-				while (enumr.MoveNext() && idx > 0)
+				var enumerator = carIds.GetEnumerator();
+				while (enumerator.MoveNext() && idx > 0)
 					idx--;
-				return enumr.Current;
+				return enumerator.Current;
 			}
 
 			// 0 is returned when no human car exists, which callers treat as "not spectating".
@@ -1153,10 +1152,10 @@ namespace MELDENEX
 				idx = (idx - 1) % carIds.Count;	///< if currentTarget is the first -1, go back to the array bounds
 				idx = (idx >= 0 ? idx : idx + carIds.Count);
 
-				var enumr = carIds.GetEnumerator();
-				while (enumr.MoveNext() && idx > 0)
+				var enumerator = carIds.GetEnumerator();
+				while (enumerator.MoveNext() && idx > 0)
 					idx--;
-				return enumr.Current;
+				return enumerator.Current;
 			}
 
 			return 0;
