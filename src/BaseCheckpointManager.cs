@@ -32,8 +32,7 @@ public class BaseCheckpointManager : MonoBehaviour
                 Destroy(_instance.gameObject);
             }
 
-            GameObject obj = new GameObject(goName);
-            _instance = obj.AddComponent("CheckpointManager") as BaseCheckpointManager;
+            _instance = new GameObject(goName).AddComponent("CheckpointManager") as BaseCheckpointManager;
         }
     }
 
@@ -135,7 +134,7 @@ public class BaseCheckpointManager : MonoBehaviour
 
     protected VehicleInterface absoluteBestLapVehicle;
 
-    protected List<VehicleInterface> absoluteBestSectorVehicle;
+    protected List<VehicleInterface> absoluteBestSectorVehicles;
 
     static private string goName = "CheckpointManager";
 
@@ -420,7 +419,7 @@ public class BaseCheckpointManager : MonoBehaviour
     {
         // Indexed per checkpoint; the list is rebuilt in SetCheckpointColliders, so sector must be
         // within 0 to checkpoint count - 1.
-        return absoluteBestSectorVehicle[sector];
+        return absoluteBestSectorVehicles[sector];
     }
 
     protected VehicleInterface[] _GetAccurateClasification()
@@ -447,15 +446,15 @@ public class BaseCheckpointManager : MonoBehaviour
     /// </summary>
     protected VehicleInterface[] _GetClasification(Comparison<RaceInformation> comparison)
     {
-        List<RaceInformation> list = new List<RaceInformation>(info.Values);
-        list.Sort(comparison);
+        List<RaceInformation> sorted = new List<RaceInformation>(info.Values);
+        sorted.Sort(comparison);
 
         List<VehicleInterface> classification = new List<VehicleInterface>();
-        foreach (RaceInformation i in list)
+        foreach (RaceInformation r in sorted)
         {
-            if (i != null && i.vehicle != null)
+            if (r != null && r.vehicle != null)
             {
-                classification.Add(i.vehicle);
+                classification.Add(r.vehicle);
             }
         }
 
@@ -900,7 +899,7 @@ public class BaseCheckpointManager : MonoBehaviour
 
                     if (absoluteBestSectorTime == null || (sectorTime != null && absoluteBestSectorTime != null && sectorTime.Value < absoluteBestSectorTime.Value))
                     {
-                        absoluteBestSectorVehicle[checkpointIndex] = car;
+                        absoluteBestSectorVehicles[checkpointIndex] = car;
                         isOAB = true;
                     }
                 }
@@ -928,7 +927,7 @@ public class BaseCheckpointManager : MonoBehaviour
 
                     if (absoluteBestSectorTime == null || (sectorTime != null && absoluteBestSectorTime != null && sectorTime.Value < absoluteBestSectorTime.Value))
                     {
-                        absoluteBestSectorVehicle[checkpointIndex] = car;
+                        absoluteBestSectorVehicles[checkpointIndex] = car;
                         isOAB = true;
                     }
                 }
@@ -1113,11 +1112,11 @@ public class BaseCheckpointManager : MonoBehaviour
             {
                 pitStopInformation.pitStopStartTime = Time.fixedTime;
 
-                float? time = null;
+                float? duration = null;
                 // A stop-and-go penalty is reported with a duration of 10.
-                if (raceInformation.plannedPitStop == PitStopType.StopAndGoPenalty) time = 10;
+                if (raceInformation.plannedPitStop == PitStopType.StopAndGoPenalty) duration = 10;
 
-                InvokeEventCallback(pitStopStartEvent, new PitStopStartEvent(car, currentLap, raceInformation.plannedPitStop, time));
+                InvokeEventCallback(pitStopStartEvent, new PitStopStartEvent(car, currentLap, raceInformation.plannedPitStop, duration));
             }
         }
     }
@@ -1260,7 +1259,7 @@ public class BaseCheckpointManager : MonoBehaviour
         {
             absoluteBestLapVehicle = newV;
         }
-        absoluteBestSectorVehicle = absoluteBestSectorVehicle.ConvertAll(v => v == oldV ? newV : v);
+        absoluteBestSectorVehicles = absoluteBestSectorVehicles.ConvertAll(v => v == oldV ? newV : v);
         _RemoveVehicle(oldV);
     }
 
@@ -1392,10 +1391,10 @@ public class BaseCheckpointManager : MonoBehaviour
         // Overall bests are cleared because checkpoint indices may have changed.
         absoluteBestLapVehicle = null;
 
-        absoluteBestSectorVehicle = new List<VehicleInterface>();
+        absoluteBestSectorVehicles = new List<VehicleInterface>();
         for (int i = 0; i < checkpoints.Count; i++)
         {
-            absoluteBestSectorVehicle.Add(null);
+            absoluteBestSectorVehicles.Add(null);
         }
     }
 
