@@ -109,8 +109,8 @@ namespace MELDENEX
 		{
 			yield return new WaitForSeconds(5);
 
-			GameObject pc = GetCar(playerId);
-			if (pc == null || pc.GetComponent<CarDamage>().dead)
+			GameObject car = GetCar(playerId);
+			if (car == null || car.GetComponent<CarDamage>().dead)
 			{
 				Respawn (playerId);
 			}
@@ -121,13 +121,13 @@ namespace MELDENEX
 			// Only points with the shortest spawn queue are used, and of those only points with no
 			// car within radius 1 on the "Car" layer. If every candidate is blocked, any of them is
 			// used: GameType.Update holds the queued spawn until its point is clear.
-			int spawnPointQueue = Mathf.Min(System.Array.ConvertAll(spawnPoints, t => SpawnQueueLength(t)));
+			int shortestQueue = Mathf.Min(System.Array.ConvertAll(spawnPoints, t => SpawnQueueLength(t)));
 
 			var validPoints = new List<Transform>();
 			var candidates = new List<Transform>();
 			foreach (Transform each in spawnPoints)
 			{
-				if (SpawnQueueLength(each) > spawnPointQueue) continue;
+				if (SpawnQueueLength(each) > shortestQueue) continue;
 				candidates.Add(each);
 				
 				if (!Physics.CheckSphere(each.position, 1, 1 << LayerMask.NameToLayer("Car")))
