@@ -38,10 +38,10 @@ namespace MELDENEX
       m_colliders = Array.ConvertAll(GetComponentsInChildren<Collider>(), c => c.gameObject);
       m_renderers = GetComponentsInChildren<Renderer>();
 
-      var bound = GetComponentInChildren<CarCollidersWrapper>().wrapped.m_bounds;
-      m_capsuleRadius = bound.extents.x;
+      var bounds = GetComponentInChildren<CarCollidersWrapper>().wrapped.m_bounds;
+      m_capsuleRadius = bounds.extents.x;
       // The capsule spans the collider bounds lengthwise, with the radius taken from the width.
-      m_capsuleHalfLength = bound.extents.z - m_capsuleRadius;
+      m_capsuleHalfLength = bounds.extents.z - m_capsuleRadius;
       // Activate may run before Start; a zero end time here means no ghost was asked for.
       if (m_end < float.Epsilon)
       {
