@@ -53,10 +53,10 @@ namespace MELDENEX
                 var le   = go.GetComponent<LayoutElement>();
                 // Images take half the credits view width, with height kept to the sprite's
                 // aspect; e.g. a 600-wide view and a 200x100 sprite give 300x150.
-                Vector2  b  = ((RectTransform)transform).rect.size;
-                Vector2 sz  = e.m_image.rect.size;
-                le.preferredWidth  = b.x * .5f;
-                le.preferredHeight = b.x * .5f * sz.y / sz.x;
+                Vector2 viewSize   = ((RectTransform)transform).rect.size;
+                Vector2 spriteSize = e.m_image.rect.size;
+                le.preferredWidth  = viewSize.x * .5f;
+                le.preferredHeight = viewSize.x * .5f * spriteSize.y / spriteSize.x;
                 go.GetComponent<AlphaFalloffFromMask>().effectSize = m_fadeSize;
             }
             else if (!string.IsNullOrEmpty(e.m_left) && !string.IsNullOrEmpty(e.m_right))
@@ -102,11 +102,11 @@ namespace MELDENEX
 
         void Update()
         {
-            Rect b  = ((RectTransform)transform).rect;
-            float yres = b.height;
+            Rect view  = ((RectTransform)transform).rect;
+            float viewHeight = view.height;
             // Ratio of view height to the scrollable range, in normalized units; e.g. view 400,
             // content 2400 gives 400/2000 = 0.2.
-            float res = yres / (m_content.rect.height - yres);
+            float viewRatio = viewHeight / (m_content.rect.height - viewHeight);
 
             // Runs on the first Update rather than in Start, so the content rect has been laid out
             // before the ratio is used.
@@ -114,7 +114,7 @@ namespace MELDENEX
             {
                 // Starts 1.1 view heights above the top, so the first entry scrolls in from off
                 // screen.
-                m_scrollRect.verticalNormalizedPosition = 1f + res * 1.1f;
+                m_scrollRect.verticalNormalizedPosition = 1f + viewRatio * 1.1f;
                 Array.ForEach(GetComponentsInChildren<Graphic>(), (g) => g.enabled = true);
                 m_inited = true;
             }
@@ -123,9 +123,9 @@ namespace MELDENEX
 
             // Once the content has moved 1.1 view heights past the bottom, it wraps back to the
             // start position and loops.
-            if(m_scrollRect.verticalNormalizedPosition < -res * 1.1f)
+            if(m_scrollRect.verticalNormalizedPosition < -viewRatio * 1.1f)
             {
-                m_scrollRect.verticalNormalizedPosition = 1f + res * 1.1f;
+                m_scrollRect.verticalNormalizedPosition = 1f + viewRatio * 1.1f;
             }
         }
     }
