@@ -17,15 +17,15 @@ public class ShopGoodItem : MELDENEX.UI.CollectionItem {
 	public Text m_moneyPrice;
 
 	void Update() {
-		var s = (ShopGood)item;
+		var good = (ShopGood)item;
 
-		m_icon.sprite = s.m_icon;
-		m_name.text = s.m_purchasable.displayName.ToUpper();
-		m_name.color = s.m_color;
+		m_icon.sprite = good.m_icon;
+		m_name.text = good.m_purchasable.displayName.ToUpper();
+		m_name.color = good.m_color;
 
 		// m_priceIndex picks which of the good's prices this tile shows and passes on to the buy
 		// popup.
-		var price = s.m_purchasable.prices[s.m_priceIndex];
+		var price = good.m_purchasable.prices[good.m_priceIndex];
 
 		m_credits.SetActive(price.m_type == Price.Type.Credits || price.m_type == Price.Type.CreditsAndGold);
 		m_creditsPrice.text = price.m_credits.ToString();
