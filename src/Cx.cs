@@ -20,7 +20,7 @@ namespace MELDENEX
 	    private class CountCoroutine
 	    {
 			private MonoBehaviour m_source;
-			private int m_count;
+			private int m_finished;
 			private int m_added;
 			
 			public CountCoroutine(MonoBehaviour source)
@@ -29,21 +29,21 @@ namespace MELDENEX
 			}
 			
 			/// <summary>
-			/// m_added rises when this starts and m_count when the inner coroutine ends, so Done is
+			/// m_added rises when this starts and m_finished when the inner coroutine ends, so Done is
 			/// true only when all started ones have finished.
 			/// </summary>
 			public IEnumerator AddCoroutine(IEnumerator toYield)
 			{
 				m_added++;
 				yield return m_source.StartCoroutine(toYield);
-				m_count++;
+				m_finished++;
 			}
 			
 			public bool Done
 			{
 				get
 				{
-					return m_count == m_added;
+					return m_finished == m_added;
 				}
 			}
 		}
