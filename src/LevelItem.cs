@@ -30,18 +30,18 @@ namespace MELDENEX
 		{
 			base.Start();
 			
-			LevelDefinition d = (LevelDefinition)item;
-			m_image.sprite = d.m_menuSprite;
+			LevelDefinition level = (LevelDefinition)item;
+			m_image.sprite = level.m_menuSprite;
 			
 			// A level lock takes precedence over ownership; at player level 3 with 5 required, the
 			// text reads "LEVEL 5 REQUIRED".
-			bool levelLocked = PlayerLeveling.level < d.levelRequired;
-			bool locked = levelLocked || VirtualEconomy.GetBalance(d) < 1;
+			bool levelLocked = PlayerLeveling.level < level.levelRequired;
+			bool locked = levelLocked || VirtualEconomy.GetBalance(level) < 1;
 			interactable = !locked;
 			
 			m_lock.SetActive(locked);
 			m_lockImage.sprite = levelLocked ? m_levelLockedSprite : m_notOwnedSprite;
-			m_text.text = levelLocked ? "LEVEL " + d.levelRequired + " REQUIRED" : "TAP TO UNLOCK";
+			m_text.text = levelLocked ? "LEVEL " + level.levelRequired + " REQUIRED" : "TAP TO UNLOCK";
 			m_text.color = levelLocked ? m_levelLockedColor : m_notOwnedColor;
 		}
 		protected override void OnDestroy ()
@@ -54,14 +54,14 @@ namespace MELDENEX
 		
 		private void Update ()
 		{
-			LevelDefinition d = (LevelDefinition)item;
-			m_image.sprite = selected ? d.m_menuSpriteSelected : d.m_menuSprite;
+			LevelDefinition level = (LevelDefinition)item;
+			m_image.sprite = selected ? level.m_menuSpriteSelected : level.m_menuSprite;
 		}
 		
 		public void StartPurchase ()
 		{
-			LevelDefinition d = (LevelDefinition)item;
-			BuyPopup.ShowBuyPopup(d);
+			LevelDefinition level = (LevelDefinition)item;
+			BuyPopup.ShowBuyPopup(level);
 		}
 		
 		private void ItemPurchased (PurchasableVirtualItem pvi, string payload)
@@ -72,24 +72,24 @@ namespace MELDENEX
 			interactable = true;
 			m_lock.SetActive(false);
 			
-			LevelDefinition d = (LevelDefinition)item;
+			LevelDefinition level = (LevelDefinition)item;
 			// The purchase payload is sent as custom dimension 1.
 			AsSingleton<GoogleAnalyticsV3>.instance.LogEvent(new EventHitBuilder()
 																.SetEventCategory("Level")
 																.SetEventAction("Unlock")
-		                                                       	.SetEventLabel(d.displayName)
+		                                                       	.SetEventLabel(level.displayName)
 		                                                        .SetCustomDimension(1, payload));
 		}
 		
 		private void LevelReached (int newLevel)
 		{
-			LevelDefinition d = (LevelDefinition)item;
+			LevelDefinition level = (LevelDefinition)item;
 			// Levels below the requirement change nothing. Once it is met, only ownership decides
 			// the lock.
-			if (newLevel < d.levelRequired)
+			if (newLevel < level.levelRequired)
 				return;
 			
-			bool locked = VirtualEconomy.GetBalance(d) < 1;
+			bool locked = VirtualEconomy.GetBalance(level) < 1;
 			interactable = !locked;
 			m_lock.SetActive(locked);
 			m_lockImage.sprite = m_notOwnedSprite;
