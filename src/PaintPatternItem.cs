@@ -15,7 +15,7 @@ public class PaintPatternItem : CustomizationItem<SkinPattern> {
 
 	Image m_image;
 	static Material s_material;
-	static int s_items;
+	static int s_itemCount;
 	IDisposable[] m_events;
 
 	protected override void Awake() {
@@ -25,7 +25,7 @@ public class PaintPatternItem : CustomizationItem<SkinPattern> {
 		// The first item to wake copies the image's material; later items reuse that copy instead
 		// of making their own.
 		s_material = s_material ?? new Material(m_image.material);
-		++s_items;
+		++s_itemCount;
 		m_image.material = s_material;
 
 		m_events = new[] {
@@ -56,7 +56,7 @@ public class PaintPatternItem : CustomizationItem<SkinPattern> {
 		
 		// The last item destroyed frees the shared material and clears it, and the next item to
 		// wake builds a new one.
-		if (--s_items == 0 && s_material != null) {
+		if (--s_itemCount == 0 && s_material != null) {
 			Destroy(s_material);
 			s_material = null;
 		}
