@@ -97,9 +97,9 @@ namespace MELDENEX
 			JsonHelper.GetValue(data, "teamOutline", ref customization.m_teamNameOutline);
 			// The value is assigned only when the key exists, so a missing key keeps every
 			// placement enabled.
-			int i = -1;
-			if (JsonHelper.GetValue(data, "teamPlacement", ref i))
-				customization.m_enabledTeamNames = (SkinTextPlacement)i;
+			int placement = -1;
+			if (JsonHelper.GetValue(data, "teamPlacement", ref placement))
+				customization.m_enabledTeamNames = (SkinTextPlacement)placement;
 			JsonHelper.GetValue(data, "stickers", ref customization.m_stickers);
 			JsonHelper.GetValue(data, "tires", ref customization.m_tires);
 			JsonHelper.GetValue(data, "rims", ref customization.m_rimColor);
