@@ -229,14 +229,14 @@ namespace MELDENEX
 					drawer.AddText(m_customization.m_teamName, element.m_position, font.m_yOffset * fontSize, element.m_angle, font.m_font, fontSize, m_customization.m_teamNameColor, m_customization.m_teamNameOutline, GetOutlineColor(m_customization.m_teamNameColor));
 				}
 
-				var stickerDatas = m_stickers.Find(s => s.m_id == m_customization.m_stickers);
+				var stickerSet = m_stickers.Find(s => s.m_id == m_customization.m_stickers);
 
 				foreach (var sticker in m_definition.m_stickers)
 				{
 					// Stickers are paired by index, and the shorter of the two lists decides how
 					// many are drawn.
-					for (int i = 0; i < Mathf.Min(stickerDatas.m_stickers.Length, sticker.m_elements.Length); i++)
-						drawer.AddSprite(stickerDatas.m_stickers[i], sticker.m_elements[i].m_position, sticker.m_elements[i].m_angle, stickerDatas.m_stickers[i].rect.size * sticker.m_elements[i].m_scale);
+					for (int i = 0; i < Mathf.Min(stickerSet.m_stickers.Length, sticker.m_elements.Length); i++)
+						drawer.AddSprite(stickerSet.m_stickers[i], sticker.m_elements[i].m_position, sticker.m_elements[i].m_angle, stickerSet.m_stickers[i].rect.size * sticker.m_elements[i].m_scale);
 				}
 			}
 		}
