@@ -44,7 +44,7 @@ namespace MELDENEX
         public Color m_lockedLevelColor;
         public Color m_lockedNotOwnedColor;
 
-        GameObject m_currentyDisplayed;
+        GameObject m_currentlyDisplayed;
         int m_selectionIndex;
         bool m_rotateCar;
         IEnumerator m_resumeRotation;
@@ -245,31 +245,31 @@ namespace MELDENEX
 
         void UpdateDisplay()
         {
-            if (m_currentyDisplayed != null)
+            if (m_currentlyDisplayed != null)
             {
                 // Stops the delayed decal refresh, which would target the model being destroyed.
                 StopCoroutine("UpdateDecals");
-                GameObject.Destroy(m_currentyDisplayed);
+                GameObject.Destroy(m_currentlyDisplayed);
             }
             m_carName.text = m_currentDefinition.m_name;
-            m_currentyDisplayed = (GameObject)GameObject.Instantiate(m_currentDefinition.m_model, m_carDisplay.position, m_carDisplay.rotation);
-            m_currentyDisplayed.transform.parent = m_carDisplay;
+            m_currentlyDisplayed = (GameObject)GameObject.Instantiate(m_currentDefinition.m_model, m_carDisplay.position, m_carDisplay.rotation);
+            m_currentlyDisplayed.transform.parent = m_carDisplay;
             // The car layer is set on the whole hierarchy so that every child mesh renders with
             // the car's camera and light setup.
-            m_currentyDisplayed.SetHierarchyLayer(LayerMask.NameToLayer("Car"));
-            foreach (var r in m_currentyDisplayed.GetComponentsInChildren<MeshRenderer>())
+            m_currentlyDisplayed.SetHierarchyLayer(LayerMask.NameToLayer("Car"));
+            foreach (var r in m_currentlyDisplayed.GetComponentsInChildren<MeshRenderer>())
             {
                 r.useLightProbes = true;
-                r.lightProbeAnchor = m_currentyDisplayed.transform;
+                r.lightProbeAnchor = m_currentlyDisplayed.transform;
             }
 
             // A fresh handler is created per instantiated model; the customization handlers below
             // return early while it is null, i.e. before the first UpdateDisplay.
-            m_handler = m_currentyDisplayed.AddComponent<CustomizationHandler>();
+            m_handler = m_currentlyDisplayed.AddComponent<CustomizationHandler>();
             m_handler.m_db = m_db;
             m_handler.m_fonts = m_fonts;
             m_handler.m_stickers = m_stickers;
-            m_handler.SetTarget(m_currentyDisplayed, m_currentDefinition);
+            m_handler.SetTarget(m_currentlyDisplayed, m_currentDefinition);
             m_handler.customization = m_customization;
             m_handler.ApplyAll(User.CurrentUser.playerName);
 
@@ -524,16 +524,16 @@ namespace MELDENEX
             if (m_handler == null)
                 return;
 
-            int num;
-            if (!int.TryParse(number, out num))
+            int newNumber;
+            if (!int.TryParse(number, out newNumber))
                 return;
 
             // Entries outside 0..99 are clamped, so "150" stores 99; text that does not parse is
             // ignored, and OnNumberEndChange restores the stored value.
-            num = Mathf.Clamp(num, 0, 99);
-            if (num != m_customization.m_number)
+            newNumber = Mathf.Clamp(newNumber, 0, 99);
+            if (newNumber != m_customization.m_number)
             {
-                m_customization.m_number = num;
+                m_customization.m_number = newNumber;
                 User.CurrentUser.SaveCustomization();
                 User.CurrentUser.SaveAsync();
                 // Restarting the coroutine debounces typing: decals are rebuilt only 2 seconds
