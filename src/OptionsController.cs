@@ -71,10 +71,10 @@ namespace MELDENEX
 			m_sfxSlider.value = Options.SoundVolume;
 			UpdateSoundToggle(Options.SoundMute, m_sfxMuteImage, m_sfxMuteLabel);
 
-			var q = QualitySettings.GetQualityLevel();
-			m_qualityText.text = QualitySettings.names[q].ToUpper();
-			m_qualityDown.interactable = q > 0;
-			m_qualityUp.interactable = q < (QualitySettings.names.Length - 1);
+			var level = QualitySettings.GetQualityLevel();
+			m_qualityText.text = QualitySettings.names[level].ToUpper();
+			m_qualityDown.interactable = level > 0;
+			m_qualityUp.interactable = level < (QualitySettings.names.Length - 1);
 
 			SetToggleImage(m_shadowsToggleImage, Options.GraphicShadows);
 
@@ -144,9 +144,9 @@ namespace MELDENEX
 		/// <summary>
 		/// Mirrors the toggle knob: scale 1 is on, -1 is off.
 		/// </summary>
-		static void SetToggleImage(Image im, bool on)
+		static void SetToggleImage(Image image, bool on)
 		{
-			im.rectTransform.localScale = new Vector3(on ? 1 : -1, 1, 1);
+			image.rectTransform.localScale = new Vector3(on ? 1 : -1, 1, 1);
 		}
 
 		public void ToggleShadows()
@@ -165,21 +165,21 @@ namespace MELDENEX
 		{
 			// The quality change is applied right away, including expensive changes.
 			QualitySettings.DecreaseLevel(true);
-			var q = QualitySettings.GetQualityLevel();
-			m_qualityText.text = QualitySettings.names[q].ToUpper();
-			m_qualityDown.interactable = q > 0;
+			var level = QualitySettings.GetQualityLevel();
+			m_qualityText.text = QualitySettings.names[level].ToUpper();
+			m_qualityDown.interactable = level > 0;
 			m_qualityUp.interactable = true;
-			GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder().SetEventCategory("Graphics").SetEventAction("Quality").SetEventLabel(QualitySettings.names[q]));
+			GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder().SetEventCategory("Graphics").SetEventAction("Quality").SetEventLabel(QualitySettings.names[level]));
 		}
 
 		public void QualityUp()
 		{
 			QualitySettings.IncreaseLevel(true);
-			var q = QualitySettings.GetQualityLevel();
-			m_qualityText.text = QualitySettings.names[q].ToUpper();
+			var level = QualitySettings.GetQualityLevel();
+			m_qualityText.text = QualitySettings.names[level].ToUpper();
 			m_qualityDown.interactable = true;
-			m_qualityUp.interactable = q < (QualitySettings.names.Length - 1);
-			GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder().SetEventCategory("Graphics").SetEventAction("Quality").SetEventLabel(QualitySettings.names[q]));
+			m_qualityUp.interactable = level < (QualitySettings.names.Length - 1);
+			GoogleAnalyticsV3.instance.LogEvent(new EventHitBuilder().SetEventCategory("Graphics").SetEventAction("Quality").SetEventLabel(QualitySettings.names[level]));
 		}
 
 		public void ParticlesDown()
