@@ -689,10 +689,10 @@ namespace MELDENEX
         {
             // Automatic rotation resumes 5 seconds after the drag ends, unless a new drag starts
             // first.
-            StartCoroutine(m_resumeRotation = Cx.CallLater(this, 5f, new System.Action(() =>
+            StartCoroutine(m_resumeRotation = Cx.CallLater(this, 5f, () =>
                 {
                     m_rotateCar = true;
-                })));
+                }));
         }
 
         void ItemPurchased(PurchasableVirtualItem pvi, string payload)
