@@ -66,8 +66,7 @@ namespace MELDENEX
 
 					// The modulo reuses AIs when there are more opponents than roster entries.
 					// With 5 AIs, opponent 6 gets index 5 % 5 = 0, the first AI again.
-					var opp = opponents[(i - 1) % opponents.Count];
-					player.m_aiPlayer = opp.m_id;
+					player.m_aiPlayer = opponents[(i - 1) % opponents.Count].m_id;
 				}
 			}
 
