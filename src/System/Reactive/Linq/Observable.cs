@@ -65,7 +65,7 @@ namespace System.Reactive.Linq
 		class DistinctObservable<TSource, TKey> : Subject<TSource>
 		{
 			bool first = true;
-			TKey lastValue;
+			TKey lastKey;
 			Func<TSource, TKey> keySelector;
 			IEqualityComparer<TKey> comparer;
 			public DistinctObservable (Func<TSource, TKey> keySelector, IEqualityComparer<TKey> comparer)
@@ -80,10 +80,10 @@ namespace System.Reactive.Linq
 				// The first value always passes. A null comparer falls back to the default
 				// equality for TKey.
 				if (first ||
-					(comparer != null && !comparer.Equals (lastValue, key)) ||
-					(comparer == null && !EqualityComparer<TKey>.Default.Equals (lastValue, key))) {
+					(comparer != null && !comparer.Equals (lastKey, key)) ||
+					(comparer == null && !EqualityComparer<TKey>.Default.Equals (lastKey, key))) {
 					first = false;
-					lastValue = key;
+					lastKey = key;
 					base.OnNext (value);
 				}
 			}
@@ -126,7 +126,7 @@ namespace System.Reactive.Linq
 			/// <summary>
 			/// Starts at -1 so the pre-increment hands the first value index 0.
 			/// </summary>
-			int count = -1;
+			int index = -1;
 			public SelectSubject (Func<TSource, int, TResult> selector, Func<TSource, TResult> simpleSelector)
 			{
 				this.selector = selector;
@@ -149,7 +149,7 @@ namespace System.Reactive.Linq
 				TResult newValue;
 				// When both selectors are set, the indexed one wins.
 				if(selector != null)
-					newValue = selector (value, ++count);
+					newValue = selector (value, ++index);
 				else
 					newValue = simpleSelector(value);
 				foreach(var observer in Observers.ToArray())
@@ -352,7 +352,7 @@ namespace System.Reactive.Linq
 			/// Advances only on the indexed path, where every value, kept or not, consumes an index
 			/// starting from 0.
 			/// </summary>
-			int count = -1;
+			int index = -1;
 			public WhereSubject (Func<TSource, int, bool> predicate, Func<TSource, bool> simplePredicate)
 			{
 				this.predicate = predicate;
@@ -361,7 +361,7 @@ namespace System.Reactive.Linq
 
 			public override void OnNext (TSource value)
 			{
-				if ((predicate != null && predicate (value, ++count)) ||
+				if ((predicate != null && predicate (value, ++index)) ||
 				    (simplePredicate != null && simplePredicate (value)))
 				    base.OnNext (value);
 			}
