@@ -81,7 +81,7 @@ namespace Frankfort.Threading.Internal
             // package gets 15. The count is capped at the workload length.
             int packageCount = Mathf.Min(maxThreads * packagesPerThread, workLoad.Length);
 
-            int unitPerThread = (int)Mathf.Ceil((float)workLoad.Length / packageCount);
+            int unitsPerPackage = (int)Mathf.Ceil((float)workLoad.Length / packageCount);
 
             var packages = new ThreadWorkDistribution<T>[packageCount];
 
@@ -94,7 +94,7 @@ namespace Frankfort.Threading.Internal
             for (int i = 0; i < packageCount; i++)
             {
                 //Calc from where to where to process
-                int slicesize = Mathf.Min(workLoad.Length - cur, unitPerThread);
+                int slicesize = Mathf.Min(workLoad.Length - cur, unitsPerPackage);
 
 
                 // The executor must be exactly one of the four delegate types above, or
@@ -115,7 +115,7 @@ namespace Frankfort.Threading.Internal
 
                 packages[i].ID = i;
 
-                cur += unitPerThread;
+                cur += unitsPerPackage;
             }
             #endregion
 
