@@ -109,8 +109,8 @@ namespace MELDENEX {
             // GetFileForId writes.
             var files = Directory.GetFiles(typeDir, "*." + typeof(T).Name);
 
-            return files.ConvertAll(s => {
-                var info = new FileInfo(s);
+            return files.ConvertAll(path => {
+                var info = new FileInfo(path);
 
                 var name = info.Name;
                 // Strips the dot and extension, e.g. "tree01.Biome" gives "tree01".
@@ -120,14 +120,14 @@ namespace MELDENEX {
 
         public static T[] ListModels<T>(string dbDir) where T : IModel {
 
-            var objs = new List<T>();
+            var models = new List<T>();
 
             foreach (var id in ListIds<T>(dbDir)) {
                 // Each id is loaded separately; one unreadable file fails the whole list.
-                objs.Add(Load<T>(dbDir, id));
+                models.Add(Load<T>(dbDir, id));
             }
 
-            return objs.ToArray();
+            return models.ToArray();
         }
 
         // Helpers
@@ -138,12 +138,12 @@ namespace MELDENEX {
             return Path.Combine(dbDir, typeof(T).ToString());
         }
 
-        public static string GetFileForId<T>(string dbDir, string id) {
-            return GetFileForId(dbDir, id, "." + typeof(T).Name);
+        public static string GetFileForId<T>(string typeDir, string id) {
+            return GetFileForId(typeDir, id, "." + typeof(T).Name);
         }
 
-        public static string GetFileForId(string dbDir, string id, string ext) {
-            return Path.Combine(dbDir, id + ext);
+        public static string GetFileForId(string typeDir, string id, string ext) {
+            return Path.Combine(typeDir, id + ext);
         }
     }
 }
