@@ -62,14 +62,14 @@ namespace MELDENEX
 		/// Progress is keyed by the logic type name, so two achievements that share a logic type
 		/// also share stored progress.
 		/// </summary>
-		private static string AchievementCategory(Achievement achievement)
+		private static string AchievementProgressKey(Achievement achievement)
 		{
 			return "achievement." + achievement.m_logic.GetType().Name.ToLower() + ".progress";
 		}
 
 		public static bool IsAchievementUnlocked(Achievement achievement)
 		{
-			string key = AchievementCategory(achievement);
+			string key = AchievementProgressKey(achievement);
 			return KeyValueStorageCache.GetInt(key) >= achievement.m_highBound;
 		}
 
@@ -81,7 +81,7 @@ namespace MELDENEX
 			// up to the local count.
 			Social.ReportProgress(achievement.platformId, 0, null);
 			
-			int progress = KeyValueStorageCache.GetInt(AchievementCategory(achievement));
+			int progress = KeyValueStorageCache.GetInt(AchievementProgressKey(achievement));
 			PlayGamesPlatform.Instance.SetStepsAtLeast(achievement.platformId, progress, null);
 		}
 		
@@ -90,7 +90,7 @@ namespace MELDENEX
 			if (String.IsNullOrEmpty(achievement.platformId)) return;
 			if (!authenticated || amount < 1) return;
 			
-			string key = AchievementCategory(achievement);
+			string key = AchievementProgressKey(achievement);
 
 			// A single-step achievement is unlocked outright at 100%, not incremented.
 			if (achievement.m_highBound == 1)
