@@ -91,14 +91,14 @@ namespace MELDENEX
             // Extending the ranking text objects if it has too many digits.
             if (rankingChars.Length > m_rankingTexts.Length)
             {
-                Transform copy = m_ranking.transform.GetChild(0);
+                Transform firstDigit = m_ranking.transform.GetChild(0);
 
                 for (int i = 0; i < rankingChars.Length - m_rankingTexts.Length; i++)
                 {
                     // Each added digit box clones the first child and widens this panel by
                     // m_widthIncrease.
-                    Transform newRank = (Transform) Instantiate(copy);
-                    newRank.SetParent(m_ranking.transform, false);
+                    Transform newDigit = (Transform) Instantiate(firstDigit);
+                    newDigit.SetParent(m_ranking.transform, false);
 
                     ((RectTransform) transform).sizeDelta += new Vector2(m_widthIncrease, 0);
                 }
