@@ -109,15 +109,15 @@ namespace MELDENEX
         {
             get
             {
-                List<string> list = new List<string>();
+                List<string> keys = new List<string>();
                 foreach (var key in this.details.Keys)
                 {
                     if (key != "_global")
                     {
-                        list.Add(key);
+                        keys.Add(key);
                     }
                 }
-                return list;
+                return keys;
             }
         }
     }
@@ -370,28 +370,28 @@ namespace MELDENEX
 
         private T GetReference<T>(string propName) where T : ParseObject, new()
         {
-            var o = GetProperty<T>(propName);
-            if (o == null)
+            var reference = GetProperty<T>(propName);
+            if (reference == null)
             {
-                o = new T();
-                o.ACL = new ParseACL(this);
-                SetProperty(o, propName);
+                reference = new T();
+                reference.ACL = new ParseACL(this);
+                SetProperty(reference, propName);
                 SaveAsync();
             }
-            return o;
+            return reference;
         }
 
         private ParseObject GetReference(string propName, string className)
         {
-            var o = GetProperty<ParseObject>(propName);
-            if (o == null)
+            var reference = GetProperty<ParseObject>(propName);
+            if (reference == null)
             {
-                o = new ParseObject(className);
-                o.ACL = new ParseACL(this);
-                SetProperty(o, propName);
+                reference = new ParseObject(className);
+                reference.ACL = new ParseACL(this);
+                SetProperty(reference, propName);
                 SaveAsync();
             }
-            return o;
+            return reference;
         }
         #endregion
         #region login/logout and session
@@ -524,7 +524,7 @@ namespace MELDENEX
             get
             {
                 var retVal = 100;
-                for (var i = 0; i < MELDENEX.PlayerLeveling.level - 1; i++)
+                for (var i = 0; i < level - 1; i++)
                 {
                     if (i < 20)
                         retVal += 5;
