@@ -30,26 +30,26 @@ namespace MELDENEX
 		
 		private void Update ()
 		{
-			PlayerListItem pli = (PlayerListItem)item;
+			PlayerListItem player = (PlayerListItem)item;
 			
 			// A null user marks a bot, whose name and car come from the controller.
-			if (pli.m_user == null) // AI
+			if (player.m_user == null) // AI
 			{
-				m_name.text = m_controller.GetAIName(pli.m_aiPlayer);
+				m_name.text = m_controller.GetAIName(player.m_aiPlayer);
 				m_level.text = "BOT";
-				m_car.text = m_controller.GetAICarName(pli.m_aiPlayer);
+				m_car.text = m_controller.GetAICarName(player.m_aiPlayer);
 			}
 			else // real user
 			{
-				m_name.text = pli.m_user.playerName;
-				m_level.text = pli.m_user.level.ToString();
-				m_car.text = m_controller.GetCarName(pli.m_user.car);
+				m_name.text = player.m_user.playerName;
+				m_level.text = player.m_user.level.ToString();
+				m_car.text = m_controller.GetCarName(player.m_user.car);
 			}
 			
 			// Self colour only when the entry is the same object as User.CurrentUser.
-			m_name.color = pli.m_user == User.CurrentUser ? m_selfColor : m_otherColor;
-			m_level.color = pli.m_user == User.CurrentUser ? m_selfColor : m_otherColor;
-			m_car.color = pli.m_user == User.CurrentUser ? m_selfColor : m_otherColor;
+			m_name.color = player.m_user == User.CurrentUser ? m_selfColor : m_otherColor;
+			m_level.color = player.m_user == User.CurrentUser ? m_selfColor : m_otherColor;
+			m_car.color = player.m_user == User.CurrentUser ? m_selfColor : m_otherColor;
 		}
 	}
 	
