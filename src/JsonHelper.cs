@@ -64,23 +64,23 @@ namespace MELDENEX
 			if (!((IDictionary)data).Contains(key))
 				return false;
 			
-			string v = (string)data[key];
+			string hex = (string)data[key];
 			
 			// Accepts only "#" followed by exactly six hex digits. On any failure, value keeps its
 			// previous color.
-			if (v.Length != 7 || v[0] != '#')
+			if (hex.Length != 7 || hex[0] != '#')
 				return false;
 
 			byte r;
-			if (!byte.TryParse(v.Substring(1, 2), System.Globalization.NumberStyles.HexNumber, null, out r))
+			if (!byte.TryParse(hex.Substring(1, 2), System.Globalization.NumberStyles.HexNumber, null, out r))
 				return false;
 
 			byte g;
-			if (!byte.TryParse(v.Substring(3, 2), System.Globalization.NumberStyles.HexNumber, null, out g))
+			if (!byte.TryParse(hex.Substring(3, 2), System.Globalization.NumberStyles.HexNumber, null, out g))
 				return false;
 
 			byte b;
-			if (!byte.TryParse(v.Substring(5, 2), System.Globalization.NumberStyles.HexNumber, null, out b))
+			if (!byte.TryParse(hex.Substring(5, 2), System.Globalization.NumberStyles.HexNumber, null, out b))
 				return false;
 
 			// Alpha is always opaque because the string carries no alpha.
