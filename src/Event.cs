@@ -12,11 +12,11 @@ namespace MELDENEX {
 		static Dictionary<KeyValuePair<Type, object>, object> s_subjects = new Dictionary<KeyValuePair<Type, object>, object>();
 
 		public static Subject<T> Get<T>(object key) {
-			var k = new KeyValuePair<Type, object>(typeof(T), key);
+			var subjectKey = new KeyValuePair<Type, object>(typeof(T), key);
 			object subject;
-			if (!s_subjects.TryGetValue(k, out subject)) {
+			if (!s_subjects.TryGetValue(subjectKey, out subject)) {
 				subject = new Subject<T>();
-				s_subjects.Add(k, subject);
+				s_subjects.Add(subjectKey, subject);
 			}
 			return (Subject<T>)subject;
 		}
