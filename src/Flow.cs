@@ -58,10 +58,10 @@ public class Flow
 
 	public Job<T> SetFirstArgument<T>(T arg)
 	{
-		var j = new ValueJob<T>();
-		j.SetValue(arg).SetDescription("Initialization");
-		Root = j;
-		return j;
+		var valueJob = new ValueJob<T>();
+		valueJob.SetValue(arg).SetDescription("Initialization");
+		Root = valueJob;
+		return valueJob;
 	}
 
 	public IEnumerator Execute()
