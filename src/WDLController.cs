@@ -231,32 +231,32 @@ namespace MELDENEX
         {
             // The enumerator is taken under the lock, but iterating it later is not locked.
             // Changing the list meanwhile makes List<T>'s enumerator throw.
-            IEnumerator e;
+            IEnumerator enumerator;
             lock (m_mutex)
-                e = m_players.GetEnumerator();
+                enumerator = m_players.GetEnumerator();
 
-            return e;
+            return enumerator;
         }
 
         public int Count
         {
             get
             {
-                int c;
+                int count;
                 lock (m_mutex)
-                    c = m_players.Count;
+                    count = m_players.Count;
                 
-                return c;
+                return count;
             }
         }
 
-        private static int IECount(IEnumerable ie)
+        private static int IECount(IEnumerable items)
         {
-            int c = 0;
-            foreach (object o in ie)
-                ++c;
+            int count = 0;
+            foreach (object o in items)
+                ++count;
 
-            return c;
+            return count;
         }
 
         /// <summary>
