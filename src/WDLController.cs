@@ -78,7 +78,7 @@ namespace MELDENEX
         /// </summary>
         private int m_playerIndex;
 
-        private readonly List<string> m_fbFriendsId = new List<string>();
+        private readonly List<string> m_fbFriendIds = new List<string>();
         private int m_playerScore;
         private CancellationTokenSource m_taskCancel;
         private Task m_task;
@@ -426,7 +426,7 @@ namespace MELDENEX
             return Task
                 .WhenAll(
                     ParseUser.Query
-                    .WhereContainedIn("fbId", m_fbFriendsId)
+                    .WhereContainedIn("fbId", m_fbFriendIds)
                     .WhereExists("score")
                     .WhereNotEqualTo("objectId", User.CurrentUser.ObjectId)
                     .WhereGreaterThanOrEqualTo("score", m_playerScore)
@@ -439,7 +439,7 @@ namespace MELDENEX
                                 m_players.InsertRange(0, task.Result.Cast<User>().Reverse());
                         }),
                     ParseUser.Query
-                    .WhereContainedIn("fbId", m_fbFriendsId)
+                    .WhereContainedIn("fbId", m_fbFriendIds)
                     .WhereExists("score")
                     .WhereLessThan("score", m_playerScore)
                     .OrderByDescending("score")
@@ -478,7 +478,7 @@ namespace MELDENEX
         private Task LoadFriendsPrevious(CancellationToken cancellationToken)
         {
             return ParseUser.Query
-                .WhereContainedIn("fbId", m_fbFriendsId)
+                .WhereContainedIn("fbId", m_fbFriendIds)
                 .WhereExists("score")
                 .WhereNotEqualTo("objectId", User.CurrentUser.ObjectId)
                 .WhereGreaterThanOrEqualTo("score", m_playerScore)
@@ -507,7 +507,7 @@ namespace MELDENEX
         private Task LoadFriendsNext(CancellationToken cancellationToken)
         {
             return ParseUser.Query
-                .WhereContainedIn("fbId", m_fbFriendsId)
+                .WhereContainedIn("fbId", m_fbFriendIds)
                 .WhereExists("score")
                 .WhereLessThan("score", m_playerScore)
                 .OrderByDescending("score")
@@ -570,7 +570,7 @@ namespace MELDENEX
         {
             // Pages accumulate across calls. Each login resets paging but does not clear this
             // list, so ids can appear more than once.
-            m_fbFriendsId.AddRange(profiles.PageData.ConvertAll(p => p.ProfileId));
+            m_fbFriendIds.AddRange(profiles.PageData.ConvertAll(p => p.ProfileId));
                                 
             // Contact pages are fetched one after another. The friends board is built only after
             // the last page, so queries use the full id list.
