@@ -24,10 +24,10 @@ namespace MELDENEX
 			{
 				if (filter.sharedMesh == null)
 					continue;
-				var b = filter.sharedMesh.bounds;
+				var meshBounds = filter.sharedMesh.bounds;
 				for (int i = 0; i < 8; i++)
 				{
-					var corner = b.center + Vector3.Scale(b.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
+					var corner = meshBounds.center + Vector3.Scale(meshBounds.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
 					var local = root.InverseTransformPoint(filter.transform.TransformPoint(corner));
 					if (first)
 						bounds = new Bounds(local, Vector3.zero);
