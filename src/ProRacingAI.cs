@@ -1015,8 +1015,8 @@ public class ProRacingAI
             float currentDisplacement = currentNode.GetDisplacement(rigidbody.position);
             float targetDisplacement = targetNode.GetNodeDisplacement();
 
-            float dd = 0.0f;
-            float v = targetNode.maxSpeed;
+            float desiredOffset = 0.0f;
+            float maxSpeed = targetNode.maxSpeed;
             // The inspector values are scaled here: safety distance by 5, overtaking by 0.3,
             // defending by 0.1.
             float safetyDistance = d.safetyDistanceBetweenCars * 5.0f;
@@ -1029,27 +1029,27 @@ public class ProRacingAI
             float steerReaction = d.steeringReaction / safetyDistance;
 
             // Find displacement of our vehicle
-            float p0 = 0.0f;
+            float ownRate = 0.0f;
             if (_previousTrackPercentage >= 0.0f) {
                 // Own progress rate in laps per second. It stays 0 until two valid percentages
                 // exist.
-                p0 = (_trackPercentage - _previousTrackPercentage) / vehicleInformation.dt;
+                ownRate = (_trackPercentage - _previousTrackPercentage) / vehicleInformation.dt;
             }
             // The look-ahead window for reacting to others is at least 3 × safety distance ×
             // (vehicle length × 3.27), even when stationary.
-            float reactionDistance = 3.0f * safetyDistance * Mathf.Max(p0, commonParameters.vehicleSize.z * 3.27f);
+            float reactionDistance = 3.0f * safetyDistance * Mathf.Max(ownRate, commonParameters.vehicleSize.z * 3.27f);
 
             foreach (var vi in BaseCheckpointManager.instance.GetVehicles())
             {
                 if (vi != null && vi.GetGameObject().active)
                 {
-                    var p = vi.GetProRacingAI();
+                    var other = vi.GetProRacingAI();
 
-                    if (p != null)
+                    if (other != null)
                     {
-                        if (this != p) {
+                        if (this != other) {
                             // Calculate distance and apply modification based on displacement
-                            float deltaTrackPercentage = p.trackPercentage - trackPercentage;
+                            float deltaTrackPercentage = other.trackPercentage - trackPercentage;
                             // Wraps the gap into -0.5..0.5 so a kart just across the finish line
                             // counts as just ahead, not most of a lap behind.
                             if (deltaTrackPercentage < -0.5f) {
@@ -1062,7 +1062,7 @@ public class ProRacingAI
                             // Half the sum of both lengths, as a lap fraction. Karts whose centers
                             // are closer than this count as alongside (gap 0), and larger gaps are
                             // shortened by it.
-                            float deltaPercentage = 0.5f * (commonParameters.vehicleSize.z + p.commonParameters.vehicleSize.z) / racingLine.trackLength;
+                            float deltaPercentage = 0.5f * (commonParameters.vehicleSize.z + other.commonParameters.vehicleSize.z) / racingLine.trackLength;
                             if (Mathf.Abs(deltaTrackPercentage) < deltaPercentage) {
                                 deltaTrackPercentage = 0.0f;
                             } else {
@@ -1070,91 +1070,91 @@ public class ProRacingAI
                             }
 
                             // Find displacement of other vehicle
-                            float p1 = 0.0f;
-                            if (p._previousTrackPercentage >= 0.0f) {
-                                p1 = (p._trackPercentage - p._previousTrackPercentage) / p.vehicleInformation.dt;
+                            float otherRate = 0.0f;
+                            if (other._previousTrackPercentage >= 0.0f) {
+                                otherRate = (other._trackPercentage - other._previousTrackPercentage) / other.vehicleInformation.dt;
                             }
 
                             // Calculate time-to-position for each vehicle
-                            float deltaPosition = deltaTrackPercentage / (p0 - p1);
+                            float timeToReach = deltaTrackPercentage / (ownRate - otherRate);
 
-                            RacingLineNode pn;
-                            float rd;
-                            if (p.rigidbody != null) {
+                            RacingLineNode otherNode;
+                            float otherDisplacement;
+                            if (other.rigidbody != null) {
                                 // A kart without a rigidbody is placed at its starting pose.
-                                pn = nodes[nodeTree.FindNearest(p.rigidbody.position)];
-                                rd = pn.GetDisplacement(p.rigidbody.position);
+                                otherNode = nodes[nodeTree.FindNearest(other.rigidbody.position)];
+                                otherDisplacement = otherNode.GetDisplacement(other.rigidbody.position);
                             } else {
-                                pn = nodes[nodeTree.FindNearest(p.originalPosition)];
-                                rd = pn.GetDisplacement(p.originalPosition);
+                                otherNode = nodes[nodeTree.FindNearest(other.originalPosition)];
+                                otherDisplacement = otherNode.GetDisplacement(other.originalPosition);
                             }
-                            float displacementDelta = Mathf.Abs(rd - targetDisplacement);
+                            float displacementDelta = Mathf.Abs(otherDisplacement - targetDisplacement);
                             if (deltaTrackPercentage >= 0.0f) { // Check if the other vehicle is in front of us
                                 // Needed separation is the offset plus half the combined widths,
                                 // divided by the local track width.
-                                float overtakingDisplacement = overtakingSteeringOffset + 0.5f / pn.trackWidth * (commonParameters.vehicleSize.x + p.commonParameters.vehicleSize.x);
+                                float overtakingDisplacement = overtakingSteeringOffset + 0.5f / otherNode.trackWidth * (commonParameters.vehicleSize.x + other.commonParameters.vehicleSize.x);
                                 if (deltaTrackPercentage < reactionDistance) { // If the other vehicle is close enough to us... adjust displacement for steering accordingly
                                     // The push grows linearly from 0 at the edge of
                                     // reactionDistance to its full amount at a gap of 0.
-                                    float fd = Mathf.Lerp(0.0f, overtakingDisplacement, Mathf.InverseLerp(reactionDistance, 0.0f, deltaTrackPercentage));
-                                    if (displacementDelta <= fd) {
+                                    float shift = Mathf.Lerp(0.0f, overtakingDisplacement, Mathf.InverseLerp(reactionDistance, 0.0f, deltaTrackPercentage));
+                                    if (displacementDelta <= shift) {
                                         // A kart ahead that is near the low edge (below 0.25), or
                                         // below our target or current offset, pushes us toward
                                         // higher values. Otherwise it pushes us lower.
-                                        if (rd < 0.25f || rd < targetDisplacement || rd < currentDisplacement) {
-                                            dd += fd;
+                                        if (otherDisplacement < 0.25f || otherDisplacement < targetDisplacement || otherDisplacement < currentDisplacement) {
+                                            desiredOffset += shift;
                                         } else {
-                                            dd -= fd;
+                                            desiredOffset -= shift;
                                         }
                                     }
                                 }
 
-                                if (deltaPosition >= 0.0f && deltaPosition < safetyDistance) { // Adjust speed for preventing collision by modifying node maxSpeed
-                                    float fs = targetNode.maxSpeed;
+                                if (timeToReach >= 0.0f && timeToReach < safetyDistance) { // Adjust speed for preventing collision by modifying node maxSpeed
+                                    float speedCap = targetNode.maxSpeed;
                                     if (displacementDelta < overtakingDisplacement) {
                                         // When lined up behind, the speed is set to the other
                                         // kart's rate plus the gap closed over safetyDistance,
                                         // converted to track units through trackLength.
-                                        fs = trackLength * (p1 + deltaTrackPercentage / safetyDistance);
+                                        speedCap = trackLength * (otherRate + deltaTrackPercentage / safetyDistance);
                                     } else {
-                                        fs *= (1.0f + overtakingSpeedBonus);
+                                        speedCap *= (1.0f + overtakingSpeedBonus);
                                     }
-                                    v = Mathf.Min(v, fs);
+                                    maxSpeed = Mathf.Min(maxSpeed, speedCap);
                                 }
                             } else {
                                 // The defending offset is reduced by the combined half-widths, so
                                 // it is often negative, which means give way.
-                                float defendingDisplacement = defendingSteeringOffset - 0.5f / pn.trackWidth * (commonParameters.vehicleSize.x + p.commonParameters.vehicleSize.x);
+                                float defendingDisplacement = defendingSteeringOffset - 0.5f / otherNode.trackWidth * (commonParameters.vehicleSize.x + other.commonParameters.vehicleSize.x);
                                 deltaTrackPercentage = Mathf.Abs(deltaTrackPercentage);
                                 if (deltaTrackPercentage < reactionDistance) {
-                                    float fd;
+                                    float shift;
                                     if (defendingDisplacement > 0.0f) {
                                         // A positive defense first moves over as the chaser enters
                                         // the outer tenth of the window, then slides back to -0.5×
                                         // as the gap closes.
                                         if (deltaTrackPercentage > reactionDistance * 0.9f) {
-                                            fd = Mathf.Lerp(0.0f, defendingDisplacement, Mathf.InverseLerp(reactionDistance, reactionDistance * 0.9f, deltaTrackPercentage));
+                                            shift = Mathf.Lerp(0.0f, defendingDisplacement, Mathf.InverseLerp(reactionDistance, reactionDistance * 0.9f, deltaTrackPercentage));
                                         } else {
-                                            fd = Mathf.Lerp(defendingDisplacement, -0.5f * defendingDisplacement, Mathf.InverseLerp(reactionDistance * 0.9f, 0.0f, deltaTrackPercentage));
+                                            shift = Mathf.Lerp(defendingDisplacement, -0.5f * defendingDisplacement, Mathf.InverseLerp(reactionDistance * 0.9f, 0.0f, deltaTrackPercentage));
                                         }
                                     } else {
-                                        fd = Mathf.Lerp(0.0f, defendingDisplacement, Mathf.InverseLerp(reactionDistance, 0.0f, deltaTrackPercentage));
+                                        shift = Mathf.Lerp(0.0f, defendingDisplacement, Mathf.InverseLerp(reactionDistance, 0.0f, deltaTrackPercentage));
                                     }
                                     // Moves toward the chaser's side to block it, or away from it
-                                    // when fd is negative.
-                                    if (rd < currentDisplacement) {
-                                        dd -= fd;
+                                    // when shift is negative.
+                                    if (otherDisplacement < currentDisplacement) {
+                                        desiredOffset -= shift;
                                     } else {
-                                        dd += fd;
+                                        desiredOffset += shift;
                                     }
                                 }
 
-                                if (deltaPosition >= 0.0f && deltaPosition < safetyDistance) {
-                                    float fs = targetNode.maxSpeed;
+                                if (timeToReach >= 0.0f && timeToReach < safetyDistance) {
+                                    float speedCap = targetNode.maxSpeed;
                                     if (displacementDelta < defendingDisplacement) {
-                                        fs *= (1.0f + defendingSpeedBonus);
+                                        speedCap *= (1.0f + defendingSpeedBonus);
                                     }
-                                    v = Mathf.Min(v, fs);
+                                    maxSpeed = Mathf.Min(maxSpeed, speedCap);
                                 }
                             }
                         }
@@ -1163,12 +1163,12 @@ public class ProRacingAI
             }
 
             // Also consider obstacle colliders (tagged)
-            foreach (var vi in detectedObstacles)
+            foreach (var obstacle in detectedObstacles)
             {
-                if (vi != null && vi.gameObject.active)
+                if (obstacle != null && obstacle.gameObject.active)
                 {
                     // Calculate distance and apply modification based on displacement
-                    float obstacleTrackPercentage = CalculateTrackPercentage(vi.bounds.center);
+                    float obstacleTrackPercentage = CalculateTrackPercentage(obstacle.bounds.center);
                     float deltaTrackPercentage = obstacleTrackPercentage - trackPercentage;
                     if (deltaTrackPercentage < -0.5f) {
                         deltaTrackPercentage = 1.0f + deltaTrackPercentage;
@@ -1178,7 +1178,7 @@ public class ProRacingAI
                     }
 
                     // Obstacle size is its bounding radius divided by the average track width.
-                    float obstacleSize = vi.bounds.extents.magnitude / racingLine.averageTrackWidth;
+                    float obstacleSize = obstacle.bounds.extents.magnitude / racingLine.averageTrackWidth;
                     float deltaPercentage = (0.5f * commonParameters.vehicleSize.z + obstacleSize) / racingLine.trackLength;
                     if (Mathf.Abs(deltaTrackPercentage) < deltaPercentage) {
                         deltaTrackPercentage = 0.0f;
@@ -1187,59 +1187,59 @@ public class ProRacingAI
                     }
 
                     // Find displacement of other vehicle
-                    float p1 = 0.0f;
-                    if (vi.rigidbody != null) {
+                    float otherRate = 0.0f;
+                    if (obstacle.rigidbody != null) {
                         // A moving obstacle's rate comes from its position one frame ahead.
-                        float otherTrackPercentage = CalculateTrackPercentage(vi.bounds.center + vi.rigidbody.velocity * vehicleInformation.dt);
-                        p1 = (otherTrackPercentage - obstacleTrackPercentage) / vehicleInformation.dt;
+                        float otherTrackPercentage = CalculateTrackPercentage(obstacle.bounds.center + obstacle.rigidbody.velocity * vehicleInformation.dt);
+                        otherRate = (otherTrackPercentage - obstacleTrackPercentage) / vehicleInformation.dt;
                     }
 
                     // Calculate time-to-position for each vehicle
-                    float deltaPosition = deltaTrackPercentage / (p0 - p1);
+                    float timeToReach = deltaTrackPercentage / (ownRate - otherRate);
 
-                    RacingLineNode pn = nodes[nodeTree.FindNearest(vi.bounds.center)];
-                    float rd = pn.GetDisplacement(vi.bounds.center);
-                    float displacementDelta = Mathf.Abs(rd - targetDisplacement);
+                    RacingLineNode otherNode = nodes[nodeTree.FindNearest(obstacle.bounds.center)];
+                    float otherDisplacement = otherNode.GetDisplacement(obstacle.bounds.center);
+                    float displacementDelta = Mathf.Abs(otherDisplacement - targetDisplacement);
                     if (deltaTrackPercentage >= 0.0f) { // Check if the other vehicle is in front of us
                         // Obstacles are only avoided when ahead; no defending logic applies to
                         // them.
                         float overtakingDisplacement = overtakingSteeringOffset + obstacleSize + 0.5f * commonParameters.vehicleSize.x;
                         if (deltaTrackPercentage < reactionDistance) { // If the other vehicle is close enough to us... adjust displacement for steering accordingly
-                            float fd = Mathf.Lerp(0.0f, overtakingDisplacement, Mathf.InverseLerp(reactionDistance, 0.0f, deltaTrackPercentage));
-                            if (displacementDelta <= fd) {
-                                if (rd < 0.25f || rd < targetDisplacement || rd < currentDisplacement) {
-                                    dd += fd;
+                            float shift = Mathf.Lerp(0.0f, overtakingDisplacement, Mathf.InverseLerp(reactionDistance, 0.0f, deltaTrackPercentage));
+                            if (displacementDelta <= shift) {
+                                if (otherDisplacement < 0.25f || otherDisplacement < targetDisplacement || otherDisplacement < currentDisplacement) {
+                                    desiredOffset += shift;
                                 } else {
-                                    dd -= fd;
+                                    desiredOffset -= shift;
                                 }
                             }
                         }
 
-                        if (deltaPosition >= 0.0f && deltaPosition < safetyDistance) { // Adjust speed for preventing collision by modifying node maxSpeed
-                            float fs = targetNode.maxSpeed;
+                        if (timeToReach >= 0.0f && timeToReach < safetyDistance) { // Adjust speed for preventing collision by modifying node maxSpeed
+                            float speedCap = targetNode.maxSpeed;
                             if (displacementDelta < overtakingDisplacement) {
-                                fs = trackLength * (p1 + deltaTrackPercentage / safetyDistance);
+                                speedCap = trackLength * (otherRate + deltaTrackPercentage / safetyDistance);
                             } else {
-                                fs *= (1.0f + overtakingSpeedBonus);
+                                speedCap *= (1.0f + overtakingSpeedBonus);
                             }
-                            v = Mathf.Min(v, fs);
+                            maxSpeed = Mathf.Min(maxSpeed, speedCap);
                         }
                     }
                 }
             }
 
-            // The offset moves toward dd by at most steerReaction × dt per frame and stops exactly
-            // at dd without overshooting.
-            if (currentDisplacementOffset > dd) {
+            // The offset moves toward desiredOffset by at most steerReaction × dt per frame and stops exactly
+            // at desiredOffset without overshooting.
+            if (currentDisplacementOffset > desiredOffset) {
                 currentDisplacementOffset -= steerReaction * vehicleInformation.dt;
-                if (currentDisplacementOffset < dd) {
-                    currentDisplacementOffset = dd;
+                if (currentDisplacementOffset < desiredOffset) {
+                    currentDisplacementOffset = desiredOffset;
                 }
             } else
-            if (currentDisplacementOffset < dd) {
+            if (currentDisplacementOffset < desiredOffset) {
                 currentDisplacementOffset += steerReaction * vehicleInformation.dt;
-                if (currentDisplacementOffset > dd) {
-                    currentDisplacementOffset = dd;
+                if (currentDisplacementOffset > desiredOffset) {
+                    currentDisplacementOffset = desiredOffset;
                 }
             }
             // The target always stays between 0.1 and 0.9, away from the track edges, whatever the
@@ -1249,7 +1249,7 @@ public class ProRacingAI
 
             // The speed cap travels on the returned node. With this avoidance method disabled, the
             // target keeps its own maxSpeed.
-            targetNode.maxSpeed = v;
+            targetNode.maxSpeed = maxSpeed;
         }
 
         return targetNode;
