@@ -768,7 +768,7 @@ public class ProRacingAI
 
         // A quarter of the vehicle length is passed to every racing line created here and on
         // insert.
-        float sizeAdjustment = commonParameters.vehicleSize.z / 4.0f;
+        float nodeSpacing = commonParameters.vehicleSize.z / 4.0f;
         if (racingLineFiles != null && racingLineFiles.Length > 0) {
             // Assigned files replace any lines already added in code. Scene lines are used only
             // when no files are given and the list is empty.
@@ -777,18 +777,18 @@ public class ProRacingAI
             racingLineFileObjects.ForEach(UnityEngine.Object.Destroy);
             racingLineFileObjects.Clear();
 
-            foreach (var rf in racingLineFiles) {
+            foreach (var file in racingLineFiles) {
                 // A new GameObject named after the file is created for every line loaded.
-                var rr = BaseRacingLine.FromJson(rf.text, new GameObject(rf.name));
-                racingLineFileObjects.Add(rr.gameObject);
+                var line = BaseRacingLine.FromJson(file.text, new GameObject(file.name));
+                racingLineFileObjects.Add(line.gameObject);
 
-                racingLineInformation.Add(new RacingLineInformation(rr, sizeAdjustment));
+                racingLineInformation.Add(new RacingLineInformation(line, nodeSpacing));
             }
         } else if (racingLineInformation.Count == 0) {
             // If there isn't any racing line already created, search in scene for them
-            var recordings = UnityEngine.Object.FindObjectsOfType(typeof(BaseRacingLine)) as BaseRacingLine[];
-            foreach (var rr in recordings) {
-                racingLineInformation.Add(new RacingLineInformation(rr, sizeAdjustment));
+            var sceneLines = UnityEngine.Object.FindObjectsOfType(typeof(BaseRacingLine)) as BaseRacingLine[];
+            foreach (var line in sceneLines) {
+                racingLineInformation.Add(new RacingLineInformation(line, nodeSpacing));
             }
         }
 
@@ -832,8 +832,8 @@ public class ProRacingAI
         // Add a racing line
         if (r != null && index >= 0 && index <= racingLineInformation.Count)
         {
-            float sizeAdjustment = commonParameters.vehicleSize.z / 4.0f;
-            racingLineInformation.Insert(index, new RacingLineInformation(r, sizeAdjustment));
+            float nodeSpacing = commonParameters.vehicleSize.z / 4.0f;
+            racingLineInformation.Insert(index, new RacingLineInformation(r, nodeSpacing));
         }
     }
 
