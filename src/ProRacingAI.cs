@@ -949,23 +949,23 @@ public class ProRacingAI
             if (commonParameters.vehicleSize.z * vehicleInformation.currentSpeed > 17.7f) {
                 // Sine of the slip angle between heading and velocity. Its sign gives the slide
                 // direction, which is also the counter-steer direction.
-                float driftAngle = Mathf.Sin(Mathf.Deg2Rad * MathHelper.GetAngle(vehicleInformation.forwardDirection, vehicleInformation.velocity, vehicleInformation.upwardDirection));
-                float absDriftAngle = Mathf.Abs(driftAngle);
-                if (absDriftAngle > behaviour.driftThrottlingThreshold) {
+                float slipSine = Mathf.Sin(Mathf.Deg2Rad * MathHelper.GetAngle(vehicleInformation.forwardDirection, vehicleInformation.velocity, vehicleInformation.upwardDirection));
+                float absSlipSine = Mathf.Abs(slipSine);
+                if (absSlipSine > behaviour.driftThrottlingThreshold) {
                     // Throttle is capped, not set. With the default drifting throttle of 0,
                     // driftThrottling is 0.5 and the cap is 0.75.
                     input.throttle = Mathf.Min(input.throttle, 0.5f + 0.5f * Mathf.Abs(1.0f - behaviour.driftThrottling));
                 }
-                if (absDriftAngle > behaviour.driftBrakingThreshold) {
+                if (absSlipSine > behaviour.driftBrakingThreshold) {
                     input.brake = Mathf.Max(input.brake, 0.5f * Mathf.Abs(behaviour.driftBraking));
                 }
-                if (absDriftAngle > behaviour.driftCounterSteeringThreshold) {
+                if (absSlipSine > behaviour.driftCounterSteeringThreshold) {
                     // Counter-steer is added without clamping. DoRaycastCollisionAvoidance clamps
                     // it afterwards.
-                    input.steering += behaviour.driftCounterSteering * driftAngle;
+                    input.steering += behaviour.driftCounterSteering * slipSine;
                 }
                 // The drift timer runs while any one of the three thresholds is exceeded.
-                if (absDriftAngle > behaviour.driftThrottlingThreshold || absDriftAngle > behaviour.driftBrakingThreshold || absDriftAngle > behaviour.driftCounterSteeringThreshold) {
+                if (absSlipSine > behaviour.driftThrottlingThreshold || absSlipSine > behaviour.driftBrakingThreshold || absSlipSine > behaviour.driftCounterSteeringThreshold) {
                     _driftingTime += vehicleInformation.dt;
                 } else {
                     _driftingTime = 0.0f;
