@@ -1286,10 +1286,10 @@ public class ProRacingAI
             vehicleInformation.currentNodeAngle > 0.0f && vehicleInformation.currentNodeDistance > vehicleInformation.rightBorderDistance) { // This is the situation we're out of limits
             // When outside, the target is projected onto the border direction, giving a point
             // moving parallel to the border. It is then re-snapped to the nearest node.
-            Vector3 in_position = position + Vector3.Project(targetDirection, currentNodeBorder);
-            int i = nodeTree.FindNearest(in_position);
+            Vector3 parallelTarget = position + Vector3.Project(targetDirection, currentNodeBorder);
+            int i = nodeTree.FindNearest(parallelTarget);
             var newNode = nodes[i];
-            float displacement = newNode.GetDisplacement(in_position);
+            float displacement = newNode.GetDisplacement(parallelTarget);
             var newTargetNode = newNode.GetDisplacedNode(displacement);
             return newTargetNode;
         } else { // Not out of limits, could cut the corner?
@@ -1334,19 +1334,19 @@ public class ProRacingAI
                 var newTargetPoint = intersection + (targetPoint - intersection).normalized * intersectionLength;
 
                 // Check if the modification of the target point doesn't cause the car to go in other direction, invert the target direction!
-                var newTargetDirection = position + (newTargetPoint - position).normalized * targetDirection.magnitude;
+                var correctedTarget = position + (newTargetPoint - position).normalized * targetDirection.magnitude;
 
                 float angle = MathHelper.GetAngle(vehicleInformation.forwardDirection, targetDirection, vehicleInformation.upwardDirection);
-                float newAngle = MathHelper.GetAngle(vehicleInformation.forwardDirection, newTargetDirection - position, vehicleInformation.upwardDirection);
+                float newAngle = MathHelper.GetAngle(vehicleInformation.forwardDirection, correctedTarget - position, vehicleInformation.upwardDirection);
                 // If the correction would flip the turn direction, the vehicle aims straight ahead
                 // at the same range instead.
                 if (Mathf.Sign(angle) != Mathf.Sign(newAngle)) {
-                    newTargetDirection = position + vehicleInformation.forwardDirection * targetDirection.magnitude;
+                    correctedTarget = position + vehicleInformation.forwardDirection * targetDirection.magnitude;
                 }
 
-                int i = nodeTree.FindNearest(newTargetDirection);
+                int i = nodeTree.FindNearest(correctedTarget);
                 var newNode = nodes[i];
-                float displacement = newNode.GetDisplacement(newTargetDirection);
+                float displacement = newNode.GetDisplacement(correctedTarget);
                 var newTargetNode = newNode.GetDisplacedNode(displacement);
                 return newTargetNode;
             }
