@@ -1374,7 +1374,7 @@ public class ProRacingAI
             // Each hit contributes in proportion to its slice. A 10 degree slice weighs 10/180.
             float raycastInput = raycastAngle / 180.0f;  // Input strength
             // Length times speed, the same measure used for the crash and drift thresholds.
-            float speedKmH = commonParameters.vehicleSize.z * vehicleInformation.currentSpeed; // Average vehicle speed in Km/h
+            float lengthTimesSpeed = commonParameters.vehicleSize.z * vehicleInformation.currentSpeed;
             sweepingAngle += raycastDelta * vehicleInformation.dt;
             // Keeps the sweep offset within one slice, so rays stay inside the sweep arc.
             while (sweepingAngle > raycastAngle) {
@@ -1455,8 +1455,8 @@ public class ProRacingAI
 
                     // Under 1.18 the correction is ignored. It reaches full strength at 2.36 on
                     // the same scale.
-                    input.throttle += (speedKmH >= 1.18f ? Mathf.Lerp(0.5f * throttle, throttle, Mathf.InverseLerp(0.0f, 2.36f, speedKmH)) : 0.0f);
-                    input.brake += (speedKmH >= 1.18f ? Mathf.Lerp(0.5f * brake, brake, Mathf.InverseLerp(0.0f, 2.36f, speedKmH)) : 0.0f);
+                    input.throttle += (lengthTimesSpeed >= 1.18f ? Mathf.Lerp(0.5f * throttle, throttle, Mathf.InverseLerp(0.0f, 2.36f, lengthTimesSpeed)) : 0.0f);
+                    input.brake += (lengthTimesSpeed >= 1.18f ? Mathf.Lerp(0.5f * brake, brake, Mathf.InverseLerp(0.0f, 2.36f, lengthTimesSpeed)) : 0.0f);
                     // Subtracted so a hit on the right steers left.
                     input.steering -= steering;
                 } else {
