@@ -1622,7 +1622,7 @@ public class ProRacingAI
     /// </summary>
     /// <returns>List of vehicles found inside the scene.</returns>
     public static List<VehicleInterface> FindVehicles() {
-        var rc = new List<VehicleInterface>();
+        var vehicles = new List<VehicleInterface>();
 
         // Find RigidBodies
         var rbs = UnityEngine.Object.FindObjectsOfType(typeof(Rigidbody)) as Rigidbody[];
@@ -1630,11 +1630,11 @@ public class ProRacingAI
             var iv = GetVehicleInterface(rb);
 
             if (iv != null) {
-                rc.Add(iv);
+                vehicles.Add(iv);
             }
         }
 
-        return rc;
+        return vehicles;
     }
 
     /// <summary>
