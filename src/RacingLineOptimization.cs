@@ -193,7 +193,7 @@ public class RacingLineOptimization {
             float gravity = Physics.gravity.magnitude;
             bool? wasStraight = null;
             bool? isStraight = null;
-            float? angle = null;
+            float angle;
             bool nextIsCyan = true;
             bool firstChange = true;
             RacingLineNode node = r.GetNode(0f);
@@ -205,7 +205,7 @@ public class RacingLineOptimization {
                 RacingLineNode previousNode = node;
                 node = r.GetNode(percentage);
                 angle = MathHelper.GetAngle(previousNode.rotation * Vector3.forward, node.position - previousNode.position, previousNode.rotation * Vector3.up);
-                isStraight = Mathf.Abs(angle.Value) < halfWidth / 4f;
+                isStraight = Mathf.Abs(angle) < halfWidth / 4f;
                 // Same straight-or-turn class as the last step, so the current sector goes on.
                 if (wasStraight.HasValue && isStraight == wasStraight) {
                     continue;
