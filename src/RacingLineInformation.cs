@@ -33,10 +33,10 @@ public class RacingLineInformation {
 
             // Sampling covers 0 up to but not including 1, so the closing point at 1 is not added
             // twice.
-            for (float i = 0; i < 1; i += step) {
+            for (float percentage = 0; percentage < 1; percentage += step) {
                 // Nodes and positions are added together, so an index returned by the tree matches
                 // the same index in nodes.
-                RacingLineNode node = racingLine.GetNode(i);
+                RacingLineNode node = racingLine.GetNode(percentage);
                 positions.Add(node.position);
                 nodes.Add(node);
             }
