@@ -98,8 +98,8 @@ namespace MELDENEX
 
 				// bring them close ish
 				Array.Sort( Array.ConvertAll( options, d => {
-					float res = (transform.position - d.transform.position).sqrMagnitude;
-					return res + (maxSqrDist - res) * UnityEngine.Random.value;
+					float sqrDist = (transform.position - d.transform.position).sqrMagnitude;
+					return sqrDist + (maxSqrDist - sqrDist) * UnityEngine.Random.value;
 				}), options);
 
 				m_target = options[ 0];
