@@ -34,8 +34,8 @@ namespace MELDENEX {
         /// <param name="t">offset [0, 1]</param>
         /// <param name="position">position</param>
         /// <param name="fwd">forward vector</param>
-        /// <param name="right">rigth vector</param>
-        public void SamplePoint(float t, out Vector3 position, out Vector3 fwd, out Vector3 right) {
+        /// <param name="left">left vector</param>
+        public void SamplePoint(float t, out Vector3 position, out Vector3 fwd, out Vector3 left) {
 
             float sampleLength = t * Length;
             Vector3 p0 = m_points[0], p1;
@@ -56,9 +56,9 @@ namespace MELDENEX {
             // the second segment (3,0.5,0).
             position = Vector3.Lerp(p0, p1, (sampleLength - sampledLength) / Vector3.Distance(p0, p1));
             fwd = (p1 - p0).normalized;
-            // Right is taken in the horizontal plane against world up; a vertical segment gives a
+            // Left is taken in the horizontal plane against world up; a vertical segment gives a
             // zero vector.
-            right = Vector3.Cross(fwd, Vector3.up).normalized;
+            left = Vector3.Cross(fwd, Vector3.up).normalized;
         }
     }
 }
