@@ -808,11 +808,11 @@ public class ProRacingAI
         detectedObstacles.Clear();
         // - Scene based obstacles (tagged)
         {
-            var ca = aiParameters.collisionAvoidance.distanceParameters;
+            var distanceParameters = aiParameters.collisionAvoidance.distanceParameters;
             // Tagged obstacles are collected once here. Objects tagged or spawned later are not
             // seen until the next Init.
-            if (!string.IsNullOrEmpty(ca.obstaclesTag)) {
-                var gameObjects = GameObject.FindGameObjectsWithTag(ca.obstaclesTag);
+            if (!string.IsNullOrEmpty(distanceParameters.obstaclesTag)) {
+                var gameObjects = GameObject.FindGameObjectsWithTag(distanceParameters.obstaclesTag);
                 foreach (var go in gameObjects) {
                     if (go.collider != null) {
                         detectedObstacles.Add(go.collider);
@@ -1008,7 +1008,7 @@ public class ProRacingAI
 
         if (ca.method == CollisionAvoidanceParameters.AvoidanceMethod.Both || ca.method == CollisionAvoidanceParameters.AvoidanceMethod.Distances) {
 
-            var d = ca.distanceParameters;
+            var distanceParameters = ca.distanceParameters;
 
             // Lateral offsets are compared in the same units GetDisplacement returns. The clamp
             // below treats them as fractions between 0.1 and 0.9.
@@ -1019,14 +1019,14 @@ public class ProRacingAI
             float maxSpeed = targetNode.maxSpeed;
             // The inspector values are scaled here: safety distance by 5, overtaking by 0.3,
             // defending by 0.1.
-            float safetyDistance = d.safetyDistanceBetweenCars * 5.0f;
-            float overtakingSteeringOffset = d.overtakingSteeringOffset * 0.3f;
-            float overtakingSpeedBonus = d.overtakingSpeedBonus * 0.3f;
-            float defendingSteeringOffset = d.defendingSteeringOffset * 0.1f;
-            float defendingSpeedBonus = d.defendingSpeedBonus * 0.1f;
+            float safetyDistance = distanceParameters.safetyDistanceBetweenCars * 5.0f;
+            float overtakingSteeringOffset = distanceParameters.overtakingSteeringOffset * 0.3f;
+            float overtakingSpeedBonus = distanceParameters.overtakingSpeedBonus * 0.3f;
+            float defendingSteeringOffset = distanceParameters.defendingSteeringOffset * 0.1f;
+            float defendingSpeedBonus = distanceParameters.defendingSpeedBonus * 0.1f;
             // steerReaction is the displacement change allowed per second. A larger safety
             // distance makes lateral moves slower.
-            float steerReaction = d.steeringReaction / safetyDistance;
+            float steerReaction = distanceParameters.steeringReaction / safetyDistance;
 
             // Find displacement of our vehicle
             float ownRate = 0.0f;
