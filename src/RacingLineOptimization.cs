@@ -57,12 +57,12 @@ public class RacingLineOptimization {
         //
         // Properties
         //
-        public RacingLineOptimization.Mass mass1 {
+        public Mass mass1 {
             get;
             set;
         }
 
-        public RacingLineOptimization.Mass mass2 {
+        public Mass mass2 {
             get;
             set;
         }
@@ -94,14 +94,14 @@ public class RacingLineOptimization {
         //
         // Constructors
         //
-        public Spring(RacingLineOptimization.Mass mass1, RacingLineOptimization.Mass mass2, float stiffness) : this(mass1, mass2, (mass1 == null || mass2 == null) ? float.NaN : RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(mass1.position, mass2.position), stiffness) {
+        public Spring(Mass mass1, Mass mass2, float stiffness) : this(mass1, mass2, (mass1 == null || mass2 == null) ? float.NaN : Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(mass1.position, mass2.position), stiffness) {
         }
 
         /// <summary>
         /// A null mass reaches here with a NaN rest length from the short constructor, and the
         /// force step then makes NaN forces.
         /// </summary>
-        public Spring(RacingLineOptimization.Mass mass1, RacingLineOptimization.Mass mass2, float restLength, float stiffness) {
+        public Spring(Mass mass1, Mass mass2, float restLength, float stiffness) {
             this.mass1 = mass1;
             this.mass2 = mass2;
             this.restLength = restLength;
@@ -172,7 +172,7 @@ public class RacingLineOptimization {
         _GenerateSectors(r);
     }
 
-    public void Optimize(BaseRacingLine racingLine, RacingLineOptimization.Technique technique) {
+    public void Optimize(BaseRacingLine racingLine, Technique technique) {
         _Optimize(racingLine, technique);
     }
 
@@ -297,7 +297,7 @@ public class RacingLineOptimization {
     /// <summary>
     /// Runs on a new thread and returns at once; the line is only replaced when progress reaches 1.
     /// </summary>
-    protected void _Optimize(BaseRacingLine racingLine, RacingLineOptimization.Technique technique) {
+    protected void _Optimize(BaseRacingLine racingLine, Technique technique) {
         _progress = 0f;
         new Thread(delegate() {
             this.DoOptimization(racingLine, technique);
@@ -325,24 +325,20 @@ public class RacingLineOptimization {
     /// spring on a closed path, runs the simulation, then writes the positions back with border and
     /// wall distances shifted to match.
     /// </summary>
-    protected void DoOptimization(BaseRacingLine racingLine, RacingLineOptimization.Technique technique) {
+    protected void DoOptimization(BaseRacingLine racingLine, Technique technique) {
         // The second argument is a 25th of the track width, handed to RacingLineInformation.
         RacingLineInformation info = new RacingLineInformation(racingLine, racingLine.averageTrackWidth / 25f);
         List<RacingLineNode> nodes = new List<RacingLineNode>(info.racingLine.GetNodes());
-        List<RacingLineOptimization.Mass> masses = new List<RacingLineOptimization.Mass>();
-        RacingLineNode node;
-        using (List<RacingLineNode>.Enumerator enumerator = nodes.GetEnumerator()) {
-            while (enumerator.MoveNext()) {
-                node = enumerator.Current;
-                masses.Add(new RacingLineOptimization.Mass(1f, node.position));
-            }
+        List<Mass> masses = new List<Mass>();
+        foreach (RacingLineNode node in nodes) {
+            masses.Add(new Mass(1f, node.position));
         }
-        List<RacingLineOptimization.Spring> springs = new List<RacingLineOptimization.Spring>();
+        List<Spring> springs = new List<Spring>();
         for (int i = 0; i < masses.Count - 1; i++) {
-            springs.Insert(i, new RacingLineOptimization.Spring(masses[i], masses[i + 1], 1f));
+            springs.Insert(i, new Spring(masses[i], masses[i + 1], 1f));
         }
         if (info.racingLine.closedPath) {
-            springs.Add(new RacingLineOptimization.Spring(masses[masses.Count - 1], masses[0], 1f));
+            springs.Add(new Spring(masses[masses.Count - 1], masses[0], 1f));
         }
         for (int j = 0; !stopThread && j < _maxIterations; j++) {
             _progress = (j + 1f) / (_maxIterations + 1f);
@@ -472,7 +468,7 @@ public class RacingLineOptimization {
         _progress = 1f;
     }
 
-    protected float ApplyAsymmetricalAccelerationDeceleration(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+    protected float ApplyAsymmetricalAccelerationDeceleration(RacingLineInformation info, List<Spring> springs) {
         float lastAngle = 0f;
         float smoothedAngle = 0.1f;
         float totalAngle = 0f;
@@ -509,7 +505,7 @@ public class RacingLineOptimization {
         return totalAngle;
     }
 
-    protected float ApplyAsymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+    protected float ApplyAsymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<Spring> springs) {
         float lastAngle = 0f;
         float smoothedAngle = 0.1f;
         float totalAngle = 0f;
@@ -539,7 +535,7 @@ public class RacingLineOptimization {
         return totalAngle;
     }
 
-    protected float ApplyMinimumCurvature(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+    protected float ApplyMinimumCurvature(RacingLineInformation info, List<Spring> springs) {
         float lastAngle = 0f;
         float totalAngle = 0f;
         float strength = 0f;
@@ -562,7 +558,7 @@ public class RacingLineOptimization {
         return totalAngle;
     }
 
-    protected float ApplyMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+    protected float ApplyMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<Spring> springs) {
         float lastAngle = 0f;
         float totalAngle = 0f;
         float strength = 0f;
@@ -585,7 +581,7 @@ public class RacingLineOptimization {
         return totalAngle;
     }
 
-    protected float ApplyShortestPath(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+    protected float ApplyShortestPath(RacingLineInformation info, List<Spring> springs) {
         float lastAngle = 0f;
         float totalAngle = 0f;
         float strength = 0f;
@@ -609,7 +605,7 @@ public class RacingLineOptimization {
         return totalAngle;
     }
 
-    protected float ApplySymmetricalAccelerationDeceleration(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+    protected float ApplySymmetricalAccelerationDeceleration(RacingLineInformation info, List<Spring> springs) {
         float lastAngle = 0f;
         float smoothedAngle = 0.1f;
         float totalAngle = 0f;
@@ -635,7 +631,7 @@ public class RacingLineOptimization {
         return totalAngle;
     }
 
-    protected float ApplySymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<RacingLineOptimization.Spring> springs) {
+    protected float ApplySymmetricalMinimumCurvatureAroundTightCorners(RacingLineInformation info, List<Spring> springs) {
         float lastAngle = 0f;
         float smoothedAngle = 0.1f;
         float totalAngle = 0f;
@@ -660,46 +656,40 @@ public class RacingLineOptimization {
         return totalAngle;
     }
 
-    protected void ProcessForces(RacingLineInformation info, List<RacingLineOptimization.Spring> springs, List<RacingLineOptimization.Mass> masses, RacingLineOptimization.Technique technique) {
-        using (List<RacingLineOptimization.Mass>.Enumerator enumerator = masses.GetEnumerator()) {
-            while (enumerator.MoveNext()) {
-                RacingLineOptimization.Mass mass = enumerator.Current;
-                // Forces are rebuilt from zero each step, and velocity loses 10% each step as
-                // damping.
-                mass.force = Vector3.zero;
-                mass.velocity *= 0.9f;
-            }
+    protected void ProcessForces(RacingLineInformation info, List<Spring> springs, List<Mass> masses, Technique technique) {
+        foreach (Mass mass in masses) {
+            // Forces are rebuilt from zero each step, and velocity loses 10% each step as
+            // damping.
+            mass.force = Vector3.zero;
+            mass.velocity *= 0.9f;
         }
-        using (List<RacingLineOptimization.Spring>.Enumerator enumerator2 = springs.GetEnumerator()) {
-            while (enumerator2.MoveNext()) {
-                RacingLineOptimization.Spring spring = enumerator2.Current;
-                Vector3 stretch = spring.mass1.position - spring.mass2.position;
-                // Hooke force along the link; the stretch is not normalised, so force grows with
-                // length squared.
-                spring.mass1.force += stretch * spring.stiffness * (stretch.magnitude - spring.restLength);
-                spring.mass2.force -= stretch * spring.stiffness * (stretch.magnitude - spring.restLength);
-            }
+        foreach (Spring spring in springs) {
+            Vector3 stretch = spring.mass1.position - spring.mass2.position;
+            // Hooke force along the link; the stretch is not normalised, so force grows with
+            // length squared.
+            spring.mass1.force += stretch * spring.stiffness * (stretch.magnitude - spring.restLength);
+            spring.mass2.force -= stretch * spring.stiffness * (stretch.magnitude - spring.restLength);
         }
         switch (technique) {
-            case RacingLineOptimization.Technique.AsymmetricalAccelerationDeceleration:
+            case Technique.AsymmetricalAccelerationDeceleration:
                 ApplyAsymmetricalAccelerationDeceleration(info, springs);
                 return;
-            case RacingLineOptimization.Technique.AsymmetricalMinimumCurvatureAroundTightCorners:
+            case Technique.AsymmetricalMinimumCurvatureAroundTightCorners:
                 ApplyAsymmetricalMinimumCurvatureAroundTightCorners(info, springs);
                 return;
-            case RacingLineOptimization.Technique.MinimumCurvature:
+            case Technique.MinimumCurvature:
                 ApplyMinimumCurvature(info, springs);
                 return;
-            case RacingLineOptimization.Technique.MinimumCurvatureAroundTightCorners:
+            case Technique.MinimumCurvatureAroundTightCorners:
                 ApplyMinimumCurvatureAroundTightCorners(info, springs);
                 return;
-            case RacingLineOptimization.Technique.ShortestPath:
+            case Technique.ShortestPath:
                 ApplyShortestPath(info, springs);
                 return;
-            case RacingLineOptimization.Technique.SymmetricalAccelerationDeceleration:
+            case Technique.SymmetricalAccelerationDeceleration:
                 ApplySymmetricalAccelerationDeceleration(info, springs);
                 return;
-            case RacingLineOptimization.Technique.SymmetricalMinimumCurvatureAroundTightCorners:
+            case Technique.SymmetricalMinimumCurvatureAroundTightCorners:
                 ApplySymmetricalMinimumCurvatureAroundTightCorners(info, springs);
                 return;
             default:
@@ -707,7 +697,7 @@ public class RacingLineOptimization {
         }
     }
 
-    protected void ProcessPositions(RacingLineInformation info, List<RacingLineOptimization.Mass> masses) {
+    protected void ProcessPositions(RacingLineInformation info, List<Mass> masses) {
         // On an open path the two end masses never move.
         int first = 1;
         int last = masses.Count - 2;
@@ -716,7 +706,7 @@ public class RacingLineOptimization {
             last = masses.Count - 1;
         }
         for (int i = first; i <= last; i++) {
-            RacingLineOptimization.Mass mass = masses[i];
+            Mass mass = masses[i];
             int index = info.nodeTree.FindNearest(mass.position);
             RacingLineNode nearest = info.nodes[index];
             Vector3 offset = mass.position - nearest.position;
@@ -743,25 +733,19 @@ public class RacingLineOptimization {
         }
     }
 
-    protected void ProcessVelocities(List<RacingLineOptimization.Mass> masses) {
+    protected void ProcessVelocities(List<Mass> masses) {
         float maxForce = 0f;
-        using (List<RacingLineOptimization.Mass>.Enumerator enumerator = masses.GetEnumerator()) {
-            while (enumerator.MoveNext()) {
-                RacingLineOptimization.Mass mass = enumerator.Current;
-                float magnitude = mass.force.magnitude;
-                if (magnitude > maxForce) {
-                    maxForce = magnitude;
-                }
+        foreach (Mass mass in masses) {
+            float magnitude = mass.force.magnitude;
+            if (magnitude > maxForce) {
+                maxForce = magnitude;
             }
         }
-        using (List<RacingLineOptimization.Mass>.Enumerator enumerator2 = masses.GetEnumerator()) {
-            while (enumerator2.MoveNext()) {
-                RacingLineOptimization.Mass mass = enumerator2.Current;
-                // Scales forces so the strongest mass moves at most 0.1 per step; with every force
-                // zero this divides by zero and gives NaN velocities.
-                float scale = -0.1f / (mass.weight * maxForce);
-                mass.velocity += mass.force * scale;
-            }
+        foreach (Mass mass in masses) {
+            // Scales forces so the strongest mass moves at most 0.1 per step; with every force
+            // zero this divides by zero and gives NaN velocities.
+            float scale = -0.1f / (mass.weight * maxForce);
+            mass.velocity += mass.force * scale;
         }
     }
 
@@ -769,10 +753,10 @@ public class RacingLineOptimization {
     /// Merges the two masses of any spring shorter than a tenth of the track width into mass1, and
     /// hands the next spring over to it; goes backwards so removals keep lower indices valid.
     /// </summary>
-    protected void WeldNodes(RacingLineInformation info, List<RacingLineOptimization.Spring> springs, List<RacingLineOptimization.Mass> masses) {
+    protected void WeldNodes(RacingLineInformation info, List<Spring> springs, List<Mass> masses) {
         int count = springs.Count;
         for (int i = count - 1; i >= 0; i--) {
-            RacingLineOptimization.Spring spring = springs[i];
+            Spring spring = springs[i];
             if (spring.length < info.racingLine.averageTrackWidth / 10f) {
                 spring.mass1.position = 0.5f * (spring.mass1.position + spring.mass2.position);
                 spring.mass1.weight = 0.5f * (spring.mass1.weight + spring.mass2.weight);
@@ -780,16 +764,16 @@ public class RacingLineOptimization {
                 spring.mass1.velocity = 0.5f * (spring.mass1.velocity + spring.mass2.velocity);
                 int lastIndex = springs.Count - 1;
                 if (i > 0) {
-                    springs[i - 1].restLength = RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(springs[i - 1].mass1.position, spring.mass1.position);
+                    springs[i - 1].restLength = Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(springs[i - 1].mass1.position, spring.mass1.position);
                 } else if (info.racingLine.closedPath) {
-                    springs[lastIndex].restLength = RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(springs[lastIndex].mass1.position, spring.mass1.position);
+                    springs[lastIndex].restLength = Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(springs[lastIndex].mass1.position, spring.mass1.position);
                 }
                 if (i < lastIndex) {
                     springs[i + 1].mass1 = spring.mass1;
-                    springs[i + 1].restLength = RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(spring.mass1.position, springs[i + 1].mass2.position);
+                    springs[i + 1].restLength = Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(spring.mass1.position, springs[i + 1].mass2.position);
                 } else if (info.racingLine.closedPath) {
                     springs[0].mass1 = spring.mass1;
-                    springs[0].restLength = RacingLineOptimization.Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(spring.mass1.position, springs[0].mass2.position);
+                    springs[0].restLength = Spring.DEFAULT_REST_LENGTH_MODIFIER * Vector3.Distance(spring.mass1.position, springs[0].mass2.position);
                 }
                 masses.Remove(spring.mass2);
                 springs.RemoveAt(i);
